@@ -1,0 +1,32 @@
+using UnityEngine;
+using NW = NetworkManager;
+
+/// <summary>
+/// One entry in a parts list, holding either face and hair parts or a colour, each with its list
+/// index.
+/// </summary>
+public class VsPartsListInfo
+{
+	public int index;
+	public FaceAndHairInfo	partsInfo;
+	public ColorInfo		colorInfo;
+
+	public VsPartsListInfo(int index, FaceAndHairInfo partsInfo)
+	{
+		this.index		= index;
+		this.partsInfo	= partsInfo;
+	}
+	public VsPartsListInfo(int index, ColorInfo colorInfo)
+	{
+		this.index		= index;
+		this.colorInfo	= colorInfo;
+	}
+
+	/// <summary>
+	/// Returns the entry as JSON.
+	/// </summary>
+	public override string ToString ()
+	{
+		return NW.ToJson<VsPartsListInfo>(this);
+	}
+}
