@@ -71,7 +71,7 @@ public class AllItemList : MonoBehaviour
     static void OnSelectItemList(PlayerVs.Equip[] equips)
     {
         // Only the first selected equip is previewed, so the array must hold at least one entry.
-        ItemInfoDialogVs.Open(equips[0], mode: ItemInfoDialogVs.Mode.Preview, showEquipButton: true);
+        ItemInfoDialogVs.Open(equips[0], mode: ItemInfoDialogVs.Mode.Preview, setupButtons: true);
     }
 
     static void OnCloseItemList()

@@ -1223,11 +1223,11 @@ public class BattleResult : MonoBehaviour
     {
         var playerVs = GameManager.playerVs.Companion;
         FriendDialog.Open(FriendDialog.Mode.Invitation, playerVs,
-            onYesButtonPressed: () =>
+            left: () =>
             {
                 FriendManager.AskCompanion(playerVs, GoToNextState, GoToNextState, () => { StartCoroutine("ShowFriendDialogForInvitation"); }, GoToNextState);
             },
-            onNoButtonPressed: GoToNextState);
+            right: GoToNextState);
         yield return null;
     }
 

@@ -46,6 +46,16 @@ public class BattleSequence
         OverKill,        // オーバーキル
     }
 
+    // Outcome of Battle, in the values of VersusManager.WinLoseStatus.
+    public enum BattleResult
+    {
+        Continue = VersusManager.WinLoseStatus.None,
+        Lose = VersusManager.WinLoseStatus.Lose,
+        TimeUpWin = VersusManager.WinLoseStatus.Win,
+        Win = VersusManager.WinLoseStatus.GreatWin,
+        OverKill = VersusManager.WinLoseStatus.PerfectWin,
+    }
+
     public int time                        // 時間をミリ秒単位で入れている
     {
         get { return wordInfo.time; }

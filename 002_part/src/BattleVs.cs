@@ -1510,7 +1510,7 @@ public class BattleVs : MonoBehaviour
 		}
 		else
 		{
-			MusicPlayer.Play(battleBGM ? MusicPlayer.Musics.Event : MusicPlayer.Musics.VsTextInput);
+			MusicPlayer.Play(battleBGM ? MusicPlayer.Musics.Battle : MusicPlayer.Musics.VsTextInput);
 		}
 	}
 
@@ -2359,7 +2359,7 @@ public class BattleVs : MonoBehaviour
 	{
 		// Bubble type precedence: overkill first, then chain 0 as first chain, then finish, then
 		// normal.
-		FukidashiVs.FukidashiType type = (FukidashiVs.FukidashiType)(isOverkill ? FukidashiVs.FukidashiType.overkill : chain == 0 ? FukidashiVs.FukidashiType.firstChain : isFinish ? FukidashiVs.FukidashiType.finish : FukidashiVs.FukidashiType.normal);
+		FukidashiVs.FukidashiType type = (FukidashiVs.FukidashiType)(isOverkill ? FukidashiVs.FukidashiType.overkill : chain == 0 ? FukidashiVs.FukidashiType.chain : isFinish ? FukidashiVs.FukidashiType.finish : FukidashiVs.FukidashiType.normal);
 
 		fukidashiVs.Show(
 			bs,
@@ -2969,7 +2969,7 @@ public class BattleVs : MonoBehaviour
 				if (scenarioId != 0 && VsScenario.IsValidScenarioId(scenarioId))
 				{
 					Action onFinishScenario = onGotoMenu;
-					VsScenario.StartScenario(scenarioId, false, onEndScenario: onFinishScenario);
+					VsScenario.StartScenario(scenarioId, false, onFinish: onFinishScenario);
 				}
 				else
 				{

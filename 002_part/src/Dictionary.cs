@@ -66,7 +66,7 @@ public class Dictionary : MonoBehaviour
         }
     }
 
-    public static void Uninitialize(bool bDebug)
+    public static void Uninitialize(bool bDebug = false)
     {
         bInitialized = false;
         // Resetting the stored version makes CheckStored fail, so the next Init downloads again.
@@ -114,6 +114,24 @@ public class Dictionary : MonoBehaviour
     private static string ConvertToNgWord(string word)
     {
         return new string('\uff38', word.Length);
+    }
+
+    /// <summary>
+    /// Whether a word, in Chars.Unchange form, can be finished from the input whose last letter
+    /// (also in that form) is c: under Head it ends with c, otherwise it holds c, and every letter
+    /// outside the round's theme letters (the last one under Head, the first two under TwoChars,
+    /// otherwise the first one) is on the buttons.
+    /// </summary>
+    public static bool IsValid(string unchanged, char c, ICollection<char> buttons)
+    {
+        var rule = QuestManager.GetRule();
+        int head = rule == QuestManager.GameRule.Head ? 0 : rule == QuestManager.GameRule.TwoChars ? 2 : 1;
+        int tail = rule == QuestManager.GameRule.Head ? 1 : 0;
+        if (unchanged.Length <= head + tail) {
+            return false;
+        }
+        bool holds = tail > 0 ? unchanged[unchanged.Length - 1] == c : unchanged.IndexOf(c) >= 0;
+        return holds && unchanged.Skip(head).Take(unchanged.Length - head - tail).All(buttons.Contains);
     }
 
     public static bool Contains(string text)

@@ -442,7 +442,7 @@ public class DuelUtil
 	{
 		if (active)
 		{
-			InputCanceler.SetActive(active: true);
+			InputCanceler.SetActive(true);
 			InputCanceler.isLock = true;
 			LoadingIcon.Show();
 			LoadingIcon.isLock = true;
@@ -452,7 +452,7 @@ public class DuelUtil
 			LoadingIcon.isLock = false;
 			LoadingIcon.Hide();
 			InputCanceler.isLock = false;
-			InputCanceler.SetActive(active: false);
+			InputCanceler.SetActive(false);
 		}
 	}
 

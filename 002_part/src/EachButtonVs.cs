@@ -82,8 +82,8 @@ public class EachButtonVs : MonoBehaviour
 		if (!GameManager.stopwatch.IsRunning && base.name != "BackSpaceButton")
 		{
 			GameManager.stopwatch.Start();
-			TextInputBgEffect.Pause();
-			BattleVs.PlayBattleMusic(isResume: false);
+			TextInputBgEffect.Pause(false);
+			BattleVs.PlayBattleMusic(battleBGM: false);
 		}
 		switch (base.name)
 		{

@@ -233,7 +233,7 @@ public class EquipmentManager
 				return GetSkillSub(equip.eid);
 			case PlayerVs.Equip.Parts.Appearance:
 				return GetEquipSkill(0);
-			case PlayerVs.Equip.Parts.Manaita:
+			case PlayerVs.Equip.Parts.Main:
 			default:
 				return GetSkill(equip.eid);
 		}
@@ -258,7 +258,7 @@ public class EquipmentManager
 				return GetSkillTypeSub(equip.eid);
 			case PlayerVs.Equip.Parts.Appearance:
 				return GetEquipSkillType(0);
-			case PlayerVs.Equip.Parts.Manaita:
+			case PlayerVs.Equip.Parts.Main:
 			default:
 				return GetSkillType(equip.eid);
 		}

@@ -108,7 +108,7 @@ public class EventManager
 		return eventInfos.FirstOrDefault(e => e.league == leagueId);
 	}
 
-	public static float GetCurrentValue(EventType type, float defaultValue)
+	public static float GetCurrentValue(EventType type, float defaultValue = 0f)
 	{
 		// When several events of one type run at once, the first in array order supplies the
 		// value.

@@ -28,6 +28,13 @@ internal static class GameObjectExtensions
 		UILabelExtensions.SetText(go.GetComponent<UILabel>(name), text, enableXScale, maxLength);
 	}
 
+	public static void SetLabel(this GameObject go, string name, string text, int maxLineCount)
+	{
+		UILabel label = go.GetComponent<UILabel>(name);
+		label.maxLineCount = maxLineCount;
+		UILabelExtensions.SetText(label, text);
+	}
+
 	public static void SetLabelColor(this GameObject go, string name, Color color)
 	{
 		// Throws when the child or its label is missing.
@@ -68,7 +75,7 @@ internal static class GameObjectExtensions
 		}
 	}
 
-	public static void SetSpriteAtlas(this GameObject go, string name, string spriteName, UIAtlas atlas)
+	public static void SetSpriteAtlas(this GameObject go, string name, string spriteName, UIAtlas atlas = null)
 	{
 		UISprite component = go.GetComponent<UISprite>(name);
 		if (!(component == null))

@@ -260,7 +260,7 @@ public class ItemStoreVs : MonoBehaviour
 		{
 			MessageDialog.Open( "dlgRecycleAskExchange", () =>
 			{
-				NetworkManager.Recycle(selected.item.id, OnFinishRecycle, isAsync: true);
+				NetworkManager.Recycle(selected.item.id, OnFinishRecycle, bIcon: true);
 			}, null, new [] { itemName, selected.item.price.ToString() });
 		}
 	}
@@ -357,7 +357,7 @@ public class ItemStoreVs : MonoBehaviour
 		NetworkManager.SellEquip(ids, NetworkManager.OnSuccess(() =>
 		{
 			ReloadItemListForSale();
-		}), isAsync: true);
+		}), bIcon: true);
 	}
 
 	private static int CalcSellValue(IEnumerable<PlayerVs.Equip> sellItems)
@@ -411,7 +411,7 @@ public class ItemStoreVs : MonoBehaviour
 	public void OnClickExchangeRecyclePointButton()
 	{
 		GameManager.PlaySFX("se_sys_kettei02");
-		NetworkManager.GetRecycleList(OnLoadRecycleItemList, isAsync: true);
+		NetworkManager.GetRecycleList(OnLoadRecycleItemList, bIcon: true);
 	}
 	public void OnClickGoToItemStoreButton()
 	{

@@ -229,7 +229,7 @@ public class ItemStrengthen : MonoBehaviour
 				Analyzer.TrackUseButton("Synthesis", needCoins);
 				GoToResult();
 			}),
-			isAsync: true);
+			bIcon: true);
 	}
 	private void GoToResult()
 	{
@@ -243,7 +243,7 @@ public class ItemStrengthen : MonoBehaviour
 			InputCanceler.isLock = false;
 			InputCanceler.SetActive(false);
 		};
-		SceneManager.Transit("VGoToItemStrengthenResult", startCallBack: endAction);
+		SceneManager.Transit("VGoToItemStrengthenResult", onEnable: endAction);
 		MenuHeader.headerIsEnable = false;
 	}
 

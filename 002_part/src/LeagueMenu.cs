@@ -438,7 +438,7 @@ public class LeagueMenu : MonoBehaviour
     {
         Action cancel = () => { };
 
-        FriendDialog.Open(FriendDialog.Mode.Info, select.playerVs, cancel: cancel);
+        FriendDialog.Open(FriendDialog.Mode.Info, select.playerVs, center: cancel);
     }
 
     private void OnCloseLeagueRanking()

@@ -318,7 +318,7 @@ public class LoginBonus : MonoBehaviour
 
 	void Update()
 	{
-		this.SetFont();
+		GameManager.SetFont(this);
 		if (updater != null) updater();
 	}
 }

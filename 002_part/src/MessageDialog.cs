@@ -60,14 +60,15 @@ public class MessageDialog : MonoBehaviour
         return isActive || menuDialogActive || WordInfoDialog.isActive || GemStoreDialog.isActive || InputDialog.isActive || VsMenu.bActiveWordBookPanel || MissionDialog.isActive;
     }
 
-    public static void Open(string name, Action actionLeft = null, Action actionRight = null, string[] messages = null, bool isLong = false)
+    public static MessageDialog Open(string name, Action actionLeft = null, Action actionRight = null, string[] messages = null, bool isLong = false)
     {
         // First throws when no row has this name, and the table must already be loaded.
         var dialog = dialogs.First(d => d.name == name);
         MessageDialog.Open(dialog.id, actionLeft, actionRight, messages, isLong);
+        return Instance;
     }
 
-    public static void Open(string name, Action actionLeft, Action actionRight, int[] messages, bool isLong = false)
+    public static void Open<T>(string name, Action actionLeft, Action actionRight, T[] messages, bool isLong = false)
     {
         MessageDialog.Open(name, actionLeft, actionRight, messages.Select(i => i.ToString()).ToArray(), isLong);
     }

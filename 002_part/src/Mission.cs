@@ -123,7 +123,7 @@ public class Mission : ICacheable
         }
 
         foreach (var rule in rules) {
-            if (rule.result != MissionRule.eResult.UNKNOWN) {
+            if (rule.result != MissionRule.Result.None) {
                 Debug.LogError("Error: not reset");
             }
         }
@@ -142,7 +142,7 @@ public class Mission : ICacheable
         matchParams = new MissionManager.MissionMatchParams();
         foreach (var rule in rules) {
             // 割り振るの前に、ルールをリセットしているべき
-            if (rule.result != MissionRule.eResult.UNKNOWN) {
+            if (rule.result != MissionRule.Result.None) {
                 Debug.LogError("Error: not reset");
             }
 

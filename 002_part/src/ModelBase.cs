@@ -8,6 +8,11 @@ using UnityEngine;
 public class ModelBase : MonoBehaviour {
     public delegate bool OnChangeShader(Material m);
 
+    /// <summary>
+    /// Outline width of a face or hair model, named in the fifth column of the Face_Hair table.
+    /// </summary>
+    public enum OutlineWidthTag { None, Thin, Normal, Thick }
+
     protected ModelBase script;
 
     public Renderer[] renderers { get; protected set; }

@@ -131,6 +131,8 @@ public class ModelManager {
         }
     }
     public class PlayerModel : Model {
+        public enum Sex { Male, Female };
+
         public struct Param {
             public int sex;
             public int face;
@@ -187,7 +189,7 @@ public class ModelManager {
             public bool Equals(Param p) {
                 return Equals(this, p);
             }
-            public static Param DefaultParam(int sex, bool mirrored = false) {
+            public static Param DefaultParam(int sex = (int)Sex.Male, bool mirrored = false) {
                 var p = new Param();
                 p.SetDefault(sex, mirrored);
                 return p;
@@ -687,6 +689,11 @@ public class ModelManager {
             Show(go, nodeName);
             SetDefaultMotion();
         }
+        public void ShowAndDefaultMotion(GameObject go)
+        {
+            Show(go);
+            SetDefaultMotion();
+        }
         public void ShowAndDefaultPose(GameObject go, string nodeName) {
             Show(go, nodeName);
             SetDefaultPose();
@@ -758,6 +765,17 @@ public class ModelManager {
         }
         public bool CanUserSelect() {
             return userSelectable != UserSelectable.No;
+        }
+        /// <summary>
+        /// The colour as shown on a colour plate: scaled by brightness, with contrast taken around
+        /// 0.5 (the same rule as the top-level ColorInfo).
+        /// </summary>
+        public Color calcedColor {
+            get {
+                float rate = (kind == Kind.Hair) ? (85f / 255f) : (133f / 255f);
+                Func<float, float> calc = v => Mathf.Clamp(0.5f + ((v * rate * brightness) - 0.5f) * contrast, 0f, 1f);
+                return new Color(calc(color.r), calc(color.g), calc(color.b), color.a);
+            }
         }
     }
 

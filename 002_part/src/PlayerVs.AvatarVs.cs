@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Help;
+using static Help;
 using System.Linq;
 using GameConstants;
 using UnityEngine;

@@ -4,8 +4,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
 
-using Util;
-using Help;
+using static Util;
+using static Help;
 using GameConstants;
 
 /// <summary>
@@ -1041,8 +1041,8 @@ public partial class PlayerVs : Player {
 
     public override string ToString() {
         return string.Format("equips:{0}\navatar:{1}",
-                             equips.Values.ToArray().ToJson(),
-                             avatar.ToJson());
+                             NetworkManager.ToJson(equips.Values.ToArray()),
+                             NetworkManager.ToJson(avatar));
     }
 
     #region AvatarSlot

@@ -85,7 +85,7 @@ public class SceneChangeEffect : MonoBehaviour {
 				break;
 
 			default:
-			case SceneManager.TransitionType.slide:
+			case SceneManager.TransitionType.slideLeft:
 				goFadeAlpha.SetActive(false);
 				goSlideLeft.SetActive(true);
 

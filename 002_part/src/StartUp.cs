@@ -71,7 +71,7 @@ public class StartUp : MonoBehaviour
 
 		// The move-in is only sent after the player confirms the account name shown.
 		Action ok = () => NetworkManager.MoveIn( password, NetworkManager.OnSuccess( OnRestore ), true );
-		MessageDialog.Open( "dlgPlayDataTakeoverCheck", ok, OpenRestoreDialog, GameManager.player.GetName() );
+		MessageDialog.Open( "dlgPlayDataTakeoverCheck", ok, OpenRestoreDialog, new[] { GameManager.player.GetName() } );
 	}
 
 	private static void OnRestore() {
@@ -104,7 +104,7 @@ public class StartUp : MonoBehaviour
 					WaitForLogin();
 				}, true );
 				MessageDialog.Open(
-					"dlgNameCheck", create, OpenNameSetting, GameManager.player.GetName() );
+					"dlgNameCheck", create, OpenNameSetting, new[] { GameManager.player.GetName() } );
 				break;
 			}
 

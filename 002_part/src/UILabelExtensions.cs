@@ -1,6 +1,6 @@
 using System.Text.RegularExpressions;
 using UnityEngine;
-using Util;
+using static Util;
 
 internal static class UILabelExtensions
 {

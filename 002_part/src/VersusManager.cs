@@ -1207,6 +1207,19 @@ public class VersusManager
 		PerfectWin,
 	}
 
+	/// <summary>
+	/// The result screen's names for WinLoseStatus: WinC, WinB and WinA are Win, GreatWin and
+	/// PerfectWin.
+	/// </summary>
+	public enum BattleResultStatus
+	{
+		None = WinLoseStatus.None,
+		Lose = WinLoseStatus.Lose,
+		WinC = WinLoseStatus.Win,
+		WinB = WinLoseStatus.GreatWin,
+		WinA = WinLoseStatus.PerfectWin,
+	}
+
 	public enum BattleMode
 	{
 		Ranking,

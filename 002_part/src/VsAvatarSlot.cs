@@ -44,7 +44,7 @@ public class VsAvatarSlot : MonoBehaviour
 
 			            // A skill counts as present only if it has a type whose target is not
 			            // None; otherwise the NoSkill marker replaces the icon and value.
-			            bool unlocked = skillData != null && skillType != null && skillType.target != EquipSkillType.Target.None;
+			            bool unlocked = skillData != null && skillType != null && skillType.target != SkillTarget.None;
 			            if (unlocked)
 			            {
 						    icon.SetSprite(DrawItemIconVs.GetSkillIconName(skillType));

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using PlayerVs;
+using static PlayerVs;
 
 using Text = System.Text;
 using Math = System.Math;

@@ -63,10 +63,10 @@ public class VsCharacterEdit : MonoBehaviour
     private GameObject charaEditMode2;
     private GameObject charaEditMode3;
 
-    private FaceAndHairInfo[] faceList;
-    private FaceAndHairInfo[] hairList;
-    private ColorInfo[] hairColorList;
-    private ColorInfo[] eyeColorList;
+    private ModelManager.FaceAndHairInfo[] faceList;
+    private ModelManager.FaceAndHairInfo[] hairList;
+    private ModelManager.ColorInfo[] hairColorList;
+    private ModelManager.ColorInfo[] eyeColorList;
 
     private UILabel faceLabel;
     private UILabel hairLabel;
@@ -78,8 +78,8 @@ public class VsCharacterEdit : MonoBehaviour
 
     private readonly ListViewSingle<ListViewItem<VsPartsListInfo>> ListView = new ListViewSingle<ListViewItem<VsPartsListInfo>>();
     private int listCount;
-    private FaceAndHairInfo[] dataPartsList;
-    private ColorInfo[] dataColorList;
+    private ModelManager.FaceAndHairInfo[] dataPartsList;
+    private ModelManager.ColorInfo[] dataColorList;
     private VsPartsListInfo[] partsInfoList;
     private GameObject goPartsList;
     private GameObject refPartsButton;
@@ -140,10 +140,10 @@ public class VsCharacterEdit : MonoBehaviour
     /// </summary>
     private void LoadCustomizeList(int _sex = 0)
     {
-        faceList = ModelManager.GetUserSelectableFaceAndHairList(_sex, FaceAndHairInfo.Kind.Face);
-        hairList = ModelManager.GetUserSelectableFaceAndHairList(_sex, FaceAndHairInfo.Kind.Hair);
-        hairColorList = ModelManager.GetUserSelectableColorList(ColorInfo.Kind.Hair);
-        eyeColorList = ModelManager.GetUserSelectableColorList(ColorInfo.Kind.Eye);
+        faceList = ModelManager.GetUserSelectableFaceAndHairList(_sex, ModelManager.FaceAndHairInfo.Kind.Face);
+        hairList = ModelManager.GetUserSelectableFaceAndHairList(_sex, ModelManager.FaceAndHairInfo.Kind.Hair);
+        hairColorList = ModelManager.GetUserSelectableColorList(ModelManager.ColorInfo.Kind.Hair);
+        eyeColorList = ModelManager.GetUserSelectableColorList(ModelManager.ColorInfo.Kind.Eye);
     }
 
     private void LoadAvatarSettingLabel()
@@ -680,7 +680,7 @@ public class VsCharacterEdit : MonoBehaviour
     /// Any open list is closed first. Otherwise its items and the event handlers added below would
     /// stay attached to the ListView.
     /// </summary>
-    private void CreateNewButtonList(FaceAndHairInfo[] list)
+    private void CreateNewButtonList(ModelManager.FaceAndHairInfo[] list)
     {
         if (this.ListView.listRoot != null)
         {
@@ -706,7 +706,7 @@ public class VsCharacterEdit : MonoBehaviour
 
     }
 
-    private void CreateNewButtonList(ColorInfo[] list)
+    private void CreateNewButtonList(ModelManager.ColorInfo[] list)
     {
         if (this.ListView.listRoot != null)
         {

@@ -217,7 +217,7 @@ public class VsFriendSelectList : MonoBehaviour
                 }
                 else
                 {
-                    req = VsRenderManager.RequestMode.FastAndSimple;
+                    req = VsRenderManager.RequestMode.Fast;
                 }
             }
 

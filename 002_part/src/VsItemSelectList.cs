@@ -1053,9 +1053,9 @@ public class VsItemSelectList : MonoBehaviour
 
 	// 画面を開く
 	public static void Show(Mode mode, Action onClickBackButton, Action<PlayerVs.Equip[]> onSelectedItems, Func<PlayerVs.Equip[],string> onSelectingItems = null,
-		Equipment.Position equipPos = Equipment.Position.None, PlayerVs.Equip[] selectedItems = null)
+		Equipment.Position position = Equipment.Position.None, PlayerVs.Equip[] selectedItems = null)
 	{
-		Instance.SetupAndOpen(mode, onClickBackButton, onSelectedItems, onSelectingItems, equipPos, selectedItems);
+		Instance.SetupAndOpen(mode, onClickBackButton, onSelectedItems, onSelectingItems, position, selectedItems);
 	}
 
 	// リストを再読み込みする

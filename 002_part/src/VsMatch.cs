@@ -362,7 +362,7 @@ public class VsMatch : MonoBehaviour
 		// false) fall back to a 1-second delay before setup.
 		if (network && VersusManager.IsDuelBattle() == false)
 		{
-			NetworkManager.RankingMatching(isSkipped: false, id: id, onSuccess: NetworkManager.OnSuccess(SetupForBattle));
+			NetworkManager.RankingMatching(hot: false, id: id, onFinish: NetworkManager.OnSuccess(SetupForBattle));
 		}
 		else
 		{
@@ -1377,7 +1377,7 @@ public class VsMatch : MonoBehaviour
 
 		Action doFriendSelect = () =>
 		{
-			MenuHeader.ShowHeader(isLightColor: true, canBack: true);
+			MenuHeader.ShowHeader(dispBackButton: true);
 			VsFriendSelectList.Show(VsFriendSelectList.Mode.RankingBattle, () =>
 			{
 				isClickBattleButton = false;
@@ -1568,7 +1568,7 @@ public class VsMatch : MonoBehaviour
 				goTimer.Hide();
 			}
 		};
-		SceneManager.Transit("VGoToBattleVs", onLoaded: onLoaded);
+		SceneManager.Transit("VGoToBattleVs", onEnable: onLoaded);
 		InputCanceler.SetActiveInTransit();
 	}
 

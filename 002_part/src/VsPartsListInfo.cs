@@ -8,15 +8,15 @@ using NW = NetworkManager;
 public class VsPartsListInfo
 {
 	public int index;
-	public FaceAndHairInfo	partsInfo;
-	public ColorInfo		colorInfo;
+	public ModelManager.FaceAndHairInfo	partsInfo;
+	public ModelManager.ColorInfo		colorInfo;
 
-	public VsPartsListInfo(int index, FaceAndHairInfo partsInfo)
+	public VsPartsListInfo(int index, ModelManager.FaceAndHairInfo partsInfo)
 	{
 		this.index		= index;
 		this.partsInfo	= partsInfo;
 	}
-	public VsPartsListInfo(int index, ColorInfo colorInfo)
+	public VsPartsListInfo(int index, ModelManager.ColorInfo colorInfo)
 	{
 		this.index		= index;
 		this.colorInfo	= colorInfo;

@@ -135,7 +135,8 @@ public class VsRenderManager : MonoBehaviour
     {
         Normal,
         Fast,
-        Interupt
+        Interupt,
+        TroppyRankingWinTop,
     }
 
     private class Request

@@ -663,7 +663,7 @@ public class VsScenario : UnityEngine.MonoBehaviour
 			charaCamera.gameObject.SetActive(false);
 		};
 		VsRenderManager.RequestRender(renderIcon.gameObject, 256, charaCamera, true, requestMode: VsRenderManager.RequestMode.Normal,
-		  createModel: createPlayerModel, onRendered: doNextAction);
+		  onSetup: createPlayerModel, onFinish: doNextAction);
 		resetTmpPlayerModels = true;
 
 		naIsEnable = false;

@@ -389,7 +389,7 @@ public class _DebugSettings : MonoBehaviour
             {
                 // Even indices are logged as you and odd indices as the opponent, so the five
                 // words alternate speakers.
-                var log = new BattleSequence(i % 2 > 0 ? BattleSequence.Actor.opponents : BattleSequence.Actor.you, GameManager.playerVs, GameManager.enemyVs, fakeWordInfo[i]);
+                var log = new BattleSequence(i % 2 > 0 ? BattleSequence.Actor.Enemy : BattleSequence.Actor.Player, GameManager.playerVs, GameManager.enemyVs, fakeWordInfo[i]);
                 logs.Add(log);
             }
 

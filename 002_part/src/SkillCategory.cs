@@ -1,0 +1,10 @@
+/// <summary>
+/// Skill category, from the category column of VS_SkillType.
+/// </summary>
+public enum SkillCategory
+{
+	None,
+	Attack,
+	Defense,
+	Special,
+}

@@ -1,0 +1,5 @@
+// Part of the stand-in for the Unity engine: the UnityEngine.SocialPlatforms namespace the game imports (nothing from it is called).
+namespace UnityEngine.SocialPlatforms
+{
+	public enum UserScope { Global, FriendsOnly }
+}
