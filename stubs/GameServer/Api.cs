@@ -1,7 +1,7 @@
 // Stand-in for the game's server: the state kept in memory (accounts keyed by uid, found by the
 // session key "sid" or "uid" of each request) and one handler per API that NetworkManager posts,
 // named like the API and answering the fields its Response class reads. Master data (equipment,
-// grades, leagues, mission cards, NG words) is read from the game's Resources tables.
+// grades, mission cards, NG words) is read from the game's Resources tables.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -387,9 +387,10 @@ public partial class Server
 			throw new ApiError(4902, "このスロットは終了しました");
 		}
 		Pay(a, slot[1], slot[2]);
+		// The button slot draws a half bottle, the others an equipment of rarity 1 or more.
 		var ids = new List<int>();
 		List<string[]> pool = Equips.Where(c => Col(c, 11) > 0).ToList();
-		if (pool.Count == 0) {
+		if (slot[1] == 1 || pool.Count == 0) {
 			AddItem(a, "20004", 1);
 		} else {
 			int eid = Col(pool[rnd.Next(pool.Count)], 0);
