@@ -69,6 +69,7 @@ public class Dictionary : MonoBehaviour
     public static void Uninitialize(bool bDebug = false)
     {
         bInitialized = false;
+        updater = null;
         // Resetting the stored version makes CheckStored fail, so the next Init downloads again.
         GameManager.PrefsSet("DIC_VER", "0");
         Database.CloseAll();

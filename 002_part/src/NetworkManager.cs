@@ -3265,7 +3265,7 @@ public class NetworkManager : MonoBehaviour {
 		
 		public IEnumerator Items() {
 			// itemsの初期化
-			items = new NetworkManager.Items();
+			items = new NetworkManager.Items { items = new Dictionary<string, int>() };
 			
 			Player man = GameManager.player;
 			foreach (var id in man.GetObtainedItems()) {

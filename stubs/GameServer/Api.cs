@@ -57,7 +57,7 @@ public partial class Server
 		.Select((v, i) => i == 4 ? D(Gem, v) : v > 20000 ? D(v, 1) : D(Coin, v)).ToArray();
 	static readonly Dictionary<string, int> BpReward = D(Coin, 500);
 
-	static readonly List<string[]> Equips = Table("EquipmentInfo"), Grades = Table("Class_Grade");
+	static readonly List<string[]> Equips = Table("EquipmentInfo"), Grades = Table("Class_Grade"), Exps = Table("ExpTable");
 	static readonly string[] NgWords = Table("ngword", 0, ',').Where(c => c.Length > 1 && c[1].Length > 0).Select(c => c[1]).ToArray();
 	static readonly Ev[] Events = MakeEvents();
 
@@ -89,7 +89,7 @@ public partial class Server
 
 	object moveOut(Account a, JsonData q)
 	{
-		a.code = rnd.Next(10000000, 100000000).ToString();
+		a.code = rnd.Next(100000, 1000000).ToString(); // the restore dialog takes 6 characters
 		a.codeExpires = DateTime.Now.AddDays(7);
 		return new { code = a.code, expires = a.codeExpires.ToString("yyyy/MM/dd HH:mm") };
 	}
@@ -294,7 +294,14 @@ public partial class Server
 				throw new ApiError(9001, "上限:これ以上キャラクターを増やせません");
 			}
 			Pay(a, 0, a.avatars.Count == 0 || a.avatars.Count == 1 && Col(Grade(a.bestGrade), 0) >= 3 ? 0 : 30 * a.avatars.Count);
-			a.avatars.Add(F(q, "avatar"));
+			// A new character comes with its look only; its empty slots get the default items of its sex.
+			JsonData p = F(q, "avatar") ?? new JsonData();
+			for (int i = 0; i < Slots.Length; i++) {
+				if (I(p, Slots[i]) == 0) {
+					p[Slots[i]] = DefaultEquip(a, SlotPositions[i], I(p, "sex"));
+				}
+			}
+			a.avatars.Add(p);
 		} else if (type == 5 || type == 6 || type == 7) {
 			Pay(a, 0, 5);
 			a.maxFriend += type == 5 ? 5 : 0;
@@ -327,8 +334,9 @@ public partial class Server
 	object sellEquip(Account a, JsonData q)
 	{
 		foreach (JsonData id in L(F(q, "equips"))) {
-			string[] e = Equip(TakeEquip(a, I(id))[1]);
-			a.coin += Col(e, 10) + 50;
+			int[] row = TakeEquip(a, I(id));
+			string[] e = Equip(row[1]);
+			a.coin += Col(e, 10) + 50 * Level(row);
 			a.rp += Col(e, 20);
 		}
 		return new { status = Status(a), statusVs = StatusVs(a) };
@@ -341,10 +349,13 @@ public partial class Server
 			throw new ApiError(9001, "強化:装備品がありません");
 		}
 		List<JsonData> materials = L(F(q, "materials")).ToList();
-		Pay(a, 1, 100 * materials.Count);
+		// As the screen: 100 coins times the base's level per material, and per material its synth
+		// exp times its level, times 1.5 when it shares the base's position.
+		Pay(a, 1, 100 * Level(target) * materials.Count);
 		foreach (JsonData id in materials) {
-			string[] e = Equip(TakeEquip(a, I(id))[1]);
-			target[2] += (int)(Col(e, 9) * (Col(e, 4) == Col(Equip(target[1]), 4) ? 1.5 : 1));
+			int[] row = TakeEquip(a, I(id));
+			string[] e = Equip(row[1]);
+			target[2] += (int)(Col(e, 9) * Level(row) * (Col(e, 4) == Col(Equip(target[1]), 4) ? 1.5 : 1));
 			a.rp += Col(e, 20);
 		}
 		return new { status = Status(a), statusVs = StatusVs(a) };
@@ -663,11 +674,41 @@ public partial class Server
 			cleared[m[2]] = result == 5 ? cleared[m[2]] + 1 : 0;
 			ev["cleared"] = J(cleared);
 		}
+		var rewards = new List<object> { new { name = win ? "勝利ボーナス" : "参加ボーナス", bp, coin = coins, eqs = new int[0][], description = coins + "ボタン獲得", se = string.Empty, words = new int[0], items = new Dictionary<string, int>() } };
+		var ids = new List<int>();
+		string boss = m[0] == 1 && win && m[2] < 0 ? Events.Where(e => e.id == m[1]).Select(e => e.json).FirstOrDefault() : null;
+		if (boss != null) {
+			// A boss event pays the reward of the opponent just beaten (the row VsBossEvent.DoStamp
+			// stamps as got; the last row once past the list).
+			JsonData infos = JsonMapper.ToObject(boss)["display"]["infos"], reward = infos[Math.Min(I(ev, "progress"), infos.Count) - 1]["reward"];
+			JsonData items = F(reward, "items"), equips = F(reward, "equips");
+			var got = new Dictionary<string, int>();
+			var eqs = new List<int[]>();
+			foreach (string k in items != null && items.IsObject ? items.Keys : new string[0]) {
+				AddItem(a, k, got[k] = I(items[k]));
+			}
+			foreach (string k in equips != null && equips.IsObject ? equips.Keys : new string[0]) {
+				for (int n = 0; n < I(equips[k]); n++) {
+					if (a.eqs.All(e => e[1] != int.Parse(k))) {
+						ids.Add(int.Parse(k));
+					}
+					eqs.Add(new[] { a.nextId++, int.Parse(k), 0 });
+					a.eqs.Add(eqs.Last());
+				}
+			}
+			rewards.Add(new { name = "撃破報酬", bp = 0, coin = 0, eqs, description = "報酬を受け取りました", se = string.Empty, words = new int[0], items = got });
+		}
 		return new {
-			status = Status(a), items = Items(a), statusVs = StatusVs(a), ids = new int[0],
-			rewards = new[] { new { name = win ? "勝利ボーナス" : "参加ボーナス", bp, coin = coins, eqs = new int[0][], description = coins + "ボタン獲得", se = string.Empty, words = new int[0], items = new Dictionary<string, int>() } },
+			status = Status(a), items = Items(a), statusVs = StatusVs(a), ids, rewards,
 			evProgress = ev, message = string.Empty, nextBp = NextBp(a.bp), reward = JsonMapper.ToJson(new { reward = new { items = BpReward } }),
 		};
+	}
+
+	// The header ticker's lines (start, expiry, text after a header row): the events on offer, as info gives them.
+	string Ticker()
+	{
+		Func<double, string> day = d => DateTime.Now.AddDays(d).ToString("yyyy/MM/dd HH:mm", System.Globalization.CultureInfo.InvariantCulture);
+		return "start\texpire\ttext\n" + string.Concat(Events.Where(e => e.type != 9).Select(e => day(-1) + "\t" + day(30) + "\t「" + e.name + "」開催中！\n"));
 	}
 
 	// ---- shared parts of the answers
@@ -757,8 +798,7 @@ public partial class Server
 	// An AvatarParam wearing the default item (rarity 0) of each position.
 	static JsonData DefaultAvatar(Account o)
 	{
-		Func<int, int> id = pos => o.eqs.Where(e => Col(Equip(e[1]), 4) == pos && (Col(Equip(e[1]), 13) == 2 || Col(Equip(e[1]), 13) == o.sex))
-			.Select(e => e[0]).FirstOrDefault();
+		Func<int, int> id = pos => DefaultEquip(o, pos, o.sex);
 		var p = new JsonData();
 		foreach (string k in Looks.Concat(new[] { "wordBook" })) {
 			p[k] = k == "sex" ? o.sex : 0;
@@ -771,12 +811,19 @@ public partial class Server
 		return p;
 	}
 
+	// The id of the account's default item (rarity 0) of a position that fits the sex, else 0.
+	static int DefaultEquip(Account o, int pos, int sex)
+	{
+		return o.eqs.Select(e => new { e, c = Equip(e[1]) })
+			.Where(x => Col(x.c, 4) == pos && Col(x.c, 11) == 0 && (Col(x.c, 13) == 2 || Col(x.c, 13) == sex)).Select(x => x.e[0]).FirstOrDefault();
+	}
+
 	Account NewAccount(string uid, string name, int sex)
 	{
 		var a = new Account { uid = uid, name = name, sex = sex };
 		a.supportId = string.Join(".", Enumerable.Range(0, 3).Select(i => rnd.Next(100, 1000)));
 		do {
-			a.friendId = rnd.Next(100000000, 1000000000).ToString();
+			a.friendId = rnd.Next(10000000, 100000000).ToString(); // 8 digits, as the friend search and code input take
 		} while (ByFriendId(a.friendId) != null);
 		AddDefaultEquips(a);
 		Send(a, "はじめてのプレゼント", D(Coin, 500, 20003, 1));
@@ -939,6 +986,16 @@ public partial class Server
 	static string[] Grade(int i)
 	{
 		return i < Grades.Count ? Grades[i] : new[] { "1", "1", "0.5", "0.5", "1", "0" };
+	}
+
+	// The level of an equipment row [id, eid, exp]: the ExpTable row of its rarity whose threshold
+	// its exp has not reached, less one (the last level past them all); rarity 0 is level 1.
+	static int Level(int[] e)
+	{
+		int rarity = Col(Equip(e[1]), 11);
+		List<string[]> rows = Exps.Where(r => Col(r, 0) == rarity).ToList();
+		string[] next = rows.FirstOrDefault(r => Col(r, 3) > e[2]);
+		return rarity == 0 ? 1 : next == null ? rows.Count : Col(next, 2) - 1;
 	}
 
 	static string[] Equip(int eid)

@@ -55,16 +55,15 @@ public static class Content
 		return true;
 	}
 
-	// "Root" holds every text asset of Resources, a bundle named after a Resources subfolder holds
-	// its files, any other bundle (art, fonts, music) one blank entry under its own name.
+	// Each bundle has a blank main entry under its own name (music: <name>.ogg); "Root" adds every
+	// text asset of Resources, a bundle named after a Resources subfolder its files.
 	static byte[] Bundle(string name)
 	{
 		string dir = ResourcesDir();
 		string sub = dir == null ? null : name == "Root" ? dir : Path.Combine(dir, name);
-		if (sub == null || !Directory.Exists(sub)) {
-			return Zip(new[] { new KeyValuePair<string, byte[]>(name, new byte[0]) });
-		}
-		return Zip(Directory.GetFiles(sub).Select(f => new KeyValuePair<string, byte[]>(Path.GetFileName(f), File.ReadAllBytes(f))));
+		var files = sub != null && Directory.Exists(sub) ? Directory.GetFiles(sub) : new string[0];
+		return Zip(new[] { new KeyValuePair<string, byte[]>(name + (name.StartsWith("BGM_") ? ".ogg" : string.Empty), new byte[0]) }
+			.Concat(files.Select(f => new KeyValuePair<string, byte[]>(Path.GetFileName(f), File.ReadAllBytes(f)))));
 	}
 
 	public static byte[] Zip(IEnumerable<KeyValuePair<string, byte[]>> entries)

@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using LitJson;
 
@@ -81,8 +82,15 @@ public partial class Server
 				using (var reader = new StreamReader(ctx.Request.InputStream, Encoding.BigEndianUnicode)) {
 					text = reader.ReadToEnd();
 				}
-				string answer = Answer(api, JsonMapper.ToObject(Codec.Decode(text)));
+				JsonData q = JsonMapper.ToObject(Codec.Decode(text));
+				// The debug screen's forced timeout: the request asks to be answered "delay" ms late.
+				if (q.IsObject && q.ContainsKey("delay") && q["delay"].IsInt && (int)q["delay"] > 0) {
+					Thread.Sleep((int)q["delay"]);
+				}
+				string answer = Answer(api, q);
 				body = api.Name == "gemInfo" ? Encoding.UTF8.GetBytes(answer) : Encoding.BigEndianUnicode.GetBytes(Codec.Encode(answer));
+			} else if (Regex.IsMatch(path, @"^/ClientData/tickerinfo(_test)?\.txt$")) {
+				body = Encoding.UTF8.GetBytes(Ticker());
 			} else if (path.StartsWith("/img/")) {
 				body = Png;
 			} else {

@@ -12,6 +12,7 @@ namespace UnityEngine
 	public class AssetBundle : Object
 	{
 		Dictionary<string, byte[]> entries = new Dictionary<string, byte[]>();
+		readonly HashSet<string> sounds = new HashSet<string>();
 
 		internal static AssetBundle FromZip(byte[] data, string source)
 		{
@@ -24,6 +25,7 @@ namespace UnityEngine
 						using (var ms = new MemoryStream()) {
 							s.CopyTo(ms);
 							ab.entries[Path.GetFileNameWithoutExtension(e.Name)] = ms.ToArray();
+							if (new[] { ".ogg", ".wav", ".mp3" }.Contains(Path.GetExtension(e.Name))) ab.sounds.Add(Path.GetFileNameWithoutExtension(e.Name));
 						}
 					}
 				return ab;
@@ -33,8 +35,14 @@ namespace UnityEngine
 			}
 		}
 
-		// A bundle of a single entry has it as its main asset.
-		public Object mainAsset { get { return entries.Count == 1 ? Load(entries.Keys.First()) : null; } }
+		// A bundle of a single entry has it as its main asset; a sound file (.ogg, .wav, .mp3) is an AudioClip.
+		public Object mainAsset {
+			get {
+				if (entries.Count != 1) return null;
+				string name = entries.Keys.First();
+				return sounds.Contains(name) ? new AudioClip { name = name } : Load(name);
+			}
+		}
 
 		public bool Contains(string name) { return entries.ContainsKey(name); }
 		public Object Load(string name) { return Load(name, typeof(Object)); }

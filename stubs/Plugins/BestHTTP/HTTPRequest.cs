@@ -128,7 +128,7 @@ namespace BestHTTP
 			if (done || State < HTTPRequestStates.Queued) { return; }
 			var w = web;
 			if (w != null) { w.Abort(); }
-			Finish(HTTPRequestStates.Aborted, null, null);
+			EngineLoop.Post(() => Finish(HTTPRequestStates.Aborted, null, null));
 		}
 
 		// As a coroutine the request waits until it has ended.

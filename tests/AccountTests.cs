@@ -1,0 +1,283 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class AccountTests
+{
+	// The object at a path under the roots, made with its parents where missing.
+	static GameObject Node(string path)
+	{
+		Transform t = null;
+		foreach (var name in path.Split('/')) {
+			var next = t == null ? GameObject.Find("/" + name)?.transform : t.Find(name);
+			if (next == null) {
+				next = new GameObject(name).transform;
+				next.parent = t;
+			}
+			t = next;
+		}
+		return t.gameObject;
+	}
+
+	// The dialog panels that InputDialog and MessageDialog find by name, and the input canceler.
+	static GameObject CreateDialogs()
+	{
+		Node("InputCanceler");
+		Node("LoadingIconPanel/LoadingIcon/Mask");
+		Labels("ProgressBar", "Text", "Base/Value", "Base/Count", "Base/Bar");
+		foreach (var panel in new[] { "MsgDialog1ButtonPanel", "MsgDialog2ButtonPanel" }) {
+			Labels("dialogs/" + panel + "/Root", "DialogTitle", "DialogText", "Button/ButtonLabel", "ButtonLeft/ButtonLabelLeft", "ButtonRight/ButtonLabelRight");
+		}
+		Node("dialogs/MsgDialogLongBasePanel/Root/DialogTextBase/Image").AddComponent<UITexture>();
+		Labels("dialogs/MsgDialogLongBasePanel/Root", "DialogTitle", "Button/ButtonLabel", "ButtonLeft", "ButtonRight");
+		Labels("dialogs/MsgDialogLongTextPanel/Root", "DialogText");
+		Node("dialogs/MsgDialogLongTextPanel").AddComponent<UIScrollView>();
+		Node("dialogs/MsgDialogWithImageBasePanel/Root/Image").AddComponent<UITexture>();
+		foreach (var input in new[] { "NameSettingDialogPanel/Root/Input", "DataRestoreDialogPanel/Root/SupportIdInput", "DataRestoreDialogPanel/Root/PasswordInput" }) {
+			Node("dialogs/" + input).AddComponent<UIInput>();
+		}
+		Labels("dialogs/RestoreInfoDialogPanel/Root", "SupportId", "Password", "ExpireDate");
+		var dialogs = Node("dialogs");
+		dialogs.AddComponent<InputCanceler>();
+		dialogs.AddComponent<LoadingIcon>();
+		dialogs.AddComponent<ProgressBar>();
+		dialogs.AddComponent<Dictionary>();
+		Dictionary.Uninitialize();   // as at a program start: an earlier test's dictionary is not in this data folder
+		dialogs.AddComponent<MessageDialog>();
+		dialogs.AddComponent<InputDialog>();
+		return dialogs;
+	}
+
+	// The fade and slide effect objects (two tweens each: out, in) that SceneChangeEffect finds.
+	static void CreateEffects()
+	{
+		foreach (var name in new[] { "ScFadeAlpha", "ScSlideLeft" }) {
+			for (int i = 0; i < 2; i++) {
+				Node(name + "/" + i).AddComponent<TweenAlpha>().duration = 0.3f;
+			}
+		}
+		Node("effect").AddComponent<SceneChangeEffect>();
+	}
+
+	// Waits for a transit to ask for the scene, makes its root and waits for the transit to end.
+	static GameObject Arrive(string scene, float timeout = 60f)
+	{
+		Assert.True(EngineLoop.RunUntil(() => SceneManager.GetCurrentSceneName() == scene, timeout), "no transit to " + scene);
+		var root = Node(scene);
+		Assert.True(EngineLoop.RunUntil(() => !SceneManager.IsTransitting(), 10f));
+		return root;
+	}
+
+	// A tap on a dialog button: the handler reads the button's name from UIButton.current.
+	static void Click(GameObject dialogs, string button, string handler = "ButtonClick")
+	{
+		UIButton.current = Node("buttons/" + button).GetComponent<UIButton>() ?? Node("buttons/" + button).AddComponent<UIButton>();
+		dialogs.SendMessage(handler);
+		EngineLoop.RunFrames(10);
+	}
+
+	static void Labels(string root, params string[] paths)
+	{
+		foreach (var path in paths) {
+			Node(root + "/" + path).AddComponent<UILabel>();
+		}
+	}
+
+	static string Text(string path)
+	{
+		return GameObject.Find(path).GetComponent<UILabel>().text;
+	}
+
+	static string DialogText(int buttons)
+	{
+		return Text("dialogs/MsgDialog" + buttons + "ButtonPanel/Root/DialogText");
+	}
+
+	// Job 3: the title shows the version and the support ID after the warning, issues a takeover
+	// password (moveOut), clears the cache, and a tap goes on to startUp.
+	[Fact]
+	public void TitleShowsSupportIdIssuesPasswordAndStarts()
+	{
+		GameRun.Start();
+		var dialogs = CreateDialogs();
+		CreateEffects();
+		GameManager.player.name = GameManager.playerVs.name = "とり";
+		GameRun.Call(done => NetworkManager.Create(done));
+		bool ready = false;   // a session that downloaded the dictionary, then back to the title
+		Dictionary.Init(() => ready = true);
+		Assert.True(EngineLoop.RunUntil(() => ready, 60f));
+		Node("boot/Camera/Anchor/BootPanel/BG").AddComponent<UITexture>();
+		Labels("boot/Camera/Anchor/BootPanel", "AppVersion", "SupportInfos/SupportId", "StartButton", "WarningPanel");
+		var boot = Node("boot").AddComponent<Boot>();
+		var start = Node("boot/Camera/Anchor/BootPanel/StartButton");
+		Assert.True(EngineLoop.RunUntil(() => start.activeSelf, 10f));
+		Assert.Equal("Ver.2.4.0.1", Text("AppVersion"));
+		Assert.Equal("サポートID：" + GameManager.player.supportId, Text("SupportInfos/SupportId"));
+
+		Click(boot.gameObject, "RestoreInfoButton");
+		Click(dialogs, "ButtonLeft", "MsgDialogButtonClick");
+		Assert.True(EngineLoop.RunUntil(() => InputDialog.isActive, 10f));
+		Assert.Equal(NetworkManager.Password, Text("RestoreInfoDialogPanel/Root/Password"));
+		Assert.False(string.IsNullOrEmpty(NetworkManager.Password));
+		Click(dialogs, "Button");
+
+		Click(boot.gameObject, "CleanCache");
+		Click(dialogs, "ButtonLeft", "MsgDialogButtonClick");
+		EngineLoop.RunFrames(40);
+		Assert.Equal("0", GameManager.PrefsGet<string>("DIC_VER"));   // downloaded again at the next start
+		Assert.False(Dictionary.IsInitialized());
+		Assert.Equal("boot", SceneManager.GetCurrentSceneName());
+
+		boot.OnClick();
+		Arrive("startUp", 5f);
+	}
+
+	// Job 4: a new player goes through StartUp's dialogs (start, terms, sex, name, name check) and
+	// the server holds the account it created; the game then goes on to the opening.
+	[Fact]
+	public void NewAccountThroughStartUpDialogs()
+	{
+		GameRun.Start();
+		var dialogs = CreateDialogs();
+		CreateEffects();
+		SceneManager.Transit("VGoToStartUp");
+		Arrive("startUp").AddComponent<StartUp>();
+
+		Click(dialogs, "Button");        // new game
+		Click(dialogs, "Button");        // terms accepted
+		Click(dialogs, "ButtonRight");   // female
+		Node("dialogs/NameSettingDialogPanel/Root/Input").GetComponent<UIInput>().value = "ねこ";
+		Click(dialogs, "Button");
+		Assert.True(EngineLoop.RunUntil(() => MessageDialog.isActive, 10f));
+		Assert.Contains("ねこ", DialogText(2));
+		Click(dialogs, "ButtonLeft", "MsgDialogButtonClick");
+		Arrive("opening");
+
+		// The server knows the new uid by the chosen name.
+		GameManager.player.name = null;
+		GameRun.Call(done => NetworkManager.Login(done));
+		Assert.Equal("ねこ", GameManager.player.name);
+	}
+
+	// Job 4: a moved-out account is restored on a new device with support ID and password; a wrong
+	// password reaches the 4004 handler StartUp registered with NetworkManager.RegisterErrorHandler.
+	[Fact]
+	public void RestoreWithSupportIdAndPassword()
+	{
+		GameRun.Start();
+		GameManager.player.name = GameManager.playerVs.name = "いぬ";
+		CreateDialogs();
+		GameRun.Call(done => NetworkManager.Create(done));
+		string uid = GameManager.player.uid, supportId = GameManager.player.supportId.Replace(".", string.Empty);
+		GameRun.Call(done => NetworkManager.MoveOut(done));
+		string password = NetworkManager.Password;
+
+		GameRun.Start();
+		var dialogs = CreateDialogs();
+		CreateEffects();
+		SceneManager.Transit("VGoToStartUp");
+		Arrive("startUp").AddComponent<StartUp>();
+		Click(dialogs, "ButtonRight");   // restore
+		Node("dialogs/DataRestoreDialogPanel/Root/SupportIdInput").GetComponent<UIInput>().value = supportId;
+		var passwordInput = Node("dialogs/DataRestoreDialogPanel/Root/PasswordInput").GetComponent<UIInput>();
+		passwordInput.value = password == "000000" ? "111111" : "000000";
+		Click(dialogs, "DataRestoreButton");
+		Assert.True(EngineLoop.RunUntil(() => MessageDialog.isActive, 10f));
+		Assert.Equal("プレイデータが見つかりません。", DialogText(1));
+
+		Click(dialogs, "Button", "MsgDialogButtonClick");
+		passwordInput.value = password;
+		Click(dialogs, "DataRestoreButton");
+		Assert.True(EngineLoop.RunUntil(() => MessageDialog.isActive, 10f), "password " + password);
+		Assert.Contains("いぬ", DialogText(2));
+		Click(dialogs, "ButtonLeft", "MsgDialogButtonClick");
+		Assert.True(EngineLoop.RunUntil(() => MessageDialog.isActive, 10f));
+		Click(dialogs, "Button", "MsgDialogButtonClick");
+		Arrive("opening");
+
+		Assert.Equal("いぬ", GameManager.player.name);
+		Assert.NotNull(GameManager.player.uid);
+		Assert.NotEqual(uid, GameManager.player.uid);
+		Assert.True(VsScenario.IsEndAllTutorialScenarios());
+	}
+
+	// Job 5: entering the top menu after login shows the daily login bonus, counts the mail, shows
+	// the news and the banners; the header shows the player's name, gems and the ticker line.
+	[Fact]
+	public void TopMenuShowsLoginBonusMailNewsAndHeader()
+	{
+		GameRun.Start();
+		var dialogs = CreateDialogs();
+		CreateEffects();
+		dialogs.AddComponent<Ticker>();
+		GameManager.player.name = GameManager.playerVs.name = "うし";
+		GameRun.Call(done => NetworkManager.Create(done));
+		GameRun.Call(done => NetworkManager.Expand(NetworkManager.ExpandType.Avatar, done));
+		VsScenario.Init();
+		VsScenario.ForceSetClearedTutorialScenarioHistory();
+
+		Node("WebViewPanel").AddComponent<ServerMessageUtil>();
+		Labels("CommonHeaderPanel", "CommonBack", "CommonHeader", "CommonFooter");
+		Labels("CommonHeaderPanel/CommonPlayerStatus", "PlayerNameText", "CoinValue", "GemValue", "RecyclePointValue", "EquipNum", "InfoText/Label", "ClassGradeIcon/Icon", "RecoverSpeedUp");
+		Node("CommonHeaderPanel").AddComponent<MenuHeader>();
+		Node("CommonHeaderPanel").AddComponent<DrawPlayerStatus>();
+		Labels("loginBonus/Camera/Anchor", "Mask", "LoginBonusPanel/Card/PlayerName", "LoginBonusPanel/Card/Date", "LoginBonusPanel/Card/TodayEffect", "LoginBonusPanel/Card/Stamp", "LoginBonusPanel/Fukidashi/Text");
+		foreach (var texture in new[] { "Card", "Chara", "Fukidashi" }) {
+			Node("loginBonus/Camera/Anchor/LoginBonusPanel/" + texture).AddComponent<UITexture>();
+		}
+		for (int i = 1; i <= 7; i++) {
+			Node("loginBonus/Camera/Anchor/LoginBonusPanel/Card/Day" + i + "/Item").AddComponent<UISprite>();
+			Node("loginBonus/Camera/Anchor/LoginBonusPanel/Card/Day" + i + "/Stamp").AddComponent<UISprite>();
+		}
+		var icons = Node("icons");
+		icons.SetActive(false);
+		icons.AddComponent<DrawItemIconVs>().itemIconVsPrefab = new GameObject("ItemIconVs");
+		icons.SetActive(true);
+		Node("loginBonus").AddComponent<BoxCollider>();
+		var bonus = Node("loginBonus").AddComponent<LoginBonus>();
+
+		SceneManager.Transit("VGoToStartUp");
+		Arrive("startUp").AddComponent<StartUp>();
+		Arrive("topMenu");
+		var menu = "topMenu/Camera/Anchor";
+		Labels(menu + "/TopMenuPanel", "OpenInformation/Counter/Label", "OpenMailBox/Counter/Label", "OpenFriend/Counter/Label");
+		Labels(menu, "BannerPanel/BannerFrame/ArrowR", "BannerPanel/BannerFrame/ArrowL", "ModeSelectPanel/Root/EventBalloon", "ModeSelectPanel/Root/ButtonBalloon", "ModeSelectPanel/Root/DropBalloon");
+		foreach (var n in Enumerable.Range(0, 24).Concat(new[] { 98, 99 })) {
+			var banner = Node(menu + "/BannerPanel/Root/Banners/Banner" + n);
+			banner.AddComponent<UITexture>().mainTexture = new Texture2D(1, 1);
+			banner.AddComponent<UIButton>();
+		}
+		Node(menu + "/BannerPanel/Root/Banners").AddComponent<UIGrid>();
+		Node(menu + "/BannerPanel/Root/Banners").AddComponent<UICenterOnChild>();
+		Node("topMenu").AddComponent<TopMenu>();
+
+		Assert.True(EngineLoop.RunUntil(() => LoginBonus.isActive, 10f), "no login bonus shown");
+		EngineLoop.RunFrames(150);
+		Assert.Equal(NetworkManager.GetLoginBonus().description, Text("LoginBonusPanel/Card/Date"));
+		Assert.Equal("うし", Text("LoginBonusPanel/Card/PlayerName"));
+		Assert.False(GameManager.HasDateChanged(GameManager.lastLoginBonusDateTime));   // not asked again today
+		bonus.SendMessage("OnClick");
+		Assert.True(EngineLoop.RunUntil(() => !TopMenu.IsBusy, 20f), "top menu still busy");
+		Assert.Equal("2", Text("OpenMailBox/Counter/Label"));   // the first present and today's bonus
+		Assert.Contains("ようこそ", Text("MsgDialogLongTextPanel/Root/DialogText"));
+		Click(dialogs, "Button", "MsgDialogButtonClick");
+		Assert.True(EngineLoop.RunUntil(() => Node(menu + "/BannerPanel/Root/Banners/Banner0").activeSelf, 10f));
+
+		Assert.Equal("うし", Text("PlayerNameText"));
+		Assert.Equal("100", Text("GemValue"));
+		Assert.True(EngineLoop.RunUntil(() => Text("InfoText/Label") != string.Empty, 20f));
+	}
+
+	// Job 5 rule: the day turns at 04:00: a bonus stamped just before the last 04:00 is due again,
+	// one stamped just after it is not, and a full day later it always is.
+	[Fact]
+	public void LoginBonusDayTurnsAtFour()
+	{
+		DateTime now = DateTime.Now, turn = now.Date.AddHours(now.Hour < 4 ? -20 : 4);
+		Assert.True(GameManager.HasDateChanged(turn.AddMinutes(-1)));
+		Assert.False(GameManager.HasDateChanged(turn.AddMinutes(1)));
+		Assert.True(GameManager.HasDateChanged(now.AddDays(-1)));
+		Assert.False(GameManager.HasDateChanged(now));
+	}
+}

@@ -1,0 +1,165 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class VersusTests
+{
+	static GameObject Child(GameObject parent, string name)
+	{
+		return new GameObject(name) { transform = { parent = parent.transform } };
+	}
+
+	// A new account with the dictionary and tables downloaded (StartUp's calls) and its first
+	// character (VsCharacterEdit's expand after the opening).
+	static void Login(string name)
+	{
+		GameObject common = GameRun.Start();
+		GameObject bar = new GameObject("ProgressBar"), box = Child(bar, "Base");
+		Child(bar, "Text").AddComponent<UILabel>();
+		Child(box, "Bar");
+		Child(box, "Value").AddComponent<UILabel>();
+		Child(box, "Count").AddComponent<UILabel>();
+		Child(Child(new GameObject("LoadingIconPanel"), "LoadingIcon"), "Mask");
+		new GameObject("InputCanceler").AddComponent<InputCanceler>();
+		common.AddComponent<LoadingIcon>();
+		common.AddComponent<ProgressBar>();
+		common.AddComponent<Dictionary>();
+		GameManager.player.sex = 0;
+		GameManager.player.name = GameManager.playerVs.name = name;
+		GameRun.Call(done => NetworkManager.Create(done));
+		QuestManager.Init(null);
+		EventManager.Init();
+		Dictionary.Uninitialize();
+		GameRun.Call(done => Dictionary.Init(() => ResourceManager.InitAssetBundle(done)), 60);
+		GameManager.playerVs.avatar.SetAsParam(new PlayerVs.AvatarParam());
+		GameRun.Call(done => NetworkManager.Expand(NetworkManager.ExpandType.Avatar, done));
+		foreach (var pos in new[] { Equipment.Position.Head, Equipment.Position.Body, Equipment.Position.Accessory }) GameManager.playerVs.avatar.PutOff(pos); GameRun.Call(done => NetworkManager.SetAvatar(done)); // TEMP
+	}
+
+	// LeagueMenu's battle button (ranking matching through VersusManager), then VsMatch's set-up
+	// and its rankingMatch with the double-up bet.
+	static void Match(bool doubleUp = false)
+	{
+		VersusManager.SelectBattleMode(VersusManager.BattleMode.Ranking);
+		GameRun.Call(done => VersusManager.ReadyToBattle(null, null, done));
+		VersusManager.BattleSetup();
+		VersusManager.SetupMatch(null);
+		GameManager.playerVs.SetupMatch(null);
+		GameManager.enemyVs.SetupMatch(null);
+		VersusManager.SetDoubleUp(doubleUp);
+		GameRun.Call(done => NetworkManager.RankingMatch(doubleUp, done));
+	}
+
+	// The input phase's words, BattleVs' replay of both sides' attacks and its judge, then the
+	// result as BattleResult posts it.
+	static void Fight(params string[] words)
+	{
+		PlayerVs player = GameManager.playerVs, enemy = GameManager.enemyVs;
+		foreach (var word in words) {
+			player.Said(word, InputTextVs.frames);
+		}
+		player.SetupBattle();
+		enemy.SetupBattle();
+		List<BattleSequence> sequences = BattleSequence.Unite(player, enemy).ToList();
+		BattleSequence.AdjustTime(ref sequences);
+		sequences.ForEach(s => s.Attack());
+		VersusManager.Judge(!sequences.Any(s => s.IsPlayerSide() && s.IsAttack()), player.Defeated() || enemy.Defeated(), false);
+	}
+
+	static void PostResult()
+	{
+		GameRun.Call(done => BattleVs.PostResult(done));
+	}
+
+	static readonly string[] Words = { "りんご", "ごりら", "らっぱ", "ぱんだ", "だちょう", "からす", "すいか", "かめ", "めがね", "ねこ", "こども", "もも" };
+
+	// Job 10: LeagueMenu's point bonus info, then a ranking match: a battle coin is taken and the
+	// rival is another player's last battle (its ghost) in the player's league; at half gauge it is
+	// no grade battle. A rannyu call matches against its event's league instead.
+	[Fact]
+	public void RankingMatchFindsAnotherPlayersGhost()
+	{
+		Login("ライバル");
+		Match();
+		Fight();
+		PostResult();
+		Login("挑戦者");
+		GameRun.Call(done => NetworkManager.RankingMatchInfo(done));
+		Assert.Equal(0, (int)GameManager.playerVs.battlePoint);
+		Assert.Equal(100, NetworkManager.nextBp);
+		int coins = GameManager.playerVs.GetVsCoins();
+
+		Match();
+
+		Assert.Equal(coins - 1, GameManager.playerVs.GetVsCoins());
+		Assert.Equal("ライバル", GameManager.enemyVs.name);
+		Assert.Equal(GameManager.playerVs.League.id, GameManager.enemyVs.League.id);
+		Assert.False(VersusManager.IsGradeUpBattle() || VersusManager.IsGradeDownBattle() || VersusManager.IsRannyuBattle());
+
+		GameRun.Call(done => NetworkManager.GetInfo(done));
+		EventManager.EventInfo rannyu = EventManager.GetCurrentCanCallRannyuEventInfos().First();
+		GameRun.Call(done => NetworkManager.RankingMatching(false, rannyu.id, done));
+		Assert.True(VersusManager.IsRannyuBattle());
+		Assert.Equal(rannyu.league, GameManager.enemyVs.League.id);
+	}
+
+	// Job 12: a loss pays the entry bonus and lowers the grade gauge; each win pays its coins and
+	// battle points, adds its score to the week's and fills the gauge; a win at a full gauge
+	// promotes to the grade BattleResult announces, and a doubled bet doubles the points; a loss at
+	// an empty gauge demotes.
+	[Fact]
+	public void ResultsPayRewardsAndMoveTheGrade()
+	{
+		Login("控え");
+		Match();
+		int coins = (int)GameManager.player.status.coins;
+		Fight();
+		PostResult();
+		Assert.Equal(VersusManager.WinLoseStatus.Lose, VersusManager.GetWinLoseStatus());
+		Assert.Equal("参加ボーナス", NetworkManager.GetBattleRewards().Single().name);
+		Assert.Equal(coins + 20, (int)GameManager.player.status.coins);
+		Assert.Equal(2, (int)GameManager.playerVs.battlePoint);
+		Assert.Equal(0.25f, GameManager.playerVs.Ratio);
+
+		Login("昇格");
+		coins = (int)GameManager.player.status.coins;
+		Match();
+		Fight(Words);
+		PostResult();
+		Assert.Equal(VersusManager.WinLoseStatus.GreatWin, VersusManager.GetWinLoseStatus());
+		Assert.Equal("勝利ボーナス", NetworkManager.GetBattleRewards().Single().name);
+		Assert.Equal(coins + 100, (int)GameManager.player.status.coins);
+		Assert.Equal(10, (int)GameManager.playerVs.battlePoint);
+		Assert.True(GameManager.playerVs.WeeklyAP > 0 && GameManager.playerVs.WeeklyAP == (int)GameManager.playerVs.AP);
+		Assert.Equal(0.84f, GameManager.playerVs.Ratio, 3);
+		Match();
+		Fight(Words);
+		PostResult();
+		Assert.Equal(1f, GameManager.playerVs.Ratio);
+
+		VersusManager.Grade grade = VersusManager.GetCurrentGrade();
+		Match(true);
+		Fight(Words);
+		Assert.True(VersusManager.IsGradeUpBattle());
+		Assert.Equal(VersusManager.UpDownStatus.up, VersusManager.GetUpDownStatus());
+		VersusManager.Grade upper = VersusManager.GetUpperGrade(grade);
+		PostResult();
+		Assert.Same(upper, VersusManager.GetCurrentGrade());
+		Assert.Equal(0.5f, GameManager.playerVs.Ratio);
+		Assert.Equal(40, (int)GameManager.playerVs.battlePoint);
+
+		for (int i = 0; i < 2; i++) {
+			Match();
+			Fight();
+			PostResult();
+		}
+		Assert.Equal(0f, GameManager.playerVs.Ratio);
+		Match();
+		Fight();
+		Assert.True(VersusManager.IsGradeDownBattle());
+		Assert.Equal(VersusManager.UpDownStatus.down, VersusManager.GetUpDownStatus());
+		PostResult();
+		Assert.Same(grade, VersusManager.GetCurrentGrade());
+	}
+}

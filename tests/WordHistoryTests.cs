@@ -1,0 +1,81 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class WordHistoryTests
+{
+	static GameObject Child(GameObject parent, string name)
+	{
+		return new GameObject(name) { transform = { parent = parent.transform } };
+	}
+
+	// A new account with the dictionary and tables downloaded (StartUp's calls).
+	static void Login(string name)
+	{
+		GameObject common = GameRun.Start();
+		GameObject bar = new GameObject("ProgressBar"), box = Child(bar, "Base");
+		Child(bar, "Text").AddComponent<UILabel>();
+		Child(box, "Bar");
+		Child(box, "Value").AddComponent<UILabel>();
+		Child(box, "Count").AddComponent<UILabel>();
+		Child(Child(new GameObject("LoadingIconPanel"), "LoadingIcon"), "Mask");
+		new GameObject("InputCanceler").AddComponent<InputCanceler>();
+		common.AddComponent<LoadingIcon>();
+		common.AddComponent<ProgressBar>();
+		common.AddComponent<Dictionary>();
+		GameManager.player.sex = 0;
+		GameManager.player.name = GameManager.playerVs.name = name;
+		GameRun.Call(done => NetworkManager.Create(done));
+		QuestManager.Init(null);
+		EventManager.Init();
+		Dictionary.Uninitialize();
+		GameRun.Call(done => Dictionary.Init(() => ResourceManager.InitAssetBundle(done)), 60);
+	}
+
+	// Job 13: the words of a posted battle come back as the history, newest first, and as the
+	// history book; a word book made from them (WordHistoryVs' favourites) is saved with its title
+	// and comes back from vsWordHis with its trends, and hints its best word for a typed kana when
+	// the panel holds the rest of its letters (the voiced mark is the dakuon key's). An NG title is
+	// refused with 6021, as VsMenu's rename handles it.
+	[Fact]
+	public void HistoryAndWordBooksAreSavedAndGiveHints()
+	{
+		Login("単語帳");
+		PlayerVs player = GameManager.playerVs;
+		VersusManager.SelectBattleMode(VersusManager.BattleMode.Ranking);
+		GameRun.Call(done => VersusManager.ReadyToBattle(null, null, done));
+		VersusManager.SetupMatch(null);
+		player.SetupMatch(null);
+		foreach (var word in new[] { "りんご", "ごりら", "こーひー" }) {
+			player.Said(word, InputTextVs.frames);
+		}
+		VersusManager.Judge(false, false, false);
+		GameRun.Call(done => BattleVs.PostResult(done));
+
+		GameRun.Call(done => NetworkManager.WordHisVs(done));
+		Assert.Equal(new[] { "こーひー", "ごりら", "りんご" }, GameManager.WordHistoryVs.GetHistories().Select(h => h.yomi));
+		Assert.Equal(new[] { "こーひー", "ごりら", "りんご" }, player.HistoryBook.ToArray());
+
+		player.SetWordBook(new WordBook(player.HistoryBook.ToArray()) { Title = "のみもの" }, 0);
+		GameRun.Call(done => NetworkManager.SaveWordsVs(done));
+		player.SetWordBook(new WordBook(), 0);
+		GameRun.Call(done => NetworkManager.WordHisVs(done));
+		WordBook book = player.GetWordBook();
+		Assert.Equal("のみもの", book.Title);
+		Assert.Equal(new[] { "こーひー", "ごりら", "りんご" }, book.ToArray());
+		Assert.Equal(new[] { 0, 7, 2, 3, 0, 0 }, player.GetTrends());
+
+		Assert.Equal("ごりら", book.GetHintWord("こ", "りらーひ".ToList(), 2, 10));
+		Assert.Equal("こーひー", book.GetHintWord("こ", "ーひ".ToList(), 2, 10));
+		Assert.Equal(new[] { "ごりら" }, book.GetHintWords("ご", "りらーひ".ToList(), 2, 3));
+		Assert.Empty(book.GetHintWords("り", "かさ".ToList(), 2, 10));
+
+		bool refused = false;
+		NetworkManager.RegisterErrorHandler(6021, () => { NetworkManager.ResetError(); refused = true; });
+		book.Title = "ばか";
+		NetworkManager.SaveWordsVs();
+		Assert.True(EngineLoop.RunUntil(() => refused, 10));
+		GameRun.Call(done => NetworkManager.WordHisVs(done));
+		Assert.Equal("のみもの", player.GetWordBook().Title);
+	}
+}
