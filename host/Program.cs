@@ -31,7 +31,7 @@ public static class Program
 	}
 
 	// The objects of the "common" scene that the code finds by path (common/SFX/..., the web view on
-	// common) and the managers that live on it from the start.
+	// common) and the managers that live on it from the start (Dictionary's Update drives its download).
 	public static GameObject CreateCommon()
 	{
 		var common = new GameObject("common");
@@ -51,6 +51,7 @@ public static class Program
 		common.AddComponent<GameManager>();
 		common.AddComponent<NetworkManager>();
 		common.AddComponent<MusicPlayer>();
+		common.AddComponent<Dictionary>();
 		common.AddComponent<SceneManager>();
 		return common;
 	}

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -20,44 +21,45 @@ public class AccountTests
 		return t.gameObject;
 	}
 
-	// The dialog panels that InputDialog and MessageDialog find by name, and the input canceler.
-	static GameObject CreateDialogs()
+	static void Add<T>(string root, params string[] paths) where T : Component
 	{
-		Node("InputCanceler");
-		Node("LoadingIconPanel/LoadingIcon/Mask");
-		Labels("ProgressBar", "Text", "Base/Value", "Base/Count", "Base/Bar");
-		foreach (var panel in new[] { "MsgDialog1ButtonPanel", "MsgDialog2ButtonPanel" }) {
-			Labels("dialogs/" + panel + "/Root", "DialogTitle", "DialogText", "Button/ButtonLabel", "ButtonLeft/ButtonLabelLeft", "ButtonRight/ButtonLabelRight");
+		foreach (var path in paths) {
+			Node(root + "/" + path).AddComponent<T>();
 		}
-		Node("dialogs/MsgDialogLongBasePanel/Root/DialogTextBase/Image").AddComponent<UITexture>();
-		Labels("dialogs/MsgDialogLongBasePanel/Root", "DialogTitle", "Button/ButtonLabel", "ButtonLeft", "ButtonRight");
-		Labels("dialogs/MsgDialogLongTextPanel/Root", "DialogText");
-		Node("dialogs/MsgDialogLongTextPanel").AddComponent<UIScrollView>();
-		Node("dialogs/MsgDialogWithImageBasePanel/Root/Image").AddComponent<UITexture>();
-		foreach (var input in new[] { "NameSettingDialogPanel/Root/Input", "DataRestoreDialogPanel/Root/SupportIdInput", "DataRestoreDialogPanel/Root/PasswordInput" }) {
-			Node("dialogs/" + input).AddComponent<UIInput>();
-		}
-		Labels("dialogs/RestoreInfoDialogPanel/Root", "SupportId", "Password", "ExpireDate");
-		var dialogs = Node("dialogs");
-		dialogs.AddComponent<InputCanceler>();
-		dialogs.AddComponent<LoadingIcon>();
-		dialogs.AddComponent<ProgressBar>();
-		dialogs.AddComponent<Dictionary>();
-		Dictionary.Uninitialize();   // as at a program start: an earlier test's dictionary is not in this data folder
-		dialogs.AddComponent<MessageDialog>();
-		dialogs.AddComponent<InputDialog>();
-		return dialogs;
 	}
 
-	// The fade and slide effect objects (two tweens each: out, in) that SceneChangeEffect finds.
-	static void CreateEffects()
+	// The common objects StartUp and the menus use: input canceler, loading icon, progress bar,
+	// dictionary, the message and input dialogs, the transit effects (two tweens each: out, in).
+	static GameObject CreateCommon()
 	{
-		foreach (var name in new[] { "ScFadeAlpha", "ScSlideLeft" }) {
-			for (int i = 0; i < 2; i++) {
-				Node(name + "/" + i).AddComponent<TweenAlpha>().duration = 0.3f;
-			}
+		// A program start has no transit nor avatar load under way (an earlier test may have left one).
+		typeof(SceneManager).GetField("transitPhase", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, SceneManager.TransitPhase.None);
+		typeof(ModelManager.PlayerModel).GetField("LoadingCount", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
+		Node("InputCanceler");
+		Node("LoadingIconPanel/LoadingIcon/Mask");
+		Add<UILabel>("ProgressBar", "Text", "Base/Value", "Base/Count", "Base/Bar");
+		foreach (var panel in new[] { "MsgDialog1ButtonPanel", "MsgDialog2ButtonPanel" }) {
+			Add<UILabel>("dialogs/" + panel + "/Root", "DialogTitle", "DialogText", "Button/ButtonLabel", "ButtonLeft/ButtonLabelLeft", "ButtonRight/ButtonLabelRight");
 		}
-		Node("effect").AddComponent<SceneChangeEffect>();
+		Add<UILabel>("dialogs/MsgDialogLongBasePanel/Root", "DialogTitle", "Button/ButtonLabel", "ButtonLeft", "ButtonRight");
+		Add<UILabel>("dialogs/MsgDialogLongTextPanel/Root", "DialogText");
+		Add<UIScrollView>("dialogs", "MsgDialogLongTextPanel");
+		Add<UITexture>("dialogs", "MsgDialogLongBasePanel/Root/DialogTextBase/Image", "MsgDialogWithImageBasePanel/Root/Image");
+		Add<UIInput>("dialogs", "NameSettingDialogPanel/Root/Input", "DataRestoreDialogPanel/Root/SupportIdInput", "DataRestoreDialogPanel/Root/PasswordInput");
+		Add<UILabel>("dialogs/RestoreInfoDialogPanel/Root", "SupportId", "Password", "ExpireDate");
+		for (int i = 0; i < 2; i++) {
+			Add<TweenAlpha>("effects", "ScFadeAlpha/" + i, "ScSlideLeft/" + i);
+		}
+		Add<SceneChangeEffect>("effects", "effect");
+		var common = Node("dialogs");
+		common.AddComponent<InputCanceler>();
+		common.AddComponent<LoadingIcon>();
+		common.AddComponent<ProgressBar>();
+		common.AddComponent<Dictionary>();
+		common.AddComponent<MessageDialog>();
+		common.AddComponent<InputDialog>();
+		Dictionary.Uninitialize();   // as at a program start: an earlier test's dictionary is not in this data folder
+		return common;
 	}
 
 	// Waits for a transit to ask for the scene, makes its root and waits for the transit to end.
@@ -70,18 +72,11 @@ public class AccountTests
 	}
 
 	// A tap on a dialog button: the handler reads the button's name from UIButton.current.
-	static void Click(GameObject dialogs, string button, string handler = "ButtonClick")
+	static void Click(GameObject target, string button, string handler = "ButtonClick")
 	{
 		UIButton.current = Node("buttons/" + button).GetComponent<UIButton>() ?? Node("buttons/" + button).AddComponent<UIButton>();
-		dialogs.SendMessage(handler);
+		target.SendMessage(handler);
 		EngineLoop.RunFrames(10);
-	}
-
-	static void Labels(string root, params string[] paths)
-	{
-		foreach (var path in paths) {
-			Node(root + "/" + path).AddComponent<UILabel>();
-		}
 	}
 
 	static string Text(string path)
@@ -94,21 +89,25 @@ public class AccountTests
 		return Text("dialogs/MsgDialog" + buttons + "ButtonPanel/Root/DialogText");
 	}
 
+	static void NewAccount(string name)
+	{
+		GameManager.player.name = GameManager.playerVs.name = name;
+		GameRun.Call(done => NetworkManager.Create(done));
+	}
+
 	// Job 3: the title shows the version and the support ID after the warning, issues a takeover
 	// password (moveOut), clears the cache, and a tap goes on to startUp.
 	[Fact]
 	public void TitleShowsSupportIdIssuesPasswordAndStarts()
 	{
 		GameRun.Start();
-		var dialogs = CreateDialogs();
-		CreateEffects();
-		GameManager.player.name = GameManager.playerVs.name = "とり";
-		GameRun.Call(done => NetworkManager.Create(done));
+		var dialogs = CreateCommon();
+		NewAccount("とり");
 		bool ready = false;   // a session that downloaded the dictionary, then back to the title
 		Dictionary.Init(() => ready = true);
 		Assert.True(EngineLoop.RunUntil(() => ready, 60f));
-		Node("boot/Camera/Anchor/BootPanel/BG").AddComponent<UITexture>();
-		Labels("boot/Camera/Anchor/BootPanel", "AppVersion", "SupportInfos/SupportId", "StartButton", "WarningPanel");
+		Add<UITexture>("boot/Camera/Anchor/BootPanel", "BG");
+		Add<UILabel>("boot/Camera/Anchor/BootPanel", "AppVersion", "SupportInfos/SupportId", "StartButton", "WarningPanel");
 		var boot = Node("boot").AddComponent<Boot>();
 		var start = Node("boot/Camera/Anchor/BootPanel/StartButton");
 		Assert.True(EngineLoop.RunUntil(() => start.activeSelf, 10f));
@@ -118,8 +117,8 @@ public class AccountTests
 		Click(boot.gameObject, "RestoreInfoButton");
 		Click(dialogs, "ButtonLeft", "MsgDialogButtonClick");
 		Assert.True(EngineLoop.RunUntil(() => InputDialog.isActive, 10f));
-		Assert.Equal(NetworkManager.Password, Text("RestoreInfoDialogPanel/Root/Password"));
 		Assert.False(string.IsNullOrEmpty(NetworkManager.Password));
+		Assert.Equal(NetworkManager.Password, Text("RestoreInfoDialogPanel/Root/Password"));
 		Click(dialogs, "Button");
 
 		Click(boot.gameObject, "CleanCache");
@@ -133,14 +132,13 @@ public class AccountTests
 		Arrive("startUp", 5f);
 	}
 
-	// Job 4: a new player goes through StartUp's dialogs (start, terms, sex, name, name check) and
-	// the server holds the account it created; the game then goes on to the opening.
+	// Job 4: a new player goes through StartUp's dialogs (start, terms, sex, name, name check), the
+	// server holds the account it created, and the game goes on to the opening.
 	[Fact]
 	public void NewAccountThroughStartUpDialogs()
 	{
 		GameRun.Start();
-		var dialogs = CreateDialogs();
-		CreateEffects();
+		var dialogs = CreateCommon();
 		SceneManager.Transit("VGoToStartUp");
 		Arrive("startUp").AddComponent<StartUp>();
 
@@ -154,8 +152,7 @@ public class AccountTests
 		Click(dialogs, "ButtonLeft", "MsgDialogButtonClick");
 		Arrive("opening");
 
-		// The server knows the new uid by the chosen name.
-		GameManager.player.name = null;
+		GameManager.player.name = null;   // the server knows the new uid by the chosen name
 		GameRun.Call(done => NetworkManager.Login(done));
 		Assert.Equal("ねこ", GameManager.player.name);
 	}
@@ -166,16 +163,14 @@ public class AccountTests
 	public void RestoreWithSupportIdAndPassword()
 	{
 		GameRun.Start();
-		GameManager.player.name = GameManager.playerVs.name = "いぬ";
-		CreateDialogs();
-		GameRun.Call(done => NetworkManager.Create(done));
+		CreateCommon();
+		NewAccount("いぬ");
 		string uid = GameManager.player.uid, supportId = GameManager.player.supportId.Replace(".", string.Empty);
 		GameRun.Call(done => NetworkManager.MoveOut(done));
 		string password = NetworkManager.Password;
 
 		GameRun.Start();
-		var dialogs = CreateDialogs();
-		CreateEffects();
+		var dialogs = CreateCommon();
 		SceneManager.Transit("VGoToStartUp");
 		Arrive("startUp").AddComponent<StartUp>();
 		Click(dialogs, "ButtonRight");   // restore
@@ -202,33 +197,30 @@ public class AccountTests
 		Assert.True(VsScenario.IsEndAllTutorialScenarios());
 	}
 
-	// Job 5: entering the top menu after login shows the daily login bonus, counts the mail, shows
-	// the news and the banners; the header shows the player's name, gems and the ticker line.
+	// Job 5: the top menu after login shows the daily login bonus, counts the mail, shows the news
+	// and the event banners; the header shows the player's name, gems and the ticker line.
 	[Fact]
 	public void TopMenuShowsLoginBonusMailNewsAndHeader()
 	{
 		GameRun.Start();
-		var dialogs = CreateDialogs();
-		CreateEffects();
+		var dialogs = CreateCommon();
 		dialogs.AddComponent<Ticker>();
-		GameManager.player.name = GameManager.playerVs.name = "うし";
-		GameRun.Call(done => NetworkManager.Create(done));
+		NewAccount("うし");
 		GameRun.Call(done => NetworkManager.Expand(NetworkManager.ExpandType.Avatar, done));
 		VsScenario.Init();
 		VsScenario.ForceSetClearedTutorialScenarioHistory();
 
 		Node("WebViewPanel").AddComponent<ServerMessageUtil>();
-		Labels("CommonHeaderPanel", "CommonBack", "CommonHeader", "CommonFooter");
-		Labels("CommonHeaderPanel/CommonPlayerStatus", "PlayerNameText", "CoinValue", "GemValue", "RecyclePointValue", "EquipNum", "InfoText/Label", "ClassGradeIcon/Icon", "RecoverSpeedUp");
+		Add<UILabel>("CommonHeaderPanel", "CommonBack", "CommonHeader", "CommonFooter");
+		Add<UILabel>("CommonHeaderPanel/CommonPlayerStatus", "PlayerNameText", "CoinValue", "GemValue", "RecyclePointValue", "EquipNum", "InfoText/Label", "ClassGradeIcon/Icon", "RecoverSpeedUp");
 		Node("CommonHeaderPanel").AddComponent<MenuHeader>();
 		Node("CommonHeaderPanel").AddComponent<DrawPlayerStatus>();
-		Labels("loginBonus/Camera/Anchor", "Mask", "LoginBonusPanel/Card/PlayerName", "LoginBonusPanel/Card/Date", "LoginBonusPanel/Card/TodayEffect", "LoginBonusPanel/Card/Stamp", "LoginBonusPanel/Fukidashi/Text");
-		foreach (var texture in new[] { "Card", "Chara", "Fukidashi" }) {
-			Node("loginBonus/Camera/Anchor/LoginBonusPanel/" + texture).AddComponent<UITexture>();
-		}
+		var card = "loginBonus/Camera/Anchor/LoginBonusPanel";
+		Add<UILabel>("loginBonus/Camera/Anchor", "Mask");
+		Add<UILabel>(card, "Card/PlayerName", "Card/Date", "Card/TodayEffect", "Card/Stamp", "Fukidashi/Text");
+		Add<UITexture>(card, "Card", "Chara", "Fukidashi");
 		for (int i = 1; i <= 7; i++) {
-			Node("loginBonus/Camera/Anchor/LoginBonusPanel/Card/Day" + i + "/Item").AddComponent<UISprite>();
-			Node("loginBonus/Camera/Anchor/LoginBonusPanel/Card/Day" + i + "/Stamp").AddComponent<UISprite>();
+			Add<UISprite>(card + "/Card/Day" + i, "Item", "Stamp");
 		}
 		var icons = Node("icons");
 		icons.SetActive(false);
@@ -241,15 +233,15 @@ public class AccountTests
 		Arrive("startUp").AddComponent<StartUp>();
 		Arrive("topMenu");
 		var menu = "topMenu/Camera/Anchor";
-		Labels(menu + "/TopMenuPanel", "OpenInformation/Counter/Label", "OpenMailBox/Counter/Label", "OpenFriend/Counter/Label");
-		Labels(menu, "BannerPanel/BannerFrame/ArrowR", "BannerPanel/BannerFrame/ArrowL", "ModeSelectPanel/Root/EventBalloon", "ModeSelectPanel/Root/ButtonBalloon", "ModeSelectPanel/Root/DropBalloon");
+		Add<UILabel>(menu + "/TopMenuPanel", "OpenInformation/Counter/Label", "OpenMailBox/Counter/Label", "OpenFriend/Counter/Label");
+		Add<UILabel>(menu, "BannerPanel/BannerFrame/ArrowR", "BannerPanel/BannerFrame/ArrowL", "ModeSelectPanel/Root/EventBalloon", "ModeSelectPanel/Root/ButtonBalloon", "ModeSelectPanel/Root/DropBalloon");
 		foreach (var n in Enumerable.Range(0, 24).Concat(new[] { 98, 99 })) {
 			var banner = Node(menu + "/BannerPanel/Root/Banners/Banner" + n);
 			banner.AddComponent<UITexture>().mainTexture = new Texture2D(1, 1);
 			banner.AddComponent<UIButton>();
 		}
-		Node(menu + "/BannerPanel/Root/Banners").AddComponent<UIGrid>();
-		Node(menu + "/BannerPanel/Root/Banners").AddComponent<UICenterOnChild>();
+		Add<UIGrid>(menu, "BannerPanel/Root/Banners");
+		Add<UICenterOnChild>(menu, "BannerPanel/Root/Banners");
 		Node("topMenu").AddComponent<TopMenu>();
 
 		Assert.True(EngineLoop.RunUntil(() => LoginBonus.isActive, 10f), "no login bonus shown");

@@ -12,9 +12,8 @@ public class BattleTests
 	}
 
 	// A new account with the dictionary and tables downloaded (StartUp's calls) and its first
-	// character (VsCharacterEdit's expand after the opening), matched for a ranking battle
-	// as LeagueMenu and VsMatch do: rankingMatching, the match set up, then rankingMatch.
-	static void StartBattle(string name)
+	// character (VsCharacterEdit's expand after the opening).
+	static void Login(string name)
 	{
 		GameObject common = GameRun.Start();
 		GameObject bar = new GameObject("ProgressBar"), box = Child(bar, "Base");
@@ -36,8 +35,11 @@ public class BattleTests
 		GameRun.Call(done => Dictionary.Init(() => ResourceManager.InitAssetBundle(done)), 60);
 		GameManager.playerVs.avatar.SetAsParam(new PlayerVs.AvatarParam());
 		GameRun.Call(done => NetworkManager.Expand(NetworkManager.ExpandType.Avatar, done));
-		foreach (var pos in new[] { Equipment.Position.Head, Equipment.Position.Body, Equipment.Position.Accessory }) GameManager.playerVs.avatar.PutOff(pos); GameRun.Call(done => NetworkManager.SetAvatar(done)); // TEMP
+	}
 
+	// LeagueMenu's ranking matching through VersusManager, then VsMatch's set-up and rankingMatch.
+	static void Match()
+	{
 		VersusManager.SelectBattleMode(VersusManager.BattleMode.Ranking);
 		GameRun.Call(done => VersusManager.ReadyToBattle(null, null, done));
 		VersusManager.BattleSetup();
@@ -45,6 +47,19 @@ public class BattleTests
 		GameManager.playerVs.SetupMatch(null);
 		GameManager.enemyVs.SetupMatch(null);
 		GameRun.Call(done => NetworkManager.RankingMatch(false, done));
+	}
+
+	// A ranking battle against a known rival: a new account's wordless result (its ghost, the next
+	// player's opponent), then the player's account matched against it.
+	static void StartBattle(string name)
+	{
+		Login(name + "の相手");
+		Match();
+		VersusManager.Judge(true, false, false);
+		GameRun.Call(done => BattleVs.PostResult(done));
+		Login(name);
+		Match();
+		Assert.Equal(name + "の相手", GameManager.enemyVs.name);
 	}
 
 	// The battle's input panel as InputTextVs and InitInputPanelVs find it: the text button with its
@@ -92,7 +107,7 @@ public class BattleTests
 		InputTextVs input = InputPanel();
 		Assert.Equal(1, input.GetText().Length);
 
-		Assert.True("ひ" == Enter(input, "こーひー"), string.Join("\n", EngineLoop.Logs));
+		Assert.Equal("ひ", Enter(input, "こーひー"));
 		var dakuon = GameObject.Find("FuncButton01");
 		input.SetHead("きんき");
 		dakuon.SendMessage("OnPress", true);
@@ -106,6 +121,7 @@ public class BattleTests
 		Assert.Equal("りんごあめ", Enter(input, "りんごあめ"));
 
 		Assert.Equal(new[] { "こーひー", "きんぎょ", "みかん" }, GameManager.playerVs.GetKnownWords().ToArray());
+		Assert.Equal(new[] { "りんごあめ" }, GameManager.playerVs.GetUnknownWords().ToArray());
 	}
 
 	// Job 9: the words said in the input phase attack in time order after the enemy's, each hit
@@ -152,7 +168,8 @@ public class BattleTests
 
 	// Job 9 rules: an attack skill adds its ratio of the base damage only to the words it targets
 	// (short-word headband: 2 to 4 kana), a defense skill on the defender takes its ratio off, and
-	// the hit's skill shows as effective; a 5-kana word gets neither.
+	// the hit's skill shows as effective; a 5-kana word gets neither. An equip's level from its exp
+	// sets its strength and hit points.
 	[Fact]
 	public void EquipmentSkillsChangeTheDamageOfTheWordsTheyTarget()
 	{
@@ -170,5 +187,15 @@ public class BattleTests
 
 		enemy.avatar.Set(new PlayerVs.Equip(9002, 1008, 0), Equipment.Position.Body);
 		Assert.Equal(str(shortWord), PlayerVs.GetDamage(player, enemy, shortWord));
+
+		// The equip's level from ExpTable (a ★1 item: Lv2 at 100 exp, Lv5 at most) sets its share
+		// of strength (10 at Lv5) and hit points (100 at Lv5).
+		Func<int, int[]> wear = exp => {
+			player.avatar.Set(new PlayerVs.Equip(9100 + exp, 1001, exp), Equipment.Position.Head);
+			return new[] { player.GetStrength(), player.MaxHitPoint };
+		};
+		int[] level1 = wear(99);
+		Assert.Equal(new[] { level1[0] + 2, level1[1] + 20 }, wear(100));
+		Assert.Equal(new[] { level1[0] + 8, level1[1] + 80 }, wear(99999));
 	}
 }

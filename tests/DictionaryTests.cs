@@ -4,7 +4,7 @@ using Xunit;
 public class DictionaryTests
 {
 	// A new account, then StartUp's Dictionary.Init: a fresh data folder has no dictionary, so it is
-	// downloaded (the progress bar and loading icon it shows are made here).
+	// downloaded (the progress bar it shows is made here).
 	static void Login(string name)
 	{
 		GameObject common = GameRun.Start();

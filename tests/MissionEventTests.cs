@@ -28,17 +28,17 @@ public class MissionEventTests
 	}
 
 	// A word the player completes, as InputTextVs reports it to the mission rules.
-	static void Enter(Mission mission, string yomi, string word, int chain = 0, int flag = 0, bool flash = false)
+	static void Enter(Mission mission, string yomi, string word, int chain = 0, bool flash = false)
 	{
-		MissionManager.CheckRules(mission, MissionManager.RuleCheckAt.TextInput_Enter, new WordInfo(yomi, 0, 0, 0, 0, chain, word) { flag = flag }, flash);
+		MissionManager.CheckRules(mission, MissionManager.RuleCheckAt.TextInput_Enter, new WordInfo(yomi, 0, 0, 0, 0, chain, word), flash);
 	}
 
-	// The end of the battle as BattleVs plays it: judged on the hit points, the mission's battle-end
-	// rules checked, the result posted.
-	static void EndBattle(bool win)
+	// A won battle as BattleVs ends it: judged on the hit points, the mission's battle-end rules
+	// checked, the result posted.
+	static void Win()
 	{
-		(win ? GameManager.enemyVs : GameManager.playerVs).SetInitialDamage(1000000);
-		VersusManager.Judge(false, win, false);
+		GameManager.enemyVs.SetInitialDamage(1000000);
+		VersusManager.Judge(false, true, false);
 		if (VersusManager.IsMissionBattle()) {
 			MissionManager.BattleFinished(VersusManager.mission);
 			MissionManager.CheckRules(VersusManager.mission, MissionManager.RuleCheckAt.BattleEnd);
@@ -62,7 +62,7 @@ public class MissionEventTests
 			Enter(mission, w, w);
 		}
 		MissionManager.CheckRules(mission, MissionManager.RuleCheckAt.TextInputEnd);
-		EndBattle(true);
+		Win();
 
 		Assert.True(VersusManager.Rule.IsMissionSuccess);
 		Assert.True(mission.cleared);
@@ -92,7 +92,7 @@ public class MissionEventTests
 		Assert.True(VersusManager.IsEventBattle());
 		int coins = (int)GameManager.player.status.coins;
 		VsBossEvent.BattleWin();
-		EndBattle(true);
+		Win();
 
 		Assert.Equal(1, ev.progress.progress);
 		Assert.Equal(1, ev.GetBossEventWinCount());

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -7,6 +8,9 @@ public class SceneTests
 	// The fade and slide effect objects (two tweens each: out, in) that SceneChangeEffect finds.
 	static void CreateEffects()
 	{
+		// A program start has no transit nor avatar load under way (an earlier test may have left one).
+		typeof(SceneManager).GetField("transitPhase", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, SceneManager.TransitPhase.None);
+		typeof(ModelManager.PlayerModel).GetField("LoadingCount", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
 		foreach (var name in new[] { "ScFadeAlpha", "ScSlideLeft" }) {
 			var go = new GameObject(name);
 			for (int i = 0; i < 2; i++) {
@@ -30,29 +34,27 @@ public class SceneTests
 		return scenes;
 	}
 
-	// Job 2: the table routes a button from the shown scene, the old scene is hidden into the cache,
-	// an unknown name falls back to a fade to that scene, and a cached scene is shown again.
+	// Job 2: an unknown name falls back to a fade to that scene; the table routes a button from the
+	// shown scene, the old scene is hidden into the cache and shown again from there.
 	[Fact]
 	public void TransitRoutesByTableHidesAndShowsCachedScenes()
 	{
 		GameRun.Start();
-		System.Console.Error.WriteLine("DBG phase=" + typeof(SceneManager).GetField("transitPhase", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null) + " model=" + ModelManager.PlayerModel.IsAnyLoading() + " res=" + ResourceManager.IsLoading() + " pause=" + SceneManager.IsPauseTransit + " bg=" + BgManager.IsChangingBg);
 		CreateEffects();
-		var boot = new GameObject("boot");
-		EngineLoop.RunFrames(2);
+		var list = Transit("allItemList", "allItemList")[0];   // no row from boot: the name is the target
+		Assert.Equal("allItemList", SceneManager.GetCurrentSceneName());
+		Assert.Contains(EngineLoop.Logs, line => line.Contains("\"allItemList\"") && line.Contains("not shipped"));
 
-		var startUp = Transit("VGoToStartUp", "startUp")[0];
-		Assert.Equal("startUp", SceneManager.GetCurrentSceneName());
-		Assert.Equal("_boot", boot.transform.parent.name);
-		Assert.False(boot.activeInHierarchy);
-		Assert.Contains(EngineLoop.Logs, line => line.Contains("\"startUp\"") && line.Contains("not shipped"));
+		var debug = Transit("VGoToDebugSettings", "debugSettings")[0];
+		Assert.Equal("debugSettings", SceneManager.GetCurrentSceneName());
+		Assert.Equal("_allItemList", list.transform.parent.name);
+		Assert.False(list.activeInHierarchy);
 
-		// No row for "boot" from startUp: the name itself is the target.
-		Assert.Same(boot, Transit("boot", "boot")[0]);
-		Assert.Null(boot.transform.parent);
-		Assert.True(boot.activeInHierarchy);
-		Assert.Equal("_startUp", startUp.transform.parent.name);
-		Assert.Equal("boot", SceneManager.GetCurrentSceneName());
+		Assert.Same(list, Transit("VGoToAllItemList", "allItemList")[0]);
+		Assert.Null(list.transform.parent);
+		Assert.True(list.activeInHierarchy);
+		Assert.Equal("_debugSettings", debug.transform.parent.name);
+		Assert.Equal(1, EngineLoop.Logs.Count(line => line.Contains("\"allItemList\"") && line.Contains("not shipped")));
 	}
 
 	// Job 2: a row with several targets shows the first and overlays the others; the next transit
@@ -62,7 +64,6 @@ public class SceneTests
 	{
 		GameRun.Start();
 		CreateEffects();
-		new GameObject("boot");
 		Transit("topMenu", "topMenu");
 		var scenes = Transit("VGoToVsMatch", "vsMatch", "battleVsAvatars");
 		Assert.True(SceneManager.IfCurrentIs("vsMatch") && SceneManager.IfCurrentIs("battleVsAvatars"));

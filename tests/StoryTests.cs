@@ -1,3 +1,4 @@
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -30,6 +31,9 @@ public class StoryTests
 	// The common objects the screens use: input canceler, message dialogs, header, transit effects.
 	static GameObject CreateCommon()
 	{
+		// A program start has no transit nor avatar load under way (an earlier test may have left one).
+		typeof(SceneManager).GetField("transitPhase", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, SceneManager.TransitPhase.None);
+		typeof(ModelManager.PlayerModel).GetField("LoadingCount", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
 		Node("InputCanceler");
 		Add<UILabel>("dialogs/MsgDialog2ButtonPanel/Root", "DialogTitle", "DialogText", "ButtonLeft/ButtonLabelLeft", "ButtonRight/ButtonLabelRight");
 		Add<UITexture>("dialogs", "MsgDialogLongBasePanel/Root/DialogTextBase/Image", "MsgDialogWithImageBasePanel/Root/Image");
@@ -59,7 +63,7 @@ public class StoryTests
 	// Waits for a transit to ask for the scene, makes its root and waits for the transit to end.
 	static GameObject Arrive(string scene)
 	{
-		Assert.True(EngineLoop.RunUntil(() => SceneManager.GetCurrentSceneName() == scene, 10f), string.Join("\n", EngineLoop.Logs));
+		Assert.True(EngineLoop.RunUntil(() => SceneManager.GetCurrentSceneName() == scene, 10f), "no transit to " + scene);
 		var root = Node(scene);
 		Assert.True(EngineLoop.RunUntil(() => !SceneManager.IsTransitting(), 10f));
 		return root;

@@ -34,7 +34,6 @@ public class VersusTests
 		GameRun.Call(done => Dictionary.Init(() => ResourceManager.InitAssetBundle(done)), 60);
 		GameManager.playerVs.avatar.SetAsParam(new PlayerVs.AvatarParam());
 		GameRun.Call(done => NetworkManager.Expand(NetworkManager.ExpandType.Avatar, done));
-		foreach (var pos in new[] { Equipment.Position.Head, Equipment.Position.Body, Equipment.Position.Accessory }) GameManager.playerVs.avatar.PutOff(pos); GameRun.Call(done => NetworkManager.SetAvatar(done)); // TEMP
 	}
 
 	// LeagueMenu's battle button (ranking matching through VersusManager), then VsMatch's set-up
@@ -76,7 +75,7 @@ public class VersusTests
 
 	// Job 10: LeagueMenu's point bonus info, then a ranking match: a battle coin is taken and the
 	// rival is another player's last battle (its ghost) in the player's league; at half gauge it is
-	// no grade battle. A rannyu call matches against its event's league instead.
+	// no grade battle. A rannyu call pays its cost and matches against its event's league instead.
 	[Fact]
 	public void RankingMatchFindsAnotherPlayersGhost()
 	{
@@ -99,8 +98,10 @@ public class VersusTests
 
 		GameRun.Call(done => NetworkManager.GetInfo(done));
 		EventManager.EventInfo rannyu = EventManager.GetCurrentCanCallRannyuEventInfos().First();
+		int gems = GameManager.playerVs.GetGems();
 		GameRun.Call(done => NetworkManager.RankingMatching(false, rannyu.id, done));
 		Assert.True(VersusManager.IsRannyuBattle());
+		Assert.Equal(gems - rannyu.costAmount, GameManager.playerVs.GetGems());
 		Assert.Equal(rannyu.league, GameManager.enemyVs.League.id);
 	}
 

@@ -294,12 +294,17 @@ public partial class Server
 				throw new ApiError(9001, "上限:これ以上キャラクターを増やせません");
 			}
 			Pay(a, 0, a.avatars.Count == 0 || a.avatars.Count == 1 && Col(Grade(a.bestGrade), 0) >= 3 ? 0 : 30 * a.avatars.Count);
-			// A new character comes with its look only; its empty slots get the default items of its sex.
+			// A new character comes with its look only; its empty slots (the client reads all 17) get the
+			// default items of its sex, a sub or appearance slot the one of its main position (as PutOff).
 			JsonData p = F(q, "avatar") ?? new JsonData();
 			for (int i = 0; i < Slots.Length; i++) {
 				if (I(p, Slots[i]) == 0) {
 					p[Slots[i]] = DefaultEquip(a, SlotPositions[i], I(p, "sex"));
 				}
+			}
+			foreach (string k in new[] { "sub", "appearance" }) {
+				int[] ids = L(F(p, k)).Select(I).Concat(new int[4]).Take(4).ToArray();
+				p[k] = J(ids.Select((id, i) => id != 0 ? id : DefaultEquip(a, i + 1, I(p, "sex"))).ToArray());
 			}
 			a.avatars.Add(p);
 		} else if (type == 5 || type == 6 || type == 7) {
@@ -582,12 +587,18 @@ public partial class Server
 			a.progress[I(p, "eventId")] = p;
 		}
 		bool hot = B(q, "hot") && a.enemy != null;
-		if (!hot && (ev == null || ev.type != 9)) {
+		// A ranking match may call in a rannyu event (VsMatch.OnClickCallButton): its cost (gems) instead
+		// of a battle coin, a CPU of the event's league, no grade gauge in the result.
+		Ev call = mode == 0 ? Events.FirstOrDefault(e => e.id == I(q, "id") && e.type == 27 && e.costAmount > 0) : null;
+		if (call != null) {
+			Pay(a, 0, call.costAmount);
+		} else if (!hot && (ev == null || ev.type != 9)) {
 			if (VsCoins(a) == 0) {
 				throw new ApiError(9001, "バトルコイン:バトルコインが足りません");
 			}
 			a.coinsFullAt = CoinsFullAt(a).AddSeconds(CoinSeconds);
 		}
+		ev = ev ?? call;
 		a.match = new[] { mode, ev == null ? 0 : ev.id, I(q, "rank"), 0 };
 		if (!hot) {
 			a.enemy = Enemy(a, ev);
@@ -609,7 +620,8 @@ public partial class Server
 		AddDefaultEquips(cpu);
 		string[] g = Grade(a.grade);
 		return J(new {
-			cpu.name, league = ev == null ? Col(g, 4) : ev.league, classId = Col(g, 0), gradeId = Col(g, 1), ticks = rnd.Next(3 * 60 * 60),
+			// An event CPU has no grade (class and grade 0), so PlayerVs.League is the event's league.
+			cpu.name, league = ev == null ? Col(g, 4) : ev.league, classId = ev == null ? Col(g, 0) : 0, gradeId = ev == null ? Col(g, 1) : 0, ticks = rnd.Next(3 * 60 * 60),
 			avatarEquip = AvatarEquip(cpu), words = new int[0], wTimes = new int[0], fWords = new int[0], items = new int[0], iTimes = new int[0],
 		});
 	}
@@ -631,11 +643,17 @@ public partial class Server
 			a.histories.Insert(0, w);
 		}
 		a.histories = a.histories.Take(a.maxHistory).ToList();
-		if (F(info, "avatarEquip") != null) {
+		string[] g = Grade(a.grade);
+		if (m[0] == 0 && info != null && info.IsObject) {
+			// A ranking battle stays as a ghost for others: the posted words, times and items, and who fought.
 			foreach (string k in new[] { "words", "wTimes", "fWords", "items", "iTimes" }.Where(k => F(info, k) == null)) {
 				info[k] = J(new int[0]);
 			}
 			info["name"] = a.name;
+			info["league"] = Col(g, 4);
+			info["classId"] = Col(g, 0);
+			info["gradeId"] = Col(g, 1);
+			info["avatarEquip"] = AvatarEquip(a);
 			a.battle = info;
 		}
 		a.weeklyTP += TP;
@@ -648,9 +666,8 @@ public partial class Server
 			Send(a, "バトルポイント達成ボーナス", BpReward);
 		}
 		a.bp += bp;
-		if (m[0] == 0) {
+		if (m[0] == 0 && m[1] == 0) {
 			// The grade gauge: a win at a full gauge goes up a grade, a loss at an empty one down.
-			string[] g = Grade(a.grade);
 			if (win && a.ratio >= 1 && a.grade + 1 < Grades.Count || !win && a.ratio <= 0 && a.grade > 0) {
 				a.grade += win ? 1 : -1;
 				a.ratio = 0.5;
@@ -719,7 +736,7 @@ public partial class Server
 		return new {
 			status = Status(a), statusVs = StatusVs(a), items = Items(a), a.uid, a.sid, a.name, campaign = false, a.supportId,
 			dictionary = Dic(), words3 = a.books, wbTitles = a.titles, histories = a.histories,
-			suspend = a.match == null || a.match[0] > 1 ? null : new[] { a.match[1], 1 },
+			suspend = a.match == null || a.match[0] > 1 ? null : new[] { a.match[0] == 1 ? a.match[1] : 0, 1 },
 			asset = new { ver = 1, url = Url + "/Asset/" }, duelUrl = Url + "/socket.io",
 		};
 	}

@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using BestHTTP.SocketIO;
+using UnityEngine;
+using Xunit;
+
+public class DuelTests
+{
+	static GameObject Child(GameObject parent, string name)
+	{
+		return new GameObject(name) { transform = { parent = parent.transform } };
+	}
+
+	// A new account with the dictionary and tables downloaded (StartUp's calls) and its first
+	// character (VsCharacterEdit's expand after the opening).
+	static void Login(string name)
+	{
+		GameObject common = GameRun.Start();
+		GameObject bar = new GameObject("ProgressBar"), box = Child(bar, "Base");
+		Child(bar, "Text").AddComponent<UILabel>();
+		Child(box, "Bar");
+		Child(box, "Value").AddComponent<UILabel>();
+		Child(box, "Count").AddComponent<UILabel>();
+		Child(Child(new GameObject("LoadingIconPanel"), "LoadingIcon"), "Mask");
+		new GameObject("InputCanceler").AddComponent<InputCanceler>();
+		common.AddComponent<LoadingIcon>();
+		common.AddComponent<ProgressBar>();
+		common.AddComponent<Dictionary>();
+		GameManager.player.sex = 0;
+		GameManager.player.name = GameManager.playerVs.name = name;
+		GameRun.Call(done => NetworkManager.Create(done));
+		QuestManager.Init(null);
+		Dictionary.Uninitialize();
+		GameRun.Call(done => Dictionary.Init(() => ResourceManager.InitAssetBundle(done)), 60);
+		GameManager.playerVs.avatar.SetAsParam(new PlayerVs.AvatarParam());
+		GameRun.Call(done => NetworkManager.Expand(NetworkManager.ExpandType.Avatar, done));
+	}
+
+	// Socket arguments travel as Base64 of UTF-8 text.
+	static string Encode(string text)
+	{
+		return Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
+	}
+
+	static string Decode(object arg)
+	{
+		return Encoding.UTF8.GetString(Convert.FromBase64String((string)arg));
+	}
+
+	static void Wait(Func<bool> done)
+	{
+		Assert.True(EngineLoop.RunUntil(done, 20), string.Join("\n", EngineLoop.Logs));
+	}
+
+	// Job 11: DuelMenu makes a room (duelMatching, then the owner joins it); a friend's client
+	// knocks and joins, and each side's start, attack and finish reach the other: the friend's word
+	// becomes the enemy's, the player's word reaches the friend. Leaving posts the duel's result.
+	// (FinishDuel's callback is not awaited: it first shows the rival's model, which needs the
+	// character prefabs no stand-in ships.)
+	[Fact]
+	public void DuelRelaysBothPlayersThroughOneRoom()
+	{
+		Login("決闘");
+		bool made = false;
+		DuelUtil.DuelMatching(new PlayerVs.MatchParams { wbSetting = 0x1C, companion = false, ruleEquips = false }, () => made = true);
+		Wait(() => made);
+		Assert.True(DuelUtil.IsJoined && DuelUtil.IsOwner && !DuelUtil.IsEnemy);
+
+		var got = new List<KeyValuePair<string, object[]>>();
+		var manager = new SocketManager(new Uri(GameRun.Server.Url + "/socket.io"));
+		manager.Open();
+		Socket friend = manager.GetSocket("/duel");
+		foreach (var name in new[] { "knock", "join", "start", "attack", "finish", "leave" }) {
+			friend.On(name, (socket, packet, args) => got.Add(new KeyValuePair<string, object[]>(name, args)));
+		}
+		Func<string, object[]> last = name => got.Last(e => e.Key == name).Value;
+		NetworkManager.BattleInfoVs info = GameManager.playerVs.GetBattleInfo();
+		info.name = "フレンド";
+		string friendInfo = Encode(NetworkManager.ToJson(info));
+
+		friend.Emit("knock", DuelUtil.roomKey, "friend");
+		Wait(() => got.Any(e => e.Key == "knock"));
+		Assert.Equal("決闘", NetworkManager.FromJson<NetworkManager.BattleInfoVs>(Decode(last("knock")[1])).name);
+		friend.Emit("join", DuelUtil.roomKey, "friend", friendInfo);
+		Wait(() => DuelUtil.IsEnemy);
+		Assert.Equal("フレンド", DuelUtil.EnemyName);
+
+		VersusManager.SelectBattleMode(VersusManager.BattleMode.Duel);
+		VersusManager.SetupMatch(DuelUtil.matchParam);
+		GameManager.playerVs.SetupMatch(DuelUtil.matchParam);
+		GameManager.enemyVs.SetupMatch(null);
+		bool started = false;
+		DuelUtil.StartDuel(() => started = true);
+		friend.Emit("start", "friend", friendInfo);
+		Wait(() => started);
+		Assert.True(DuelUtil.SyncStartBattle);
+
+		GameManager.playerVs.Said("りんご", InputTextVs.frames);
+		Wait(() => got.Any(e => e.Key == "attack"));
+		Assert.Equal(Dictionary.GetId("りんご"), NetworkManager.FromJson<WordInfo>(Decode(last("attack")[1])).id);
+		friend.Emit("attack", "friend", Encode(NetworkManager.ToJson(new WordInfo(Dictionary.GetId("ごりら"), "ごりら") { time = 500 })));
+		Wait(() => GameManager.enemyVs.GetWordInfos().Any());
+		Assert.Equal(new[] { "ごりら" }, GameManager.enemyVs.GetWordInfos().Select(w => w.yomi));
+
+		DuelUtil.FinishDuel();
+		friend.Emit("finish", "friend", friendInfo);
+		Wait(() => DuelUtil.SyncFinishBattle && got.Any(e => e.Key == "finish" && (string)e.Value[0] != "friend"));
+
+		bool left = false;
+		DuelUtil.LeaveDuel(() => left = true);
+		Wait(() => left && !NetworkManager.IsCommunicating());
+		Assert.False(DuelUtil.IsJoined);
+		Assert.Contains(got, e => e.Key == "leave");
+		Assert.Equal("duelResult", NetworkManager.GetLastAPI());
+		Assert.False(NetworkManager.HasErrorOccurred());
+		manager.Close();
+	}
+}
