@@ -1,87 +1,15 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 public class AccountTests
 {
-	// The object at a path under the roots, made with its parents where missing.
-	static GameObject Node(string path)
-	{
-		Transform t = null;
-		foreach (var name in path.Split('/')) {
-			var next = t == null ? GameObject.Find("/" + name)?.transform : t.Find(name);
-			if (next == null) {
-				next = new GameObject(name).transform;
-				next.parent = t;
-			}
-			t = next;
-		}
-		return t.gameObject;
-	}
-
-	static void Add<T>(string root, params string[] paths) where T : Component
-	{
-		foreach (var path in paths) {
-			Node(root + "/" + path).AddComponent<T>();
-		}
-	}
-
-	// The common objects StartUp and the menus use: input canceler, loading icon, progress bar,
-	// dictionary, the message and input dialogs, the transit effects (two tweens each: out, in).
-	static GameObject CreateCommon()
-	{
-		// A program start has no transit nor avatar load under way (an earlier test may have left one).
-		typeof(SceneManager).GetField("transitPhase", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, SceneManager.TransitPhase.None);
-		typeof(ModelManager.PlayerModel).GetField("LoadingCount", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
-		Node("InputCanceler");
-		Node("LoadingIconPanel/LoadingIcon/Mask");
-		Add<UILabel>("ProgressBar", "Text", "Base/Value", "Base/Count", "Base/Bar");
-		foreach (var panel in new[] { "MsgDialog1ButtonPanel", "MsgDialog2ButtonPanel" }) {
-			Add<UILabel>("dialogs/" + panel + "/Root", "DialogTitle", "DialogText", "Button/ButtonLabel", "ButtonLeft/ButtonLabelLeft", "ButtonRight/ButtonLabelRight");
-		}
-		Add<UILabel>("dialogs/MsgDialogLongBasePanel/Root", "DialogTitle", "Button/ButtonLabel", "ButtonLeft", "ButtonRight");
-		Add<UILabel>("dialogs/MsgDialogLongTextPanel/Root", "DialogText");
-		Add<UIScrollView>("dialogs", "MsgDialogLongTextPanel");
-		Add<UITexture>("dialogs", "MsgDialogLongBasePanel/Root/DialogTextBase/Image", "MsgDialogWithImageBasePanel/Root/Image");
-		Add<UIInput>("dialogs", "NameSettingDialogPanel/Root/Input", "DataRestoreDialogPanel/Root/SupportIdInput", "DataRestoreDialogPanel/Root/PasswordInput");
-		Add<UILabel>("dialogs/RestoreInfoDialogPanel/Root", "SupportId", "Password", "ExpireDate");
-		for (int i = 0; i < 2; i++) {
-			Add<TweenAlpha>("effects", "ScFadeAlpha/" + i, "ScSlideLeft/" + i);
-		}
-		Add<SceneChangeEffect>("effects", "effect");
-		var common = Node("dialogs");
-		common.AddComponent<InputCanceler>();
-		common.AddComponent<LoadingIcon>();
-		common.AddComponent<ProgressBar>();
-		common.AddComponent<Dictionary>();
-		common.AddComponent<MessageDialog>();
-		common.AddComponent<InputDialog>();
-		Dictionary.Uninitialize();   // as at a program start: an earlier test's dictionary is not in this data folder
-		return common;
-	}
-
-	// Waits for a transit to ask for the scene, makes its root and waits for the transit to end.
-	static GameObject Arrive(string scene, float timeout = 60f)
-	{
-		Assert.True(EngineLoop.RunUntil(() => SceneManager.GetCurrentSceneName() == scene, timeout), "no transit to " + scene);
-		var root = Node(scene);
-		Assert.True(EngineLoop.RunUntil(() => !SceneManager.IsTransitting(), 10f));
-		return root;
-	}
-
 	// A tap on a dialog button: the handler reads the button's name from UIButton.current.
 	static void Click(GameObject target, string button, string handler = "ButtonClick")
 	{
-		UIButton.current = Node("buttons/" + button).GetComponent<UIButton>() ?? Node("buttons/" + button).AddComponent<UIButton>();
-		target.SendMessage(handler);
-		EngineLoop.RunFrames(10);
-	}
-
-	static string Text(string path)
-	{
-		return GameObject.Find(path).GetComponent<UILabel>().text;
+		Tap(target, button, handler, 10);
 	}
 
 	static string DialogText(int buttons)
@@ -89,20 +17,13 @@ public class AccountTests
 		return Text("dialogs/MsgDialog" + buttons + "ButtonPanel/Root/DialogText");
 	}
 
-	static void NewAccount(string name)
-	{
-		GameManager.player.name = GameManager.playerVs.name = name;
-		GameRun.Call(done => NetworkManager.Create(done));
-	}
-
 	// Job 3: the title shows the version and the support ID after the warning, issues a takeover
 	// password (moveOut), clears the cache, and a tap goes on to startUp.
 	[Fact]
 	public void TitleShowsSupportIdIssuesPasswordAndStarts()
 	{
-		GameRun.Start();
-		var dialogs = CreateCommon();
 		NewAccount("とり");
+		var dialogs = Node("dialogs");
 		bool ready = false;   // a session that downloaded the dictionary, then back to the title
 		Dictionary.Init(() => ready = true);
 		Assert.True(EngineLoop.RunUntil(() => ready, 60f));
@@ -138,9 +59,9 @@ public class AccountTests
 	public void NewAccountThroughStartUpDialogs()
 	{
 		GameRun.Start();
-		var dialogs = CreateCommon();
+		var dialogs = CreateUi();
 		SceneManager.Transit("VGoToStartUp");
-		Arrive("startUp").AddComponent<StartUp>();
+		Arrive("startUp", 60).AddComponent<StartUp>();
 
 		Click(dialogs, "Button");        // new game
 		Click(dialogs, "Button");        // terms accepted
@@ -150,7 +71,7 @@ public class AccountTests
 		Assert.True(EngineLoop.RunUntil(() => MessageDialog.isActive, 10f));
 		Assert.Contains("ねこ", DialogText(2));
 		Click(dialogs, "ButtonLeft", "MsgDialogButtonClick");
-		Arrive("opening");
+		Arrive("opening", 60);
 
 		GameManager.player.name = null;   // the server knows the new uid by the chosen name
 		GameRun.Call(done => NetworkManager.Login(done));
@@ -162,17 +83,15 @@ public class AccountTests
 	[Fact]
 	public void RestoreWithSupportIdAndPassword()
 	{
-		GameRun.Start();
-		CreateCommon();
 		NewAccount("いぬ");
 		string uid = GameManager.player.uid, supportId = GameManager.player.supportId.Replace(".", string.Empty);
 		GameRun.Call(done => NetworkManager.MoveOut(done));
 		string password = NetworkManager.Password;
 
 		GameRun.Start();
-		var dialogs = CreateCommon();
+		var dialogs = CreateUi();
 		SceneManager.Transit("VGoToStartUp");
-		Arrive("startUp").AddComponent<StartUp>();
+		Arrive("startUp", 60).AddComponent<StartUp>();
 		Click(dialogs, "ButtonRight");   // restore
 		Node("dialogs/DataRestoreDialogPanel/Root/SupportIdInput").GetComponent<UIInput>().value = supportId;
 		var passwordInput = Node("dialogs/DataRestoreDialogPanel/Root/PasswordInput").GetComponent<UIInput>();
@@ -189,7 +108,7 @@ public class AccountTests
 		Click(dialogs, "ButtonLeft", "MsgDialogButtonClick");
 		Assert.True(EngineLoop.RunUntil(() => MessageDialog.isActive, 10f));
 		Click(dialogs, "Button", "MsgDialogButtonClick");
-		Arrive("opening");
+		Arrive("opening", 60);
 
 		Assert.Equal("いぬ", GameManager.player.name);
 		Assert.NotNull(GameManager.player.uid);
@@ -202,19 +121,14 @@ public class AccountTests
 	[Fact]
 	public void TopMenuShowsLoginBonusMailNewsAndHeader()
 	{
-		GameRun.Start();
-		var dialogs = CreateCommon();
-		dialogs.AddComponent<Ticker>();
 		NewAccount("うし");
+		var dialogs = Node("dialogs");
+		dialogs.AddComponent<Ticker>();
 		GameRun.Call(done => NetworkManager.Expand(NetworkManager.ExpandType.Avatar, done));
 		VsScenario.Init();
 		VsScenario.ForceSetClearedTutorialScenarioHistory();
 
 		Node("WebViewPanel").AddComponent<ServerMessageUtil>();
-		Add<UILabel>("CommonHeaderPanel", "CommonBack", "CommonHeader", "CommonFooter");
-		Add<UILabel>("CommonHeaderPanel/CommonPlayerStatus", "PlayerNameText", "CoinValue", "GemValue", "RecyclePointValue", "EquipNum", "InfoText/Label", "ClassGradeIcon/Icon", "RecoverSpeedUp");
-		Node("CommonHeaderPanel").AddComponent<MenuHeader>();
-		Node("CommonHeaderPanel").AddComponent<DrawPlayerStatus>();
 		var card = "loginBonus/Camera/Anchor/LoginBonusPanel";
 		Add<UILabel>("loginBonus/Camera/Anchor", "Mask");
 		Add<UILabel>(card, "Card/PlayerName", "Card/Date", "Card/TodayEffect", "Card/Stamp", "Fukidashi/Text");
@@ -230,8 +144,8 @@ public class AccountTests
 		var bonus = Node("loginBonus").AddComponent<LoginBonus>();
 
 		SceneManager.Transit("VGoToStartUp");
-		Arrive("startUp").AddComponent<StartUp>();
-		Arrive("topMenu");
+		Arrive("startUp", 60).AddComponent<StartUp>();
+		Arrive("topMenu", 60);
 		var menu = "topMenu/Camera/Anchor";
 		Add<UILabel>(menu + "/TopMenuPanel", "OpenInformation/Counter/Label", "OpenMailBox/Counter/Label", "OpenFriend/Counter/Label");
 		Add<UILabel>(menu, "BannerPanel/BannerFrame/ArrowR", "BannerPanel/BannerFrame/ArrowL", "ModeSelectPanel/Root/EventBalloon", "ModeSelectPanel/Root/ButtonBalloon", "ModeSelectPanel/Root/DropBalloon");

@@ -11,54 +11,16 @@ public class BattleTests
 		return new GameObject(name) { transform = { parent = parent.transform } };
 	}
 
-	// A new account with the dictionary and tables downloaded (StartUp's calls) and its first
-	// character (VsCharacterEdit's expand after the opening).
-	static void Login(string name)
-	{
-		GameObject common = GameRun.Start();
-		GameObject bar = new GameObject("ProgressBar"), box = Child(bar, "Base");
-		Child(bar, "Text").AddComponent<UILabel>();
-		Child(box, "Bar");
-		Child(box, "Value").AddComponent<UILabel>();
-		Child(box, "Count").AddComponent<UILabel>();
-		Child(Child(new GameObject("LoadingIconPanel"), "LoadingIcon"), "Mask");
-		new GameObject("InputCanceler").AddComponent<InputCanceler>();
-		common.AddComponent<LoadingIcon>();
-		common.AddComponent<ProgressBar>();
-		common.AddComponent<Dictionary>();
-		GameManager.player.sex = 0;
-		GameManager.player.name = GameManager.playerVs.name = name;
-		GameRun.Call(done => NetworkManager.Create(done));
-		QuestManager.Init(null);
-		EventManager.Init();
-		Dictionary.Uninitialize();
-		GameRun.Call(done => Dictionary.Init(() => ResourceManager.InitAssetBundle(done)), 60);
-		GameManager.playerVs.avatar.SetAsParam(new PlayerVs.AvatarParam());
-		GameRun.Call(done => NetworkManager.Expand(NetworkManager.ExpandType.Avatar, done));
-	}
-
-	// LeagueMenu's ranking matching through VersusManager, then VsMatch's set-up and rankingMatch.
-	static void Match()
-	{
-		VersusManager.SelectBattleMode(VersusManager.BattleMode.Ranking);
-		GameRun.Call(done => VersusManager.ReadyToBattle(null, null, done));
-		VersusManager.BattleSetup();
-		VersusManager.SetupMatch(null);
-		GameManager.playerVs.SetupMatch(null);
-		GameManager.enemyVs.SetupMatch(null);
-		GameRun.Call(done => NetworkManager.RankingMatch(false, done));
-	}
-
 	// A ranking battle against a known rival: a new account's wordless result (its ghost, the next
 	// player's opponent), then the player's account matched against it.
 	static void StartBattle(string name)
 	{
-		Login(name + "の相手");
-		Match();
+		GameRun.Login(name + "の相手");
+		GameRun.Match();
 		VersusManager.Judge(true, false, false);
 		GameRun.Call(done => BattleVs.PostResult(done));
-		Login(name);
-		Match();
+		GameRun.Login(name);
+		GameRun.Match();
 		Assert.Equal(name + "の相手", GameManager.enemyVs.name);
 	}
 

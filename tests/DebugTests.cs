@@ -37,9 +37,7 @@ public class DebugTests
 	[Fact]
 	public void DebugButtonsChangeServerAccount()
 	{
-		GameRun.Start();
-		GameManager.player.name = "デバッグ";
-		GameRun.Call(done => NetworkManager.Create(done, false));
+		GameRun.NewAccount("デバッグ");
 		ItemManager.Load(); // the item table StartUp reads from the asset bundle
 		int coins = GameManager.player.status.coins;
 		GameObject panel = OpenDebugSettings();
@@ -70,9 +68,7 @@ public class DebugTests
 	[Fact]
 	public void ForcedTimeoutMakesNextCallTimeOut()
 	{
-		GameRun.Start();
-		GameManager.player.name = "タイムアウト";
-		GameRun.Call(done => NetworkManager.Create(done, false));
+		GameRun.NewAccount("タイムアウト");
 		GameObject panel = OpenDebugSettings();
 		try {
 			Click(panel, "タイアウトまで10秒");

@@ -4,26 +4,10 @@ using Xunit;
 public class DictionaryTests
 {
 	// A new account, then StartUp's Dictionary.Init: a fresh data folder has no dictionary, so it is
-	// downloaded (the progress bar it shows is made here).
+	// downloaded.
 	static void Login(string name)
 	{
-		GameObject common = GameRun.Start();
-		var bar = new GameObject("ProgressBar");
-		foreach (var path in new[] { "Text", "Base/Bar", "Base/Value", "Base/Count" }) {
-			GameObject parent = bar;
-			foreach (var part in path.Split('/')) {
-				Transform t = parent.transform.Find(part);
-				parent = t != null ? t.gameObject : new GameObject(part) { transform = { parent = parent.transform } };
-			}
-			parent.AddComponent<UILabel>();
-		}
-		new GameObject("InputCanceler").AddComponent<InputCanceler>();
-		common.AddComponent<ProgressBar>();
-		common.AddComponent<Dictionary>();
-		GameManager.player.sex = 0;
-		GameManager.player.name = GameManager.playerVs.name = name;
-		GameRun.Call(done => NetworkManager.Create(done));
-		Dictionary.Uninitialize();
+		GameRun.NewAccount(name);
 		bool ready = false;
 		Dictionary.Init(() => ready = true);
 		Assert.True(EngineLoop.RunUntil(() => ready, 60) && Database.CheckStored(), string.Join("\n", EngineLoop.Logs));

@@ -8,36 +8,6 @@ using Xunit;
 
 public class DuelTests
 {
-	static GameObject Child(GameObject parent, string name)
-	{
-		return new GameObject(name) { transform = { parent = parent.transform } };
-	}
-
-	// A new account with the dictionary and tables downloaded (StartUp's calls) and its first
-	// character (VsCharacterEdit's expand after the opening).
-	static void Login(string name)
-	{
-		GameObject common = GameRun.Start();
-		GameObject bar = new GameObject("ProgressBar"), box = Child(bar, "Base");
-		Child(bar, "Text").AddComponent<UILabel>();
-		Child(box, "Bar");
-		Child(box, "Value").AddComponent<UILabel>();
-		Child(box, "Count").AddComponent<UILabel>();
-		Child(Child(new GameObject("LoadingIconPanel"), "LoadingIcon"), "Mask");
-		new GameObject("InputCanceler").AddComponent<InputCanceler>();
-		common.AddComponent<LoadingIcon>();
-		common.AddComponent<ProgressBar>();
-		common.AddComponent<Dictionary>();
-		GameManager.player.sex = 0;
-		GameManager.player.name = GameManager.playerVs.name = name;
-		GameRun.Call(done => NetworkManager.Create(done));
-		QuestManager.Init(null);
-		Dictionary.Uninitialize();
-		GameRun.Call(done => Dictionary.Init(() => ResourceManager.InitAssetBundle(done)), 60);
-		GameManager.playerVs.avatar.SetAsParam(new PlayerVs.AvatarParam());
-		GameRun.Call(done => NetworkManager.Expand(NetworkManager.ExpandType.Avatar, done));
-	}
-
 	// Socket arguments travel as Base64 of UTF-8 text.
 	static string Encode(string text)
 	{
@@ -62,7 +32,7 @@ public class DuelTests
 	[Fact]
 	public void DuelRelaysBothPlayersThroughOneRoom()
 	{
-		Login("決闘");
+		GameRun.Login("決闘");
 		bool made = false;
 		DuelUtil.DuelMatching(new PlayerVs.MatchParams { wbSetting = 0x1C, companion = false, ruleEquips = false }, () => made = true);
 		Wait(() => made);
@@ -112,6 +82,7 @@ public class DuelTests
 		DuelUtil.LeaveDuel(() => left = true);
 		Wait(() => left && !NetworkManager.IsCommunicating());
 		Assert.False(DuelUtil.IsJoined);
+		Wait(() => got.Any(e => e.Key == "leave"));   // the friend's poll runs on its own thread
 		Assert.Contains(got, e => e.Key == "leave");
 		Assert.Equal("duelResult", NetworkManager.GetLastAPI());
 		Assert.False(NetworkManager.HasErrorOccurred());

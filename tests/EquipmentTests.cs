@@ -4,25 +4,6 @@ using Xunit;
 
 public class EquipmentTests
 {
-	static string NewAccount(string name)
-	{
-		GameRun.Start();
-		new GameObject("InputCanceler").AddComponent<InputCanceler>();
-		GameManager.player.sex = 1;
-		GameManager.player.name = GameManager.playerVs.name = name;
-		GameRun.Call(done => NetworkManager.Create(done));
-		return GameManager.player.uid;
-	}
-
-	// The program started again on the same account: the server's copy is all that is left.
-	static void Relogin(string uid)
-	{
-		GameRun.Start();
-		new GameObject("InputCanceler").AddComponent<InputCanceler>();
-		GameManager.player.uid = uid;
-		GameRun.Call(done => NetworkManager.Login(done));
-	}
-
 	// As VsCharacterEdit.OnFinishEdit: the edited look goes on the current avatar, then a new
 	// character is registered (Create) or the current one saved (Customize).
 	static void Edit(ModelManager.PlayerModel.Param look, bool create)
@@ -63,7 +44,7 @@ public class EquipmentTests
 	[Fact]
 	public void CharacterLookIsSavedAndMakeoverCostsGems()
 	{
-		string uid = NewAccount("アバター");
+		string uid = GameRun.NewAccount("アバター", 1);
 		ModelManager.Load(); // as after the asset download, from Resources
 		var look = ModelManager.PlayerModel.Param.DefaultParam(1);
 		look.face = ModelManager.GetUserSelectableFaceAndHairList(1, ModelManager.FaceAndHairInfo.Kind.Face).Last().id;
@@ -72,7 +53,7 @@ public class EquipmentTests
 		look.eyeColor = ModelManager.GetUserSelectableColorList(ModelManager.ColorInfo.Kind.Eye).Last().id;
 		Edit(look, true);
 
-		Relogin(uid);
+		GameRun.Relogin(uid);
 		Assert.Equal(1, GameManager.playerVs.GetAvatarSlotNum());
 		Assert.Equal(Look(look), Look(ModelManager.PlayerModel.Param.ParamFromAvatarVs(GameManager.playerVs.avatar)));
 
@@ -80,7 +61,7 @@ public class EquipmentTests
 		look.hair = ModelManager.GetUserSelectableFaceAndHairList(1, ModelManager.FaceAndHairInfo.Kind.Hair).First().id;
 		Edit(look, false);
 		Assert.Equal(gems - VsMenu.needGemsForChangeAvatar, GameManager.playerVs.GetGems());
-		Relogin(uid);
+		GameRun.Relogin(uid);
 		Assert.Equal(look.hair, GameManager.playerVs.avatar.Hair);
 	}
 
@@ -91,7 +72,7 @@ public class EquipmentTests
 	[Fact]
 	public void EquipStrengthenSellRecycleAndLocks()
 	{
-		string uid = NewAccount("装備");
+		string uid = GameRun.NewAccount("装備", 1);
 		ModelManager.Load();
 		Edit(ModelManager.PlayerModel.Param.DefaultParam(1), true);
 		PlayerVs.Equip[] got = Draw(3);
@@ -100,7 +81,7 @@ public class EquipmentTests
 		GameManager.playerVs.avatar.Set(worn, worn.GetPosition());
 		VsMenu.bChangedAvatar = true;
 		GameRun.Call(done => VsMenu.PostUpdateAvatar(done));
-		Relogin(uid);
+		GameRun.Relogin(uid);
 		Assert.Equal(worn.id, GameManager.playerVs.avatar.GetEquip(worn.GetPosition()).id);
 
 		// As ItemStrengthen.DoStrengthen, one material at a time until the base has been strengthened

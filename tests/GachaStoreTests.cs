@@ -1,62 +1,14 @@
-using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 public class GachaStoreTests
 {
-	static MessageDialog dialog;
-
-	static void NewAccount(string name)
-	{
-		GameRun.Start();
-		Make("InputCanceler", typeof(InputCanceler));
-		GameManager.player.sex = 0;
-		GameManager.player.name = GameManager.playerVs.name = name;
-		GameRun.Call(done => NetworkManager.Create(done));
-	}
-
-	// The objects a scene holds and the code finds by name: a path of GameObjects, components on the last.
-	static GameObject Make(string path, params Type[] components)
-	{
-		Transform t = null;
-		foreach (string part in path.Split('/')) {
-			Transform next = t == null ? GameObject.Find(part)?.transform : t.Find(part);
-			if (next == null) {
-				next = new GameObject(part).transform;
-				next.parent = t;
-			}
-			t = next;
-		}
-		foreach (Type c in components) {
-			t.gameObject.AddComponent(c);
-		}
-		return t.gameObject;
-	}
-
-	// The message dialogs of the common scene.
-	static void Dialogs()
-	{
-		foreach (string p in new[] { "MsgDialog1ButtonPanel/Root/Button/ButtonLabel", "MsgDialog2ButtonPanel/Root/ButtonLeft/ButtonLabelLeft",
-			"MsgDialog2ButtonPanel/Root/ButtonRight/ButtonLabelRight", "MsgDialog1ButtonPanel/Root/DialogText", "MsgDialog2ButtonPanel/Root/DialogText",
-			"MsgDialog1ButtonPanel/Root/DialogTitle", "MsgDialog2ButtonPanel/Root/DialogTitle" }) {
-			Make(p, typeof(UILabel));
-		}
-		Make("MsgDialogLongBasePanel/Root/DialogTextBase/Image", typeof(UITexture));
-		Make("MsgDialogLongTextPanel");
-		Make("MsgDialogWithImageBasePanel/Root/Image", typeof(UITexture));
-		Make("MsgDialogWithImageTextPanel");
-		dialog = Make("MessageDialog", typeof(MessageDialog)).GetComponent<MessageDialog>();
-		if (MessageDialog.isActive) {
-			MessageDialog.ForceClose(); // left open by a failed test
-			EngineLoop.RunFrames(15);
-		}
-	}
-
 	// The text of the last dialog with that many buttons.
 	static string Shown(int buttons)
 	{
-		return GameObject.Find("MsgDialog" + buttons + "ButtonPanel/Root/DialogText").GetComponent<UILabel>().text;
+		return Text("MsgDialog" + buttons + "ButtonPanel/Root/DialogText");
 	}
 
 	// A tap on a button of that name whose onClick calls the handler, then the frames of the dialogs' fades.
@@ -93,16 +45,16 @@ public class GachaStoreTests
 	public void GemPurchaseIsRefusedUnpaidAndCreditedWhenPaid()
 	{
 		NewAccount("ダイヤ");
-		Dialogs();
-		Make("GemStoreBasePanel/Base", typeof(BoxCollider));
-		Make("GemStorePanel", typeof(UIScrollView));
-		Make("GemStorePanel/Root/Offer");
+		var dialog = Node("dialogs").GetComponent<MessageDialog>();
+		Node("GemStoreBasePanel/Base", typeof(BoxCollider));
+		Node("GemStorePanel", typeof(UIScrollView));
+		Node("GemStorePanel/Root/Offer");
 		for (int i = 0; i < 6; i++) {
 			foreach (string label in new[] { "GemSetName", "GemValue", "Text" }) {
-				Make("GemStorePanel/Root/Gem" + i + "/" + label, typeof(UILabel));
+				Node("GemStorePanel/Root/Gem" + i + "/" + label, typeof(UILabel));
 			}
 		}
-		var store = Make("GemStore", typeof(GemStoreDialog)).GetComponent<GemStoreDialog>();
+		var store = Node("GemStore", typeof(GemStoreDialog)).GetComponent<GemStoreDialog>();
 		int gems = GameManager.playerVs.GetGems();
 
 		GemStoreDialog.OpenDialog();
@@ -138,12 +90,12 @@ public class GachaStoreTests
 	public void StaminaRecoverRefillsBattleCoinsForGems()
 	{
 		NewAccount("スタミナ");
-		Dialogs();
-		Make("StaminaRecoverBasePanel");
+		var dialog = Node("dialogs").GetComponent<MessageDialog>();
+		Node("StaminaRecoverBasePanel");
 		foreach (string label in new[] { "UseDia/ItemName", "UseFull/Num", "UseHalf/Num" }) {
-			Make("StaminaRecoverPanel/Root/" + label, typeof(UILabel));
+			Node("StaminaRecoverPanel/Root/" + label, typeof(UILabel));
 		}
-		var recover = Make("StaminaRecover", typeof(StaminaRecoverDialog)).GetComponent<StaminaRecoverDialog>();
+		var recover = Node("StaminaRecover", typeof(StaminaRecoverDialog)).GetComponent<StaminaRecoverDialog>();
 		GameRun.Call(done => NetworkManager.RankingMatching(false, 0, done));
 		int gems = GameManager.playerVs.GetGems();
 		Assert.Equal(5, GameManager.playerVs.GetVsCoins());

@@ -6,10 +6,7 @@ public class MissionEventTests
 {
 	static void NewAccount(string name)
 	{
-		GameRun.Start();
-		new GameObject("InputCanceler").AddComponent<InputCanceler>();
-		GameManager.player.name = GameManager.playerVs.name = name;
-		GameRun.Call(done => NetworkManager.Create(done));
+		GameRun.NewAccount(name);
 		// The tables the program reads after its asset download (ResourceManager), from Resources.
 		ItemManager.Load();
 		VersusManager.LoadGrade();

@@ -1,27 +1,9 @@
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
 
 public class SceneTests
 {
-	// The fade and slide effect objects (two tweens each: out, in) that SceneChangeEffect finds.
-	static void CreateEffects()
-	{
-		// A program start has no transit nor avatar load under way (an earlier test may have left one).
-		typeof(SceneManager).GetField("transitPhase", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, SceneManager.TransitPhase.None);
-		typeof(ModelManager.PlayerModel).GetField("LoadingCount", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
-		foreach (var name in new[] { "ScFadeAlpha", "ScSlideLeft" }) {
-			var go = new GameObject(name);
-			for (int i = 0; i < 2; i++) {
-				var child = new GameObject(name + i);
-				child.transform.parent = go.transform;
-				child.AddComponent<TweenAlpha>().duration = 0.3f;
-			}
-		}
-		new GameObject("effect").AddComponent<SceneChangeEffect>();
-	}
-
 	// Transits and, once the scenes are asked for, makes the roots of those not cached.
 	static GameObject[] Transit(string button, params string[] roots)
 	{
@@ -40,7 +22,7 @@ public class SceneTests
 	public void TransitRoutesByTableHidesAndShowsCachedScenes()
 	{
 		GameRun.Start();
-		CreateEffects();
+		GameRun.CreateUi();
 		var list = Transit("allItemList", "allItemList")[0];   // no row from boot: the name is the target
 		Assert.Equal("allItemList", SceneManager.GetCurrentSceneName());
 		Assert.Contains(EngineLoop.Logs, line => line.Contains("\"allItemList\"") && line.Contains("not shipped"));
@@ -63,7 +45,7 @@ public class SceneTests
 	public void OverlaysComeAndGoWithTheirScene()
 	{
 		GameRun.Start();
-		CreateEffects();
+		GameRun.CreateUi();
 		Transit("topMenu", "topMenu");
 		var scenes = Transit("VGoToVsMatch", "vsMatch", "battleVsAvatars");
 		Assert.True(SceneManager.IfCurrentIs("vsMatch") && SceneManager.IfCurrentIs("battleVsAvatars"));

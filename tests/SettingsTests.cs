@@ -3,60 +3,15 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static GameRun;
 
 public class SettingsTests
 {
-	// The object at a path under the roots, made with its parents where missing.
-	static GameObject Node(string path)
-	{
-		Transform t = null;
-		foreach (var name in path.Split('/')) {
-			var next = t == null ? GameObject.Find("/" + name)?.transform : t.Find(name);
-			if (next == null) {
-				next = new GameObject(name).transform;
-				next.parent = t;
-			}
-			t = next;
-		}
-		return t.gameObject;
-	}
-
-	static T Add<T>(string root, params string[] paths) where T : Component
-	{
-		T last = null;
-		foreach (var path in paths) {
-			last = Node(root + "/" + path).AddComponent<T>();
-		}
-		return last;
-	}
-
-	static string Text(string path)
-	{
-		return Node(path).GetComponent<UILabel>().text;
-	}
-
-	// A new account and the common objects the settings screen uses (canceler, dialogs, header,
-	// background, web view panel), then the settings screen itself with its menu templates.
+	// A new account with the web view panel, then the settings screen with its menu templates.
 	static Settings OpenSettings()
 	{
-		GameRun.Start();
-		Node("InputCanceler");
-		Add<UILabel>("dialogs/MsgDialog1ButtonPanel/Root", "DialogTitle", "DialogText", "Button/ButtonLabel");
-		Add<UILabel>("dialogs/MsgDialogLongBasePanel/Root", "DialogTitle", "Button/ButtonLabel", "ButtonLeft/ButtonLabelLeft", "ButtonRight/ButtonLabelRight");
-		Add<UITexture>("dialogs", "MsgDialogLongBasePanel/Root/DialogTextBase/Image", "MsgDialogWithImageBasePanel/Root/Image");
-		Add<UILabel>("dialogs/MsgDialogLongTextPanel/Root", "DialogText");
-		Node("dialogs/MsgDialogLongTextPanel").AddComponent<UIScrollView>();
-		Add<UILabel>("CommonHeaderPanel", "CommonBack", "CommonFooter", "CommonPlayerStatus", "CommonHeader/Base/HeaderTitle/TitleLabel");
-		Add<UISprite>("CommonHeaderPanel/CommonHeader/Base", "HeaderTitle/TitleSprite", "HeaderImage");
-		Add<UITexture>("CommonBgPanel", "Image/Main", "Image/Left", "bgBurn");
-		var common = Node("dialogs");
-		common.AddComponent<InputCanceler>();
-		common.AddComponent<MessageDialog>();
-		common.AddComponent<BgManager>();
-		Node("CommonHeaderPanel").AddComponent<MenuHeader>();
+		NewAccount("ねずみ");
 		Node("WebViewPanel").AddComponent<ServerMessageUtil>();
-		GameManager.player.name = GameManager.playerVs.name = "ねずみ";
-		GameRun.Call(done => NetworkManager.Create(done));
 
 		var anchor = "settings/Camera/Anchor";
 		for (int i = 0; i < 20; i++) {
@@ -77,9 +32,7 @@ public class SettingsTests
 	// A tap on a message dialog's button (the dialog reads the button's name).
 	static void Answer(string button)
 	{
-		UIButton.current = Node("buttons/" + button).AddComponent<UIButton>();
-		Node("dialogs").SendMessage("MsgDialogButtonClick");
-		EngineLoop.RunFrames(20);
+		GameRun.Tap(Node("dialogs"), button, frames: 20);
 	}
 
 	// A tap on a menu entry of the settings screen (its UIButton runs the handler Settings added).
@@ -192,10 +145,7 @@ public class SettingsTests
 	[Fact]
 	public void AdsOfferWallAndAnalytics()
 	{
-		GameRun.Start();
-		Node("InputCanceler").AddComponent<InputCanceler>();
-		GameManager.player.name = GameManager.playerVs.name = "うさぎ";
-		GameRun.Call(done => NetworkManager.Create(done));
+		NewAccount("うさぎ");
 		NoahHandler.CloseBanner();
 		Node("ads").AddComponent<NoahHandler>();
 		var offers = Node("ads").AddComponent<MetapsOfferBoard>();

@@ -7,49 +7,11 @@ public class SocialTests
 	// A fresh start of the program, then a new account or the login of an existing one.
 	static string Play(string name = null, string uid = null)
 	{
-		GameRun.Start();
-		new GameObject("InputCanceler").AddComponent<InputCanceler>();
-		GameManager.player.name = GameManager.playerVs.name = name;
-		GameManager.player.uid = uid;
-		GameRun.Call(done => (uid == null ? (System.Action<System.Action, bool>)NetworkManager.Create : NetworkManager.Login)(done, true));
-		return GameManager.player.uid;
-	}
-
-	// A path of GameObjects as a scene holds them, components on the last.
-	static GameObject Make(string path, params System.Type[] components)
-	{
-		Transform t = null;
-		foreach (string part in path.Split('/')) {
-			Transform next = t == null ? GameObject.Find(part)?.transform : t.Find(part);
-			if (next == null) {
-				next = new GameObject(part).transform;
-				next.parent = t;
-			}
-			t = next;
+		if (uid == null) {
+			return GameRun.NewAccount(name);
 		}
-		foreach (System.Type c in components) {
-			t.gameObject.AddComponent(c);
-		}
-		return t.gameObject;
-	}
-
-	// The message dialogs of the common scene; the text label of the one-button dialog.
-	static UILabel Dialog()
-	{
-		foreach (string label in new[] { "DialogTitle", "DialogText", "Button/ButtonLabel" }) {
-			Make("MsgDialog1ButtonPanel/Root/" + label, typeof(UILabel));
-		}
-		Make("MsgDialogLongBasePanel/Root/DialogTextBase/Image", typeof(UITexture));
-		Make("MsgDialogWithImageBasePanel/Root/Image", typeof(UITexture));
-		Make("MsgDialog2ButtonPanel");
-		Make("MsgDialogLongTextPanel");
-		Make("MsgDialogWithImageTextPanel");
-		Make("MessageDialog", typeof(MessageDialog));
-		if (MessageDialog.isActive) {
-			MessageDialog.ForceClose(); // left open by a failed test
-			EngineLoop.RunFrames(15);
-		}
-		return GameObject.Find("MsgDialog1ButtonPanel/Root/DialogText").GetComponent<UILabel>();
+		GameRun.Relogin(uid);
+		return uid;
 	}
 
 	static string[] Friends()
@@ -123,7 +85,7 @@ public class SocialTests
 	public void OwnInviteCodeIsRefused()
 	{
 		Play("自分");
-		UILabel shown = Dialog();
+		UILabel shown = GameObject.Find("MsgDialog1ButtonPanel/Root/DialogText").GetComponent<UILabel>();
 		GameRun.Call(done => NetworkManager.Invite(done));
 		NetworkManager.InviteCode(NetworkManager.GetCode());
 		Assert.True(EngineLoop.RunUntil(NetworkManager.HasErrorOccurred, 20f));

@@ -5,51 +5,6 @@ using Xunit;
 
 public class VersusTests
 {
-	static GameObject Child(GameObject parent, string name)
-	{
-		return new GameObject(name) { transform = { parent = parent.transform } };
-	}
-
-	// A new account with the dictionary and tables downloaded (StartUp's calls) and its first
-	// character (VsCharacterEdit's expand after the opening).
-	static void Login(string name)
-	{
-		GameObject common = GameRun.Start();
-		GameObject bar = new GameObject("ProgressBar"), box = Child(bar, "Base");
-		Child(bar, "Text").AddComponent<UILabel>();
-		Child(box, "Bar");
-		Child(box, "Value").AddComponent<UILabel>();
-		Child(box, "Count").AddComponent<UILabel>();
-		Child(Child(new GameObject("LoadingIconPanel"), "LoadingIcon"), "Mask");
-		new GameObject("InputCanceler").AddComponent<InputCanceler>();
-		common.AddComponent<LoadingIcon>();
-		common.AddComponent<ProgressBar>();
-		common.AddComponent<Dictionary>();
-		GameManager.player.sex = 0;
-		GameManager.player.name = GameManager.playerVs.name = name;
-		GameRun.Call(done => NetworkManager.Create(done));
-		QuestManager.Init(null);
-		EventManager.Init();
-		Dictionary.Uninitialize();
-		GameRun.Call(done => Dictionary.Init(() => ResourceManager.InitAssetBundle(done)), 60);
-		GameManager.playerVs.avatar.SetAsParam(new PlayerVs.AvatarParam());
-		GameRun.Call(done => NetworkManager.Expand(NetworkManager.ExpandType.Avatar, done));
-	}
-
-	// LeagueMenu's battle button (ranking matching through VersusManager), then VsMatch's set-up
-	// and its rankingMatch with the double-up bet.
-	static void Match(bool doubleUp = false)
-	{
-		VersusManager.SelectBattleMode(VersusManager.BattleMode.Ranking);
-		GameRun.Call(done => VersusManager.ReadyToBattle(null, null, done));
-		VersusManager.BattleSetup();
-		VersusManager.SetupMatch(null);
-		GameManager.playerVs.SetupMatch(null);
-		GameManager.enemyVs.SetupMatch(null);
-		VersusManager.SetDoubleUp(doubleUp);
-		GameRun.Call(done => NetworkManager.RankingMatch(doubleUp, done));
-	}
-
 	// The input phase's words, BattleVs' replay of both sides' attacks and its judge, then the
 	// result as BattleResult posts it.
 	static void Fight(params string[] words)
@@ -79,17 +34,17 @@ public class VersusTests
 	[Fact]
 	public void RankingMatchFindsAnotherPlayersGhost()
 	{
-		Login("ライバル");
-		Match();
+		GameRun.Login("ライバル");
+		GameRun.Match();
 		Fight();
 		PostResult();
-		Login("挑戦者");
+		GameRun.Login("挑戦者");
 		GameRun.Call(done => NetworkManager.RankingMatchInfo(done));
 		Assert.Equal(0, (int)GameManager.playerVs.battlePoint);
 		Assert.Equal(100, NetworkManager.nextBp);
 		int coins = GameManager.playerVs.GetVsCoins();
 
-		Match();
+		GameRun.Match();
 
 		Assert.Equal(coins - 1, GameManager.playerVs.GetVsCoins());
 		Assert.Equal("ライバル", GameManager.enemyVs.name);
@@ -112,8 +67,8 @@ public class VersusTests
 	[Fact]
 	public void ResultsPayRewardsAndMoveTheGrade()
 	{
-		Login("控え");
-		Match();
+		GameRun.Login("控え");
+		GameRun.Match();
 		int coins = (int)GameManager.player.status.coins;
 		Fight();
 		PostResult();
@@ -123,9 +78,9 @@ public class VersusTests
 		Assert.Equal(2, (int)GameManager.playerVs.battlePoint);
 		Assert.Equal(0.25f, GameManager.playerVs.Ratio);
 
-		Login("昇格");
+		GameRun.Login("昇格");
 		coins = (int)GameManager.player.status.coins;
-		Match();
+		GameRun.Match();
 		Fight(Words);
 		PostResult();
 		Assert.Equal(VersusManager.WinLoseStatus.GreatWin, VersusManager.GetWinLoseStatus());
@@ -134,13 +89,13 @@ public class VersusTests
 		Assert.Equal(10, (int)GameManager.playerVs.battlePoint);
 		Assert.True(GameManager.playerVs.WeeklyAP > 0 && GameManager.playerVs.WeeklyAP == (int)GameManager.playerVs.AP);
 		Assert.Equal(0.84f, GameManager.playerVs.Ratio, 3);
-		Match();
+		GameRun.Match();
 		Fight(Words);
 		PostResult();
 		Assert.Equal(1f, GameManager.playerVs.Ratio);
 
 		VersusManager.Grade grade = VersusManager.GetCurrentGrade();
-		Match(true);
+		GameRun.Match(true);
 		Fight(Words);
 		Assert.True(VersusManager.IsGradeUpBattle());
 		Assert.Equal(VersusManager.UpDownStatus.up, VersusManager.GetUpDownStatus());
@@ -151,12 +106,12 @@ public class VersusTests
 		Assert.Equal(40, (int)GameManager.playerVs.battlePoint);
 
 		for (int i = 0; i < 2; i++) {
-			Match();
+			GameRun.Match();
 			Fight();
 			PostResult();
 		}
 		Assert.Equal(0f, GameManager.playerVs.Ratio);
-		Match();
+		GameRun.Match();
 		Fight();
 		Assert.True(VersusManager.IsGradeDownBattle());
 		Assert.Equal(VersusManager.UpDownStatus.down, VersusManager.GetUpDownStatus());

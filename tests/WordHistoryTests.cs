@@ -4,34 +4,6 @@ using Xunit;
 
 public class WordHistoryTests
 {
-	static GameObject Child(GameObject parent, string name)
-	{
-		return new GameObject(name) { transform = { parent = parent.transform } };
-	}
-
-	// A new account with the dictionary and tables downloaded (StartUp's calls).
-	static void Login(string name)
-	{
-		GameObject common = GameRun.Start();
-		GameObject bar = new GameObject("ProgressBar"), box = Child(bar, "Base");
-		Child(bar, "Text").AddComponent<UILabel>();
-		Child(box, "Bar");
-		Child(box, "Value").AddComponent<UILabel>();
-		Child(box, "Count").AddComponent<UILabel>();
-		Child(Child(new GameObject("LoadingIconPanel"), "LoadingIcon"), "Mask");
-		new GameObject("InputCanceler").AddComponent<InputCanceler>();
-		common.AddComponent<LoadingIcon>();
-		common.AddComponent<ProgressBar>();
-		common.AddComponent<Dictionary>();
-		GameManager.player.sex = 0;
-		GameManager.player.name = GameManager.playerVs.name = name;
-		GameRun.Call(done => NetworkManager.Create(done));
-		QuestManager.Init(null);
-		EventManager.Init();
-		Dictionary.Uninitialize();
-		GameRun.Call(done => Dictionary.Init(() => ResourceManager.InitAssetBundle(done)), 60);
-	}
-
 	// Job 13: the words of a posted battle come back as the history, newest first, and as the
 	// history book; a word book made from them (WordHistoryVs' favourites) is saved with its title
 	// and comes back from vsWordHis with its trends, and hints its best word for a typed kana when
@@ -40,7 +12,7 @@ public class WordHistoryTests
 	[Fact]
 	public void HistoryAndWordBooksAreSavedAndGiveHints()
 	{
-		Login("単語帳");
+		GameRun.Login("単語帳", false);
 		PlayerVs player = GameManager.playerVs;
 		VersusManager.SelectBattleMode(VersusManager.BattleMode.Ranking);
 		GameRun.Call(done => VersusManager.ReadyToBattle(null, null, done));

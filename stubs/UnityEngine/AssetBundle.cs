@@ -12,7 +12,7 @@ namespace UnityEngine
 	public class AssetBundle : Object
 	{
 		Dictionary<string, byte[]> entries = new Dictionary<string, byte[]>();
-		readonly HashSet<string> sounds = new HashSet<string>();
+		readonly Dictionary<string, string> files = new Dictionary<string, string>();
 
 		internal static AssetBundle FromZip(byte[] data, string source)
 		{
@@ -25,7 +25,7 @@ namespace UnityEngine
 						using (var ms = new MemoryStream()) {
 							s.CopyTo(ms);
 							ab.entries[Path.GetFileNameWithoutExtension(e.Name)] = ms.ToArray();
-							if (new[] { ".ogg", ".wav", ".mp3" }.Contains(Path.GetExtension(e.Name))) ab.sounds.Add(Path.GetFileNameWithoutExtension(e.Name));
+							ab.files[Path.GetFileNameWithoutExtension(e.Name)] = e.Name;
 						}
 					}
 				return ab;
@@ -40,7 +40,7 @@ namespace UnityEngine
 			get {
 				if (entries.Count != 1) return null;
 				string name = entries.Keys.First();
-				return sounds.Contains(name) ? new AudioClip { name = name } : Load(name);
+				return new[] { ".ogg", ".wav", ".mp3" }.Contains(Path.GetExtension(files[name])) ? new AudioClip { name = name } : Load(name);
 			}
 		}
 
@@ -49,7 +49,7 @@ namespace UnityEngine
 		public Object Load(string name, Type type)
 		{
 			byte[] b;
-			return name != null && entries.TryGetValue(name, out b) ? Resources.Asset(name, b, type) : null;
+			return name != null && entries.TryGetValue(name, out b) ? Resources.Asset(files[name], b, type) : null;
 		}
 
 		public void Unload(bool unloadAllLoadedObjects) { entries = new Dictionary<string, byte[]>(); }

@@ -65,10 +65,10 @@ namespace UnityEngine
 			return c;
 		}
 
-		// Type looked up by class name in the loaded assemblies.
+		// Type looked up by class name in the loaded assemblies (the engine's own in UnityEngine).
 		public Component AddComponent(string className)
 		{
-			Type t = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(className, false)).FirstOrDefault(x => x != null);
+			Type t = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(className, false) ?? a.GetType("UnityEngine." + className, false)).FirstOrDefault(x => x != null);
 			if (t == null) {
 				Debug.LogError("AddComponent: class '" + className + "' not found");
 				return null;

@@ -149,7 +149,7 @@ namespace UnityEngine
 		public bool receiveShadows { get; set; }
 		public Material material {
 			get {
-				if (mats.Length == 0) mats = new[] { new Material((Shader)null) };
+				if (mats.Length == 0) mats = new[] { new Material(Shader.Find("Diffuse")) };
 				return mats[0];
 			}
 			set { if (mats.Length == 0) mats = new[] { value }; else mats[0] = value; }
