@@ -27,8 +27,6 @@ public class DuelTests
 	// Job 11: DuelMenu makes a room (duelMatching, then the owner joins it); a friend's client
 	// knocks and joins, and each side's start, attack and finish reach the other: the friend's word
 	// becomes the enemy's, the player's word reaches the friend. Leaving posts the duel's result.
-	// (FinishDuel's callback is not awaited: it first shows the rival's model, which needs the
-	// character prefabs no stand-in ships.)
 	[Fact]
 	public void DuelRelaysBothPlayersThroughOneRoom()
 	{
@@ -74,9 +72,10 @@ public class DuelTests
 		Wait(() => GameManager.enemyVs.GetWordInfos().Any());
 		Assert.Equal(new[] { "ごりら" }, GameManager.enemyVs.GetWordInfos().Select(w => w.yomi));
 
-		DuelUtil.FinishDuel();
+		bool finished = false;
+		DuelUtil.FinishDuel(() => finished = true);
 		friend.Emit("finish", "friend", friendInfo);
-		Wait(() => DuelUtil.SyncFinishBattle && got.Any(e => e.Key == "finish" && (string)e.Value[0] != "friend"));
+		Wait(() => finished && DuelUtil.SyncFinishBattle && got.Any(e => e.Key == "finish" && (string)e.Value[0] != "friend"));
 
 		bool left = false;
 		DuelUtil.LeaveDuel(() => left = true);

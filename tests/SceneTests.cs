@@ -57,4 +57,23 @@ public class SceneTests
 		Assert.False(SceneManager.IfCurrentIs("vsMatch") || SceneManager.IfCurrentIs("battleVsAvatars"));
 		Assert.True(scenes.All(s => !s.activeInHierarchy));
 	}
+
+	// Job 2: the first SceneMerger of the session clears the overlay and merges its scenes
+	// additively; a later one merges nothing.
+	[Fact]
+	public void SceneMergerMergesOncePerSession()
+	{
+		GameRun.Start();
+		var overlay = new GameObject("_overlay");
+		foreach (var scenes in new[] { new[] { "common", "topMenu" }, new[] { "gacha" } }) {
+			var go = new GameObject("merger");
+			go.SetActive(false);
+			go.AddComponent<SceneMerger>().mergeScenes = scenes;
+			go.SetActive(true);
+		}
+		Assert.True(overlay == null);
+		Assert.Contains(EngineLoop.Logs, line => line.Contains("LoadLevelAdditive(\"common\")"));
+		Assert.Contains(EngineLoop.Logs, line => line.Contains("LoadLevelAdditive(\"topMenu\")"));
+		Assert.DoesNotContain(EngineLoop.Logs, line => line.Contains("\"gacha\""));
+	}
 }
