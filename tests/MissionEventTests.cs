@@ -198,5 +198,13 @@ public class MissionEventTests
 		VersusManager.Judge(true, false, false);
 		MissionManager.CheckRules(m, MissionManager.RuleCheckAt.BattleEnd);
 		Assert.Equal(failed, Rule(m, 1000));
+
+		m = Begin(101); // won on hit points when time ran out: exactly the win the rule asks for
+		VersusManager.LoadLeague();
+		GameManager.enemyVs.SetLeagueId(1);
+		GameManager.enemyVs.SetInitialDamage(1000000);
+		VersusManager.Judge(false, false, false);
+		MissionManager.CheckRules(m, MissionManager.RuleCheckAt.BattleEnd);
+		Assert.Equal(ok, Rule(m, 1000));
 	}
 }
