@@ -12,6 +12,7 @@ public class StartTests
 
 		Assert.Equal("boot", GameManager.firstScene);
 		Assert.NotNull(GameManager.GetStatus(1));
+		Assert.Equal("学生帽", EquipmentManager.GetInfo(1).name);
 		Assert.NotNull(GameManager.playerVs);
 		Assert.Contains(EngineLoop.Logs, line => line.Contains("\"boot\"") && line.Contains("not shipped"));
 	}
