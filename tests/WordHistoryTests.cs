@@ -41,6 +41,10 @@ public class WordHistoryTests
 		Assert.Equal("こーひー", book.GetHintWord("こ", "ーひ".ToList(), 2, 10));
 		Assert.Equal(new[] { "ごりら" }, book.GetHintWords("ご", "りらーひ".ToList(), 2, 3));
 		Assert.Empty(book.GetHintWords("り", "かさ".ToList(), 2, 10));
+		// A hint continues the input: the input's last letter stands at the same place in the word.
+		Assert.Equal(new[] { "りんご" }, book.GetHintWords("りん", "んこ".ToList(), 2, 10));
+		Assert.Empty(book.GetHintWords("ら", "こりら".ToList(), 2, 10));
+		Assert.Empty(book.GetHintWords("ごら", "りら".ToList(), 2, 10));
 
 		bool refused = false;
 		NetworkManager.RegisterErrorHandler(6021, () => { NetworkManager.ResetError(); refused = true; });

@@ -119,11 +119,11 @@ public class Dictionary : MonoBehaviour
 
     /// <summary>
     /// Whether a word, in Chars.Unchange form, can be finished from the input whose last letter
-    /// (also in that form) is c: under Head it ends with c, otherwise it holds c, and every letter
-    /// outside the round's theme letters (the last one under Head, the first two under TwoChars,
-    /// otherwise the first one) is on the buttons.
+    /// (also in that form) is c at position at: under Head it ends with c, otherwise its letter at
+    /// that position is c, and every letter outside the round's theme letters (the last one under
+    /// Head, the first two under TwoChars, otherwise the first one) is on the buttons.
     /// </summary>
-    public static bool IsValid(string unchanged, char c, ICollection<char> buttons)
+    public static bool IsValid(string unchanged, char c, ICollection<char> buttons, int at)
     {
         var rule = QuestManager.GetRule();
         int head = rule == QuestManager.GameRule.Head ? 0 : rule == QuestManager.GameRule.TwoChars ? 2 : 1;
@@ -131,7 +131,7 @@ public class Dictionary : MonoBehaviour
         if (unchanged.Length <= head + tail) {
             return false;
         }
-        bool holds = tail > 0 ? unchanged[unchanged.Length - 1] == c : unchanged.IndexOf(c) >= 0;
+        bool holds = tail > 0 ? unchanged[unchanged.Length - 1] == c : at < unchanged.Length && unchanged[at] == c;
         return holds && unchanged.Skip(head).Take(unchanged.Length - head - tail).All(buttons.Contains);
     }
 

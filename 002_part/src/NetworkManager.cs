@@ -1848,7 +1848,7 @@ public class NetworkManager : MonoBehaviour {
 		public int result = VersusManager.GetResult();
 		public string[] ngs = GameManager.playerVs.GetUnknownWords().ToArray();
 		public int gem = VersusManager.GetUsedGems();
-		public string theme = VersusManager.FirstTheme.ToString();
+		public string theme = QuestManager.FirstTheme.ToString();
 		public int EP = GameManager.playerVs.ExHitPoint;
 		public int ST = GameManager.playerVs.GetStrength();
 		public int CST = GameManager.playerVs.Companion != null ? GameManager.playerVs.Companion.GetStrength() : 0;

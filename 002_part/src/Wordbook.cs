@@ -190,7 +190,7 @@ public class WordBook
         // 最後の 1 文字で判定
         var unchanged = Chars.Unchange(text[len - 1]);
         return words
-            .Where(w => Dictionary.IsValid(w.Value, unchanged, buttons))
+            .Where(w => Dictionary.IsValid(w.Value, unchanged, buttons, len - 1))
             .Select(w => w.Key);
     }
 

@@ -643,6 +643,12 @@ public partial class Server
 			a.histories.Insert(0, w);
 		}
 		a.histories = a.histories.Take(a.maxHistory).ToList();
+		// A word said from the own word book (its fWords flag 4) counts one use in each book that holds it.
+		foreach (string w in L(F(info, "words")).Zip(L(F(info, "fWords")), (w, f) => (I(f) & 4) != 0 ? I(w).ToString() : null)) {
+			foreach (Dictionary<string, int> book in a.books.Where(b => w != null && b.ContainsKey(w))) {
+				book[w]++;
+			}
+		}
 		string[] g = Grade(a.grade);
 		if (m[0] == 0 && info != null && info.IsObject) {
 			// A ranking battle stays as a ghost for others: the posted words, times and items, and who fought.
