@@ -40,7 +40,8 @@ public class GachaStoreTests
 	}
 
 	// Job 15: the gem store lists the products; the unpaid store cancels the purchase and no gem is
-	// credited; a paid purchase (the test's own switch) is credited once and listed in gemInfo.
+	// credited; a paid purchase (the test's own switch, store and server) is credited once with its
+	// product's gems and listed in gemInfo.
 	[Fact]
 	public void GemPurchaseIsRefusedUnpaidAndCreditedWhenPaid()
 	{
@@ -67,13 +68,13 @@ public class GachaStoreTests
 		Assert.False(GameManager.PrefsHasKey("GemOrderNum"));
 		Click("Button", dialog.MsgDialogButtonClick);
 
-		GoogleIAB.testPurchaseSucceeds = true;
+		GoogleIAB.testPurchaseSucceeds = GameRun.Server.acceptPurchases = true;
 		try {
 			Click("Buy0", store.ButtonClick);
 			Click("ButtonLeft", dialog.MsgDialogButtonClick);
 			EngineLoop.RunUntil(() => MessageDialog.isActive, 10f);
 		} finally {
-			GoogleIAB.testPurchaseSucceeds = false;
+			GoogleIAB.testPurchaseSucceeds = GameRun.Server.acceptPurchases = false;
 		}
 		Assert.Equal("購入が完了しました。", Shown(1));
 		Assert.Equal(gems + 10, GameManager.playerVs.GetGems());
@@ -82,6 +83,11 @@ public class GachaStoreTests
 		Assert.Contains("購入 10個", NetworkManager.GetRawText());
 		Click("Button", dialog.MsgDialogButtonClick);
 		Assert.False(GemStoreDialog.isActive);
+
+		// An order that StartUp sends again from the prefs is refused while the store is unpaid.
+		NetworkManager.BuyGem(333, "TEST.backup", "vsdia333.backup");
+		Assert.True(EngineLoop.RunUntil(NetworkManager.HasErrorOccurred, 10f));
+		Assert.Equal(gems + 10, GameManager.playerVs.GetGems());
 	}
 
 	// Job 15: a battle coin spent on matching is refilled for the event's price in gems from the
@@ -98,7 +104,7 @@ public class GachaStoreTests
 		var recover = Node("StaminaRecover", typeof(StaminaRecoverDialog)).GetComponent<StaminaRecoverDialog>();
 		GameRun.Call(done => NetworkManager.RankingMatching(false, 0, done));
 		int gems = GameManager.playerVs.GetGems();
-		Assert.Equal(5, GameManager.playerVs.GetVsCoins());
+		Assert.Equal(3, GameManager.playerVs.GetVsCoins());
 
 		StaminaRecoverDialog.Open();
 		Click("UseDia", recover.OnClickListItem);
@@ -106,7 +112,7 @@ public class GachaStoreTests
 		EngineLoop.RunUntil(() => MessageDialog.isActive, 10f);
 
 		Assert.Equal("バトルコインが全回復しました。", Shown(1));
-		Assert.Equal(6, GameManager.playerVs.GetVsCoins());
+		Assert.Equal(4, GameManager.playerVs.GetVsCoins());
 		Assert.Equal(gems - EventManager.GetVsCoinRecoverPrice(), GameManager.playerVs.GetGems());
 		Click("Button", dialog.MsgDialogButtonClick);
 	}

@@ -60,6 +60,19 @@ public class VersusTests
 		Assert.Equal(rannyu.league, GameManager.enemyVs.League.id);
 	}
 
+	// Battle coins count alike on both sides: four by time, one taken per matching, as the server's
+	// answer gives them; with none left the game's own check stops the matching.
+	[Fact]
+	public void BattleCoinsCountAlikeOnBothSides()
+	{
+		GameRun.NewAccount("コイン");
+		for (int n = 3; n >= 0; n--) {
+			GameRun.Call(done => NetworkManager.RankingMatching(false, 0, done));
+			Assert.Equal(n, GameManager.playerVs.GetVsCoins());
+		}
+		Assert.False(VersusManager.CheckVsCoins());
+	}
+
 	// Job 12: a loss pays the entry bonus and lowers the grade gauge; each win pays its coins and
 	// battle points, adds its score to the week's and fills the gauge; a win at a full gauge
 	// promotes to the grade BattleResult announces, and a doubled bet doubles the points; a loss at
@@ -105,6 +118,7 @@ public class VersusTests
 		Assert.Equal(0.5f, GameManager.playerVs.Ratio);
 		Assert.Equal(40, (int)GameManager.playerVs.battlePoint);
 
+		GameRun.Call(done => NetworkManager.RecoverVs(0, done)); // the four coins spent, refilled for gems
 		for (int i = 0; i < 2; i++) {
 			GameRun.Match();
 			Fight();

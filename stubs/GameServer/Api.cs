@@ -13,7 +13,7 @@ public partial class Server
 	class Account
 	{
 		public string uid, sid, name, supportId, friendId, code;
-		public int sex, gem = 100, coin = 3000, rp, avatar, grade, bestGrade, bp, nextId = 1, nextMail = 1, bonusCount;
+		public int sex, gem = 100, coin = 3000, vsCoins, rp, avatar, grade, bestGrade, bp, nextId = 1, nextMail = 1, bonusCount;
 		public int maxFriend = 20, maxEquip = 100, maxSubEquip, maxAppearance, maxWordBook = 1, maxHistory = 100;
 		public int weeklyTP, weeklyAP, bestTP, bestAP;
 		public double ratio = 0.5;
@@ -46,7 +46,10 @@ public partial class Server
 		public string name, json, @params;
 	}
 
-	const int CoinSeconds = 600, MaxCoins = 6, Coin = 20001, Gem = 20002;
+	// Battle coins as PlayerVs counts them: below 4 they come back by time, one every 20 minutes
+	// (PlayerVs.MinutesPerCoin at the recovery speed 1 that info's events give); items may add coins
+	// above 4, up to the header's 6.
+	const int CoinMinutes = 20, TimedCoins = 4, MaxCoins = 6, Coin = 20001, Gem = 20002;
 	static readonly string[] Slots = { "head", "body", "accessory", "dictionary", "bg", "greeting", "cutins", "victory", "title" };
 	static readonly int[] SlotPositions = { 1, 2, 3, 4, 5, 6, 7, 8, 10 };
 	static readonly string[] Looks = { "sex", "face", "hair", "hairColor", "eyeColor" };
@@ -56,6 +59,10 @@ public partial class Server
 	static readonly Dictionary<string, int>[] BonusRewards = new[] { 300, 20003, 500, 20004, 5, 1000, 20003 }
 		.Select((v, i) => i == 4 ? D(Gem, v) : v > 20000 ? D(v, 1) : D(Coin, v)).ToArray();
 	static readonly Dictionary<string, int> BpReward = D(Coin, 500);
+	// The gem store's products (InAppBilling's list) and the serial codes on offer (each with the
+	// check digit that ServerMessageUtil's code input verifies).
+	static readonly string[] Products = { "vsdia10", "vsdia27", "vsdia333", "vsdia55", "vsdia175" };
+	static readonly string[] SerialCodes = { "100000000000", "200000000004", "300000000008" };
 
 	static readonly List<string[]> Equips = Table("EquipmentInfo"), Grades = Table("Class_Grade"), Exps = Table("ExpTable");
 	static readonly string[] NgWords = Table("ngword", 0, ',').Where(c => c.Length > 1 && c[1].Length > 0).Select(c => c[1]).ToArray();
@@ -64,6 +71,7 @@ public partial class Server
 	readonly Dictionary<string, Account> accounts = new Dictionary<string, Account>();
 	readonly HashSet<string> moved = new HashSet<string>(), orders = new HashSet<string>();
 	readonly Random rnd = new Random();
+	public bool acceptPurchases; // set only by a test's own call
 
 	// ---- accounts and login
 
@@ -81,7 +89,7 @@ public partial class Server
 		}
 		Account a;
 		if (string.IsNullOrEmpty(uid) || !accounts.TryGetValue(uid, out a)) {
-			a = NewAccount(string.IsNullOrEmpty(uid) ? Guid.NewGuid().ToString("N") : uid, "プレイヤー", 0);
+			throw new ApiError(3904, "プレイデータが見つかりません");
 		}
 		a.lastAccess = DateTime.Now;
 		return Common(a);
@@ -225,7 +233,10 @@ public partial class Server
 
 	object campaign(Account a, JsonData q)
 	{
-		if (!a.codes.Add(S(q, "code") ?? string.Empty)) {
+		if (!SerialCodes.Contains(S(q, "code"))) {
+			throw new ApiError(3203, "コードが正しくありません");
+		}
+		if (!a.codes.Add(S(q, "code"))) {
 			throw new ApiError(3204, "このコードは使用済みです");
 		}
 		Send(a, "シリアルコードのプレゼント", D(20003, 1));
@@ -257,14 +268,17 @@ public partial class Server
 
 	object gem(Account a, JsonData q)
 	{
-		// A purchase is credited once per order, and only with its store validation id.
-		string order = S(q, "id");
-		if (string.IsNullOrEmpty(order) || string.IsNullOrEmpty(S(q, "validationId"))) {
+		// The store is unpaid: no order is credited unless a test's own call set acceptPurchases. Then
+		// an order is credited once, with the gems of the product that its receipt names (the stand-in
+		// store's test receipts begin with the product id, "vsdia10.…"; the number is the gems).
+		string order = S(q, "id"), product = (S(q, "validationId") ?? string.Empty).Split('.')[0];
+		if (!acceptPurchases || string.IsNullOrEmpty(order) || !Products.Contains(product)) {
 			throw new ApiError(9001, "購入:購入を確認できませんでした");
 		}
 		if (orders.Add(order)) {
-			a.gem += I(q, "amount");
-			a.gemLog.Add(DateTime.Now.ToString("yyyy/MM/dd HH:mm") + " 購入 " + I(q, "amount") + "個");
+			int gems = int.Parse(product.Substring("vsdia".Length));
+			a.gem += gems;
+			a.gemLog.Add(DateTime.Now.ToString("yyyy/MM/dd HH:mm") + " 購入 " + gems + "個");
 		}
 		return new { status = Status(a) };
 	}
@@ -315,11 +329,13 @@ public partial class Server
 		} else if (type == 8) {
 			Pay(a, 0, a.maxWordBook == 1 ? 30 : 50);
 			a.maxWordBook = Math.Min(a.maxWordBook + 1, a.books.Length);
-		} else if (type >= 9 && type <= 12) {
-			a.maxSubEquip |= 1 << (type - 9);
-		} else if (type >= 13 && type <= 16) {
-			Pay(a, 0, 30);
-			a.maxAppearance |= 1 << (type - 13);
+		} else if (type >= 9 && type <= 16) {
+			// As PlayerVs.GetSubEquipSlotPrice: 30 per class step that the best class still lacks of
+			// the slot's unlock class (wind, 2, for the first, one class more for each next one).
+			int best = Col(Grade(a.bestGrade), 0), unlock = type - 9 + 2;
+			Pay(a, 0, best >= unlock ? 0 : 30 * (unlock - best));
+			a.maxSubEquip |= type <= 12 ? 1 << (type - 9) : 0;
+			a.maxAppearance |= type >= 13 ? 1 << (type - 13) : 0;
 		}
 		return new { status = Status(a), statusVs = StatusVs(a) };
 	}
@@ -384,10 +400,11 @@ public partial class Server
 
 	object vsRecover(Account a, JsonData q)
 	{
-		// 0: gems refill the battle coins, 1: a full bottle refills them, 2: a half bottle gives three.
-		int type = I(q, "type");
+		// 0: gems refill the battle coins, 1: a full bottle refills them, 2: a half bottle gives two.
+		int type = I(q, "type"), n = VsCoins(a);
 		Pay(a, type == 0 ? 0 : type == 1 ? 20003 : 20004, type == 0 ? 5 : 1);
-		a.coinsFullAt = type == 2 ? CoinsFullAt(a).AddSeconds(-CoinSeconds * MaxCoins / 2) : DateTime.Now;
+		a.vsCoins = type == 2 && n + 2 > TimedCoins ? Math.Min(n + 2, MaxCoins) : a.vsCoins;
+		a.coinsFullAt = type == 2 ? CoinsFullAt(a).AddMinutes(-2 * CoinMinutes) : DateTime.Now;
 		return new { status = Status(a), items = Items(a), statusVs = StatusVs(a) };
 	}
 
@@ -593,10 +610,12 @@ public partial class Server
 		if (call != null) {
 			Pay(a, 0, call.costAmount);
 		} else if (!hot && (ev == null || ev.type != 9)) {
-			if (VsCoins(a) == 0) {
+			int n = VsCoins(a);
+			if (n == 0) {
 				throw new ApiError(9001, "バトルコイン:バトルコインが足りません");
 			}
-			a.coinsFullAt = CoinsFullAt(a).AddSeconds(CoinSeconds);
+			a.vsCoins = n > TimedCoins ? n - 1 : 0;
+			a.coinsFullAt = n > TimedCoins ? a.coinsFullAt : CoinsFullAt(a).AddMinutes(CoinMinutes);
 		}
 		ev = ev ?? call;
 		a.match = new[] { mode, ev == null ? 0 : ev.id, I(q, "rank"), 0 };
@@ -991,9 +1010,12 @@ public partial class Server
 		return a.coinsFullAt > DateTime.Now ? a.coinsFullAt : DateTime.Now;
 	}
 
+	// As PlayerVs.GetVsCoins: a count of 4 or more stands; below, a coin is missing for each started
+	// interval of the whole minutes (any part counting) until full.
 	static int VsCoins(Account a)
 	{
-		return Math.Max(0, MaxCoins - (int)Math.Ceiling(Math.Max(0, (a.coinsFullAt - DateTime.Now).TotalSeconds) / CoinSeconds));
+		double minutes = Math.Ceiling(Math.Max(0, (a.coinsFullAt - DateTime.Now).TotalMinutes));
+		return a.vsCoins >= TimedCoins ? a.vsCoins : Math.Max(0, TimedCoins - (int)Math.Ceiling(minutes / CoinMinutes));
 	}
 
 	int Rank(Account a)

@@ -72,7 +72,8 @@ public static class GoogleIAB
 			EngineLoop.Post(() => GoogleIABManager.purchaseFailedEvent?.Invoke("User canceled. (stand-in store: not paid)", 1));
 			return;
 		}
-		var p = new GooglePurchase { productId = sku, orderId = "TEST." + Guid.NewGuid().ToString("N"), purchaseToken = Guid.NewGuid().ToString("N"), signature = "test-signature" };
+		// A test receipt (token and signature) begins with its product id, from which the server counts the gems.
+		var p = new GooglePurchase { productId = sku, orderId = "TEST." + Guid.NewGuid().ToString("N"), purchaseToken = sku + "." + Guid.NewGuid().ToString("N"), signature = sku + ".test-signature" };
 		owned[sku] = p;
 		EngineLoop.Post(() => GoogleIABManager.purchaseSucceededEvent?.Invoke(p));
 	}
