@@ -25,14 +25,15 @@ public class DuelTests
 	}
 
 	// Job 11: DuelMenu makes a room (duelMatching, then the owner joins it); a friend's client
-	// knocks and joins, and each side's start, attack and finish reach the other: the friend's word
+	// knocks and joins; with the equipment rule off, the battle button puts the fixed items on and
+	// goes to vsMatch; each side's start, attack and finish reach the other: the friend's word
 	// becomes the enemy's, the player's word reaches the friend. Leaving posts the duel's result.
 	[Fact]
 	public void DuelRelaysBothPlayersThroughOneRoom()
 	{
 		GameRun.Login("決闘");
 		bool made = false;
-		DuelUtil.DuelMatching(new PlayerVs.MatchParams { wbSetting = 0x1C, companion = false, ruleEquips = false }, () => made = true);
+		DuelUtil.DuelMatching(new PlayerVs.MatchParams { wbSetting = 0x1E, companion = false, ruleEquips = true }, () => made = true);
 		Wait(() => made);
 		Assert.True(DuelUtil.IsJoined && DuelUtil.IsOwner && !DuelUtil.IsEnemy);
 
@@ -55,7 +56,16 @@ public class DuelTests
 		Wait(() => DuelUtil.IsEnemy);
 		Assert.Equal("フレンド", DuelUtil.EnemyName);
 
-		VersusManager.SelectBattleMode(VersusManager.BattleMode.Duel);
+		SceneManager.Transit("duelMenu");
+		GameObject screen = GameRun.Arrive("duelMenu");
+		screen.SetActive(false);   // its panels are engine content; the battle button needs none
+		screen.AddComponent<DuelMenu>().OnClickBattle();
+		GameRun.Tap(GameRun.Node("dialogs"), "ButtonLeft");
+		Wait(() => SceneManager.IfCurrentIs("vsMatch"));
+		GameRun.Node("vsMatch");
+		GameRun.Arrive("battleVsAvatars");
+		PlayerVs.AvatarVs avatar = GameManager.playerVs.avatar;
+		Assert.Equal(new[] { 19998, 25002, 39998, 49999 }, new[] { avatar.Head, avatar.Body, avatar.Accessory, avatar.Dictionary }.Select(e => e.eid));
 		VersusManager.SetupMatch(DuelUtil.matchParam);
 		GameManager.playerVs.SetupMatch(DuelUtil.matchParam);
 		GameManager.enemyVs.SetupMatch(null);
