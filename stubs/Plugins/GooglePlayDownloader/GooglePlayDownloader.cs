@@ -1,26 +1,32 @@
-// Stand-in for the Google Play expansion-file (OBB) downloader plugin: this is not an Android device,
-// so there is no expansion storage (null path) and nothing to fetch.
+// Stand-in for the Google Play expansion-file (OBB) downloader plugin: the expansion storage is a
+// folder under Application.persistentDataPath, and the fetch writes a blank main file there.
+using System.IO;
 using UnityEngine;
 
 public static class GooglePlayDownloader
 {
 	public static string GetExpansionFilePath()
 	{
-		return null;
+		return Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "obb")).FullName;
 	}
 
 	public static string GetMainOBBPath(string expansionFilePath)
 	{
-		return null;
+		return Existing(Path.Combine(expansionFilePath, "main.obb"));
 	}
 
 	public static string GetPatchOBBPath(string expansionFilePath)
 	{
-		return null;
+		return Existing(Path.Combine(expansionFilePath, "patch.obb"));
 	}
 
 	public static void FetchOBB()
 	{
-		Debug.Log("GooglePlayDownloader.FetchOBB: not on Android, nothing to fetch");
+		File.WriteAllBytes(Path.Combine(GetExpansionFilePath(), "main.obb"), new byte[0]);
+	}
+
+	static string Existing(string file)
+	{
+		return File.Exists(file) ? file : null;
 	}
 }
