@@ -1,6 +1,6 @@
 // The start: does the Unity player's part and no more. It creates the first scene's common objects
 // with the project's own managers, runs the engine stand-in's frame loop in real time and prints
-// the log. Usage: Host.exe [--seconds S | --frames N] (no argument: runs until killed).
+// the log, until the game quits. Usage: Host.exe [--seconds S | --frames N] (stops earlier).
 using System;
 using System.Diagnostics;
 using System.Threading;
@@ -21,7 +21,7 @@ public static class Program
 
 		var clock = Stopwatch.StartNew();
 		double last = 0;
-		for (int frame = 0; frame < frames && clock.Elapsed.TotalSeconds < seconds; frame++) {
+		for (int frame = 0; frame < frames && clock.Elapsed.TotalSeconds < seconds && !EngineLoop.QuitRequested; frame++) {
 			double now = clock.Elapsed.TotalSeconds;
 			EngineLoop.Tick((float)(now - last));
 			last = now;
