@@ -44,7 +44,8 @@ public class MissionEventTests
 	}
 
 	// Job 18: a mission of the card is matched, its rules judged through the battle, and the
-	// success posted clears it on the card, first clear, and the server keeps it.
+	// success posted clears it on the card, first clear, pays the reward its dialog shows, and the
+	// server keeps it.
 	[Fact]
 	public void MissionClearedAfterItsRulesAreMet()
 	{
@@ -59,11 +60,15 @@ public class MissionEventTests
 			Enter(mission, w, w);
 		}
 		MissionManager.CheckRules(mission, MissionManager.RuleCheckAt.TextInputEnd);
+		int coins = (int)GameManager.player.status.coins;
 		Win();
 
 		Assert.True(VersusManager.Rule.IsMissionSuccess);
 		Assert.True(mission.cleared);
 		Assert.True(mission.IsFirstClear);
+		NetworkManager.BattleReward[] rewards = NetworkManager.GetBattleRewards();
+		Assert.Contains(rewards, r => mission.reward.reward.items.All(i => r.items.ContainsKey(i.Key) && r.items[i.Key] == i.Value));
+		Assert.Equal(coins + rewards.Sum(r => r.coin + r.items.Where(i => i.Key == "20001").Sum(i => i.Value)), (int)GameManager.player.status.coins);
 		GameRun.Call(done => NetworkManager.GetInfo(done));
 		Assert.Equal(1, mission.card.eventInfo.GetCleared(mission.index));
 	}
@@ -100,6 +105,33 @@ public class MissionEventTests
 		Assert.Contains(rewards, r => boss.items.All(i => r.items.ContainsKey(i.Key) && r.items[i.Key] == i.Value));
 		GameRun.Call(done => NetworkManager.GetInfo(done));
 		Assert.Equal(1, EventManager.GetInfoFromAllEvents(ev.id).progress.progress);
+	}
+
+	// Job 19: the raid's current boss is its table's row; a battle lost against it leaves the boss the
+	// HP it ended with, which the raid's list reads and the next battle starts from.
+	[Fact]
+	public void RaidBossKeepsItsHitPointsBetweenBattles()
+	{
+		NewAccount("レイド");
+		EventManager.EventInfo ev = EventManager.GetCurrentEventInfos().First(e => e.IsProgressRaidBattleEvent());
+		EventManager.Boss.Info boss = ev.bossTable.GetInfo(0);
+		System.Action start = () => { // as VsBossRaidEvent.OnSelectList/StartEventBattle on the current row
+			VersusManager.SetEventId(ev.id, -1);
+			VersusManager.SelectBattleMode(VersusManager.BattleMode.Event);
+			VersusManager.ReadyToBattle(null, null, VersusManager.GoBattle);
+		};
+		Match(start);
+		Assert.Equal(boss.charName, GameManager.enemyVs.name);
+		Assert.Equal(boss.initHP, GameManager.enemyVs.HitPoint);
+
+		GameManager.enemyVs.SetInitialDamage(GameManager.enemyVs.Damage + 700);
+		GameManager.playerVs.SetInitialDamage(1000000);
+		VersusManager.Judge(false, true, false);
+		GameRun.Call(done => BattleVs.PostResult(done));
+		Assert.Equal(0, ev.progress.progress);
+		Assert.Equal(boss.initHP - 700, ev.progress.battles[boss.rank.ToString()].Last().hp);
+		Match(start);
+		Assert.Equal(boss.initHP - 700, GameManager.enemyVs.HitPoint);
 	}
 
 	// Job 19 rules: event progress. The boss table shown for the event ends on its boss; progress

@@ -64,7 +64,8 @@ public partial class Server
 	static readonly string[] Products = { "vsdia10", "vsdia27", "vsdia333", "vsdia55", "vsdia175" };
 	static readonly string[] SerialCodes = { "100000000000", "200000000004", "300000000008" };
 
-	static readonly List<string[]> Equips = Table("EquipmentInfo"), Grades = Table("Class_Grade"), Exps = Table("ExpTable");
+	static readonly List<string[]> Equips = Table("EquipmentInfo"), Grades = Table("Class_Grade"), Exps = Table("ExpTable"), Missions = Table("Mission_v230");
+	static readonly int[] RannyuTypes = { 19, 20, 22, 23, 24, 25, 27 }; // EventInfo.IsRannyuEvent
 	static readonly string[] NgWords = Table("ngword", 0, ',').Where(c => c.Length > 1 && c[1].Length > 0).Select(c => c[1]).ToArray();
 	static readonly Ev[] Events = MakeEvents();
 
@@ -606,7 +607,7 @@ public partial class Server
 		bool hot = B(q, "hot") && a.enemy != null;
 		// A ranking match may call in a rannyu event (VsMatch.OnClickCallButton): its cost (gems) instead
 		// of a battle coin, a CPU of the event's league, no grade gauge in the result.
-		Ev call = mode == 0 ? Events.FirstOrDefault(e => e.id == I(q, "id") && e.type == 27 && e.costAmount > 0) : null;
+		Ev call = mode == 0 ? Events.FirstOrDefault(e => e.id == I(q, "id") && RannyuTypes.Contains(e.type) && e.costAmount > 0) : null;
 		if (call != null) {
 			Pay(a, 0, call.costAmount);
 		} else if (!hot && (ev == null || ev.type != 9)) {
@@ -618,24 +619,29 @@ public partial class Server
 			a.coinsFullAt = n > TimedCoins ? a.coinsFullAt : CoinsFullAt(a).AddMinutes(CoinMinutes);
 		}
 		ev = ev ?? call;
-		a.match = new[] { mode, ev == null ? 0 : ev.id, I(q, "rank"), 0 };
+		a.match = new[] { mode, ev == null ? 0 : ev.id, Has(q, "rank") ? I(q, "rank") : -1, 0 };
+		JsonData boss = Boss(a, ev, a.match[2]);
 		if (!hot) {
-			a.enemy = Enemy(a, ev);
+			a.enemy = Enemy(a, ev, boss);
 		}
+		// A boss starts with the HP of its table; a raid boss with what the last battle left of it.
+		JsonData kept = ev != null && ev.type == 34 && boss != null ? L(F(F(Progress(a, ev.id), "battles"), S(boss, "rank"))).LastOrDefault() : null;
 		List<Account> c = Candidates(a);
 		return new {
 			battleInfo = a.enemy, status = Status(a), statusVs = StatusVs(a), candidates = c.Select(Friend).ToArray(), candInfos = CandInfos(a, c),
+			hp = I(kept, "hp") > 0 ? I(kept, "hp") : I(boss, "initHP"),
 		};
 	}
 
-	// A ranking opponent is the last battle another player posted, else (and for events) a CPU.
-	JsonData Enemy(Account a, Ev ev)
+	// A ranking opponent is the last battle another player posted, else (and for events) a CPU, named
+	// after the row of its boss table where the event has one.
+	JsonData Enemy(Account a, Ev ev, JsonData boss)
 	{
 		Account ghost = ev != null ? null : accounts.Values.Where(o => o != a && o.battle != null).OrderByDescending(o => o.lastAccess).FirstOrDefault();
 		if (ghost != null) {
 			return ghost.battle;
 		}
-		var cpu = new Account { name = ev == null ? "番長CPU" : ev.name, grade = a.grade };
+		var cpu = new Account { name = boss != null ? S(boss, "charName") : ev == null ? "番長CPU" : ev.name, grade = a.grade };
 		AddDefaultEquips(cpu);
 		string[] g = Grade(a.grade);
 		return J(new {
@@ -701,13 +707,20 @@ public partial class Server
 			}
 			a.bestGrade = Math.Max(a.bestGrade, a.grade);
 		}
-		JsonData ev = m[0] == 1 || m[0] == 2 ? Progress(a, m[1]) : null;
-		if (m[0] == 1) {
+		Ev e = Events.FirstOrDefault(x => x.id == m[1]);
+		bool rannyuBoss = m[0] == 0 && e != null && (e.type == 19 || e.type == 20);
+		JsonData ev = m[0] == 1 || m[0] == 2 || rannyuBoss ? Progress(a, m[1]) : null, boss = Boss(a, e, m[2]);
+		if (e != null && e.type == 34 && boss != null) {
+			// A raid boss keeps the HP that the battle left (EHP), per rank as VsBossRaidEvent reads it.
+			JsonData battles = Child(ev, "battles"), last = L(F(battles, S(boss, "rank"))).LastOrDefault();
+			battles[S(boss, "rank")] = J(new[] { new {
+				rank = I(boss, "rank"), name = S(boss, "charName"), hp = I(q, "EHP"), lastBattle = DateTimeOffset.Now.ToUnixTimeMilliseconds(),
+				battleCnt = I(last, "battleCnt") + 1, defeatedCnt = I(last, "defeatedCnt") + (win ? 1 : 0),
+			} });
+		}
+		if (m[0] == 1 || rannyuBoss) {
 			ev["progress"] = I(ev, "progress") + (win ? 1 : 0);
-			JsonData count = F(ev, win ? "wins" : "loses");
-			if (count == null || !count.IsObject) {
-				ev[win ? "wins" : "loses"] = count = J(new Dictionary<string, int>());
-			}
+			JsonData count = Child(ev, win ? "wins" : "loses");
 			count[m[2].ToString()] = I(count, m[2].ToString()) + 1;
 		} else if (m[0] == 2 && m[2] >= 0) {
 			// As EventProgress.SetCleared: a mission success counts up, a failure resets.
@@ -718,32 +731,53 @@ public partial class Server
 		}
 		var rewards = new List<object> { new { name = win ? "勝利ボーナス" : "参加ボーナス", bp, coin = coins, eqs = new int[0][], description = coins + "ボタン獲得", se = string.Empty, words = new int[0], items = new Dictionary<string, int>() } };
 		var ids = new List<int>();
-		string boss = m[0] == 1 && win && m[2] < 0 ? Events.Where(e => e.id == m[1]).Select(e => e.json).FirstOrDefault() : null;
-		if (boss != null) {
+		if (boss != null && win && m[2] < 0) {
 			// A boss event pays the reward of the opponent just beaten (the row VsBossEvent.DoStamp
 			// stamps as got; the last row once past the list).
-			JsonData infos = JsonMapper.ToObject(boss)["display"]["infos"], reward = infos[Math.Min(I(ev, "progress"), infos.Count) - 1]["reward"];
-			JsonData items = F(reward, "items"), equips = F(reward, "equips");
-			var got = new Dictionary<string, int>();
-			var eqs = new List<int[]>();
-			foreach (string k in items != null && items.IsObject ? items.Keys : new string[0]) {
-				AddItem(a, k, got[k] = I(items[k]));
+			rewards.Add(Pay(a, F(boss, "reward"), "撃破報酬", ids));
+		}
+		if (m[0] == 2 && m[2] >= 0 && L(F(ev, "cleared")).Select(I).ElementAt(m[2]) == 1) {
+			// A mission's first clear (Mission.IsFirstClear) pays its reward: the card is the normal
+			// missions' tenth of the index, or the event mission's own card.
+			int card = e.type == 26 ? m[2] / 10 + 1 : int.Parse(e.@params);
+			string[] row = Missions.FirstOrDefault(r => Col(r, 2) == card && Col(r, 3) == m[2] % 10 + 1);
+			if (row != null) {
+				rewards.Add(Pay(a, JsonMapper.ToObject(row[13])["reward"], "ミッション報酬", ids));
 			}
-			foreach (string k in equips != null && equips.IsObject ? equips.Keys : new string[0]) {
-				for (int n = 0; n < I(equips[k]); n++) {
-					if (a.eqs.All(e => e[1] != int.Parse(k))) {
-						ids.Add(int.Parse(k));
-					}
-					eqs.Add(new[] { a.nextId++, int.Parse(k), 0 });
-					a.eqs.Add(eqs.Last());
-				}
-			}
-			rewards.Add(new { name = "撃破報酬", bp = 0, coin = 0, eqs, description = "報酬を受け取りました", se = string.Empty, words = new int[0], items = got });
 		}
 		return new {
 			status = Status(a), items = Items(a), statusVs = StatusVs(a), ids, rewards,
 			evProgress = ev, message = string.Empty, nextBp = NextBp(a.bp), reward = JsonMapper.ToJson(new { reward = new { items = BpReward } }),
 		};
+	}
+
+	// Gives a reward {items, equips} and answers its entry in a result's rewards; new equipment ids go to ids.
+	object Pay(Account a, JsonData reward, string name, List<int> ids)
+	{
+		JsonData items = F(reward, "items"), equips = F(reward, "equips");
+		var got = new Dictionary<string, int>();
+		var eqs = new List<int[]>();
+		foreach (string k in items != null && items.IsObject ? items.Keys : new string[0]) {
+			AddItem(a, k, got[k] = I(items[k]));
+		}
+		foreach (string k in equips != null && equips.IsObject ? equips.Keys : new string[0]) {
+			for (int n = 0; n < I(equips[k]); n++) {
+				if (a.eqs.All(e => e[1] != int.Parse(k))) {
+					ids.Add(int.Parse(k));
+				}
+				eqs.Add(new[] { a.nextId++, int.Parse(k), 0 });
+				a.eqs.Add(eqs.Last());
+			}
+		}
+		return new { name, bp = 0, coin = 0, eqs, description = "報酬を受け取りました", se = string.Empty, words = new int[0], items = got };
+	}
+
+	// The row of an event's boss table that a battle is against: the rank asked for (a rematch's row),
+	// else the one its progress has reached, the last once past the table; null without a table.
+	JsonData Boss(Account a, Ev ev, int rank)
+	{
+		JsonData infos = ev == null || ev.json == null ? null : JsonMapper.ToObject(ev.json)["display"]["infos"];
+		return infos == null ? null : infos[Math.Min(rank >= 0 ? rank : I(Progress(a, ev.id), "progress"), infos.Count - 1)];
 	}
 
 	// The header ticker's lines (start, expiry, text after a header row): the events on offer, as info gives them.
@@ -1053,24 +1087,26 @@ public partial class Server
 		return !string.IsNullOrEmpty(text) && NgWords.Any(text.Contains);
 	}
 
-	// The events on offer, in the event rows of the League table (1001 battle, 1002 boss, 1003 tutorial).
+	// The events on offer, each in its own event row of the League table (the game copies a result's
+	// progress to every event of its league and keys the boss tables by league).
 	static Ev[] MakeEvents()
 	{
 		List<string[]> cards = Table("MissionCard_v230");
 		var list = new[] {
-			new Ev { id = 1, type = 9, league = 1003, name = "tutorial1" }, new Ev { id = 2, type = 9, league = 1003, name = "tutorial2" },
-			new Ev { id = 3, type = 8, league = 1001, name = "放課後バトル" }, new Ev { id = 4, type = 27, league = 1001, name = "乱入バトル", costAmount = 1 },
-			new Ev { id = 5, type = 26, league = 1001, name = "ミッション", @params = Math.Max(1, cards.Count(c => Col(c, 0) < 1000)).ToString() },
-			new Ev { id = 6, type = 35, league = 1001, name = "イベントミッション", @params = cards.Select(c => Col(c, 0)).FirstOrDefault(id => id >= 1000).ToString() },
-			new Ev { id = 7, type = 10, league = 1002, name = "番長襲来", @params = "3" }, new Ev { id = 8, type = 34, league = 1002, name = "レイドバトル" },
+			new Ev { id = 1, type = 9, league = 1003, name = "tutorial1" }, new Ev { id = 2, type = 9, league = 1004, name = "tutorial2" },
+			new Ev { id = 3, type = 8, league = 1001, name = "放課後バトル" }, new Ev { id = 4, type = 27, league = 1005, name = "乱入バトル", costAmount = 1 },
+			new Ev { id = 5, type = 26, league = 1006, name = "ミッション", @params = Math.Max(1, cards.Count(c => Col(c, 0) < 1000)).ToString() },
+			new Ev { id = 6, type = 35, league = 1007, name = "イベントミッション", @params = cards.Select(c => Col(c, 0)).FirstOrDefault(id => id >= 1000).ToString() },
+			new Ev { id = 7, type = 10, league = 1002, name = "番長襲来", @params = "3" }, new Ev { id = 8, type = 34, league = 1008, name = "レイドバトル" },
+			new Ev { id = 9, type = 19, league = 1009, name = "乱入番長", costAmount = 1 },
 		};
-		foreach (Ev e in list.Where(e => e.type == 10 || e.type == 34)) {
+		foreach (Ev e in list.Where(e => e.type == 10 || e.type == 34 || e.type == 19)) {
 			e.json = JsonMapper.ToJson(new {
 				display = new {
 					e.league, infos = Enumerable.Range(1, 3).Select(r => new {
 						rank = r, charName = "番長" + r, title = string.Empty, iconData = string.Empty, boss = r == 3 ? 0 : 1, loop = 0,
 						description = string.Empty, scenario = 0, scenarioCondition = new int[0], scenarioGp = new int[0], afterScenario = 0,
-						listData = string.Empty, initHP = 300 * r, reward = new { items = D(Coin, 100 * r) },
+						listData = string.Empty, initHP = 2000 * r, reward = new { items = D(Coin, 100 * r) },
 					}).ToArray(),
 				}
 			});
@@ -1101,6 +1137,13 @@ public partial class Server
 		var writer = new JsonWriter { Validate = false };
 		JsonMapper.ToJson(o, writer);
 		return JsonMapper.ToObject(writer.ToString());
+	}
+
+	// The object under k, made anew where it is missing or not an object.
+	static JsonData Child(JsonData q, string k)
+	{
+		JsonData v = F(q, k);
+		return v != null && v.IsObject ? v : q[k] = J(new Dictionary<string, int>());
 	}
 
 	static bool Has(JsonData q, string k)
