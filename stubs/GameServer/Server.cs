@@ -36,11 +36,6 @@ public partial class Server
 		return server;
 	}
 
-	public void Stop()
-	{
-		listener.Close();
-	}
-
 	public static void Main(string[] args)
 	{
 		int i = Array.IndexOf(args, "--port");

@@ -90,9 +90,9 @@ public class UIButton : MonoBehaviour
 
 public class UIInput : MonoBehaviour
 {
-	public enum InputType { Standard, AutoCorrect, Password }
-	public enum Validation { None, Integer, Float, Alphanumeric, Username, Name }
-	public enum KeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
+	public enum InputType { Standard }
+	public enum Validation { None }
+	public enum KeyboardType { Default }
 
 	public InputType inputType;
 	public Validation validation;

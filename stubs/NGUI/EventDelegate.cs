@@ -10,8 +10,6 @@ public class EventDelegate
 
 	public EventDelegate(Callback call) { mCallback = call; }
 
-	public bool isValid { get { return mCallback != null; } }
-
 	public bool Execute()
 	{
 		if (mCallback == null) return false;
@@ -46,10 +44,5 @@ public class EventDelegate
 		if (list == null) return null;
 		list.Clear();
 		return Add(list, callback);
-	}
-
-	public static bool Remove(List<EventDelegate> list, Callback callback)
-	{
-		return list != null && list.RemoveAll(d => d != null && d.mCallback == callback) > 0;
 	}
 }

@@ -8,7 +8,7 @@ public abstract class UIRect : MonoBehaviour
 
 public class UIWidget : UIRect
 {
-	public enum Pivot { TopLeft, Top, TopRight, Left, Center, Right, BottomLeft, Bottom, BottomRight }
+	public enum Pivot { Left, Center, Right }
 
 	public Color color = Color.white;
 	public int depth;
@@ -23,13 +23,11 @@ public class UIWidget : UIRect
 
 	public virtual Vector2 localSize { get { return new Vector2(width, height); } }
 
-	// Bounds of the widget's rectangle in its own space, placed by the pivot.
+	// Bounds of the widget's rectangle (its size; the centre is not kept).
 	public Bounds CalculateBounds()
 	{
 		Vector2 size = localSize;
-		int p = (int)pivot;
-		float px = (p % 3) * 0.5f, py = 1f - (p / 3) * 0.5f;
-		return new Bounds(new Vector3((0.5f - px) * size.x, (0.5f - py) * size.y, 0f), new Vector3(size.x, size.y, 0f));
+		return new Bounds(Vector3.zero, new Vector3(size.x, size.y, 0f));
 	}
 
 	// Nothing is drawn, so there is no geometry to rebuild.
@@ -38,7 +36,7 @@ public class UIWidget : UIRect
 
 public class UILabel : UIWidget
 {
-	public enum Effect { None, Shadow, Outline }
+	public enum Effect { None, Outline }
 
 	string mText = string.Empty;
 	public int fontSize = 16;
@@ -85,7 +83,6 @@ public class UISprite : UIWidget
 public class UITexture : UIWidget
 {
 	public Texture mainTexture;
-	public Material material;
 	public Rect uvRect = new Rect(0f, 0f, 1f, 1f);
 }
 
@@ -103,7 +100,6 @@ public class UIPanel : UIRect
 	public delegate void OnClippingMoved(UIPanel panel);
 
 	float mAlpha = 1f;
-	public int depth;
 	public Vector4 baseClipRegion = new Vector4(0f, 0f, 300f, 200f);
 	public Vector2 clipOffset;
 	public Vector2 clipSoftness = new Vector2(4f, 4f);
@@ -114,7 +110,6 @@ public class UIPanel : UIRect
 		set { mAlpha = Mathf.Clamp01(value); }
 	}
 
-	public float width { get { return baseClipRegion.z; } }
 	public float height { get { return baseClipRegion.w; } }
 }
 

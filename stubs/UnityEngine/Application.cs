@@ -52,6 +52,6 @@ namespace UnityEngine
 		internal static void ResetState() { loadedLevelName = ""; }
 	}
 
-	public enum RuntimePlatform { IPhonePlayer = 8, Android = 11 }
-	public enum ThreadPriority { Low = 0, BelowNormal = 1, Normal = 2, High = 4 }
+	public enum RuntimePlatform { Android = 11 }
+	public enum ThreadPriority { Low = 0, BelowNormal = 1 }
 }

@@ -8,13 +8,9 @@ namespace UnityEngine
 		public static bool isDebugBuild { get { return true; } }
 
 		public static void Log(object message) { EngineLoop.WriteLog(Text(message)); }
-		public static void Log(object message, Object context) { Log(message); }
 		public static void LogWarning(object message) { EngineLoop.WriteLog("Warning: " + Text(message)); }
-		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogError(object message) { EngineLoop.WriteLog("Error: " + Text(message)); }
-		public static void LogError(object message, Object context) { LogError(message); }
 		public static void LogException(Exception exception) { EngineLoop.WriteLog("Exception: " + exception); }
-		public static void LogException(Exception exception, Object context) { LogException(exception); }
 
 		static string Text(object message) { return message == null ? "Null" : message.ToString(); }
 	}

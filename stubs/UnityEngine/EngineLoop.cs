@@ -15,7 +15,7 @@ namespace UnityEngine
 		{
 			public MonoBehaviour target;
 			public string method;
-			public float at, rate;
+			public float at;
 		}
 
 		internal static readonly List<GameObject> objects = new List<GameObject>();
@@ -32,9 +32,6 @@ namespace UnityEngine
 
 		/// <summary>Set by Application.Quit.</summary>
 		public static bool QuitRequested { get; internal set; }
-
-		/// <summary>Raised for each line written through Debug (from any thread).</summary>
-		public static event Action<string> Logged;
 
 		/// <summary>Every line written through Debug since the start or the last Reset.</summary>
 		public static string[] Logs { get { lock (logLines) return logLines.ToArray(); } }
@@ -89,9 +86,6 @@ namespace UnityEngine
 			lastFrameEnd = clock.Elapsed.TotalSeconds;
 		}
 
-		/// <summary>Tells every active behaviour that the application is paused or resumed (OnApplicationPause).</summary>
-		public static void Pause(bool paused) { Broadcast("OnApplicationPause", paused); }
-
 		/// <summary>Destroys every object and clears the engine's static state.</summary>
 		public static void Reset()
 		{
@@ -113,8 +107,6 @@ namespace UnityEngine
 		{
 			Console.WriteLine(line);
 			lock (logLines) logLines.Add(line);
-			Action<string> h = Logged;
-			if (h != null) h(line);
 		}
 
 		static void RunPosted()
@@ -256,13 +248,13 @@ namespace UnityEngine
 			if (c.inner != null) Stop(c.inner);
 		}
 
-		internal static void AddInvoke(MonoBehaviour target, string method, float time, float rate)
+		internal static void AddInvoke(MonoBehaviour target, string method, float time)
 		{
 			if (FindMethod(target.GetType(), method, false) == null) {
 				Debug.LogError("Trying to Invoke method: " + target.GetType().Name + "." + method + " couldn't be called.");
 				return;
 			}
-			invokes.Add(new Invocation { target = target, method = method, at = Time.time + time, rate = rate });
+			invokes.Add(new Invocation { target = target, method = method, at = Time.time + time });
 		}
 
 		static void RunInvokes()
@@ -270,7 +262,7 @@ namespace UnityEngine
 			foreach (Invocation i in invokes.ToArray()) {
 				if (i.target.destroyed) { invokes.Remove(i); continue; }
 				if (Time.time < i.at || !invokes.Contains(i)) continue;
-				if (i.rate > 0f) i.at += i.rate; else invokes.Remove(i);
+				invokes.Remove(i);
 				Call(i.target, FindMethod(i.target.GetType(), i.method, false), null);
 			}
 		}

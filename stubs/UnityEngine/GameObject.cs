@@ -42,8 +42,6 @@ namespace UnityEngine
 			EngineLoop.SyncTree(this);
 		}
 
-		public bool CompareTag(string t) { return tag == t; }
-
 		internal void Attach(Component c)
 		{
 			c.go = this;
@@ -56,8 +54,7 @@ namespace UnityEngine
 		public Component AddComponent(Type type)
 		{
 			foreach (RequireComponentAttribute rc in type.GetCustomAttributes(typeof(RequireComponentAttribute), true))
-				foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-					if (req != null && GetComponent(req) == null) AddComponent(req);
+				if (GetComponent(rc.m_Type0) == null) AddComponent(rc.m_Type0);
 			var c = (Component)Activator.CreateInstance(type, true);
 			Attach(c);
 			var mb = c as MonoBehaviour;
@@ -82,13 +79,7 @@ namespace UnityEngine
 			foreach (Component c in components) if (type.IsInstanceOfType(c)) return c;
 			return null;
 		}
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in components) if (c.GetType().Name == type || c.GetType().FullName == type) return c;
-			return null;
-		}
 		public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
-		public Component[] GetComponents(Type type) { return components.Where(type.IsInstanceOfType).ToArray(); }
 
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
 		public Component GetComponentInChildren(Type type, bool includeInactive = false)
@@ -107,17 +98,6 @@ namespace UnityEngine
 			if (!includeInactive && !g.activeInHierarchy) return;
 			found.AddRange(g.components.Where(type.IsInstanceOfType));
 			foreach (Transform child in g.tr.children) Collect(child.go, type, includeInactive, found);
-		}
-
-		public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
-		public Component GetComponentInParent(Type type)
-		{
-			for (Transform t = tr; t != null; t = t.parentT)
-				if (t.go.activeInHierarchy) {
-					Component c = t.go.GetComponent(type);
-					if (c != null) return c;
-				}
-			return null;
 		}
 
 		// Lookup of active objects by name or path ("a/b/c"); null when missing.
@@ -140,15 +120,6 @@ namespace UnityEngine
 			if (!Deliver(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			bool any = false;
-			foreach (GameObject g in Subtree(this)) if (g == this || g.activeInHierarchy) any |= Deliver(g, methodName, parameter);
-			if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-		}
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
 
 		internal static List<GameObject> Subtree(GameObject root)
 		{

@@ -41,16 +41,10 @@ namespace UnityEngine
 		}
 
 		public void StopCoroutine(IEnumerator routine) { EngineLoop.StopRoutines(this, c => c.routine == routine); }
-		public void StopCoroutine(Coroutine routine) { EngineLoop.StopRoutines(this, c => c == routine); }
 		public void StopCoroutine(string methodName) { EngineLoop.StopRoutines(this, c => c.method == methodName); }
-		public void StopAllCoroutines() { EngineLoop.StopRoutines(this, null); }
 
-		public void Invoke(string methodName, float time) { EngineLoop.AddInvoke(this, methodName, time, -1f); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { EngineLoop.AddInvoke(this, methodName, time, repeatRate); }
-		public void CancelInvoke() { EngineLoop.invokes.RemoveAll(i => i.target == this); }
+		public void Invoke(string methodName, float time) { EngineLoop.AddInvoke(this, methodName, time); }
 		public void CancelInvoke(string methodName) { EngineLoop.invokes.RemoveAll(i => i.target == this && i.method == methodName); }
-		public bool IsInvoking() { return EngineLoop.invokes.Exists(i => i.target == this); }
-		public bool IsInvoking(string methodName) { return EngineLoop.invokes.Exists(i => i.target == this && i.method == methodName); }
 
 		public static void print(object message) { Debug.Log(message); }
 	}

@@ -41,25 +41,20 @@ namespace UnityEngine
 		{
 			this.width = width;
 			this.height = height;
-			this.depth = depth;
-			this.format = format;
 		}
 
-		public int depth { get; set; }
-		public RenderTextureFormat format { get; set; }
 		public int antiAliasing { get; set; } = 1;
 		public bool useMipMap { get; set; }
 		public static RenderTexture active { get; set; }
 
 		public bool Create() { return true; }
-		public void Release() { }
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0) { return new RenderTexture(width, height, depthBuffer); }
 		public static void ReleaseTemporary(RenderTexture temp) { }
 	}
 
 	public enum TextureFormat { ARGB32 = 5 }
 	public enum RenderTextureFormat { ARGB32 = 0, ARGB4444 = 5, Default = 7, R8 = 16 }
-	public enum FilterMode { Point, Bilinear, Trilinear }
+	public enum FilterMode { Point, Bilinear }
 
 	public class Shader : Object
 	{
@@ -72,35 +67,24 @@ namespace UnityEngine
 		readonly Dictionary<string, object> props = new Dictionary<string, object>();
 
 		public Material(Shader shader) { this.shader = shader; }
-		public Material(Material source)
-		{
-			shader = source.shader;
-			name = source.name;
-			props = new Dictionary<string, object>(source.props);
-		}
 
 		public Shader shader { get; set; }
-		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 		public Vector2 mainTextureOffset { get; set; }
 
 		public void SetColor(string propertyName, Color c) { props[propertyName] = c; }
-		public Color GetColor(string propertyName) { object v; return props.TryGetValue(propertyName, out v) && v is Color ? (Color)v : Color.white; }
 		public void SetTexture(string propertyName, Texture t) { props[propertyName] = t; }
 		Texture GetTexture(string propertyName) { object v; return props.TryGetValue(propertyName, out v) ? v as Texture : null; }
 		public void SetFloat(string propertyName, float f) { props[propertyName] = f; }
-		public float GetFloat(string propertyName) { object v; return props.TryGetValue(propertyName, out v) && v is float ? (float)v : 0f; }
 	}
 
 	public static class Graphics
 	{
-		public static void Blit(Texture source, RenderTexture dest) { }
 		public static void Blit(Texture source, RenderTexture dest, Material mat) { }
 	}
 
 	public class Font : Object
 	{
-		public Material material { get; set; }
 		public void RequestCharactersInTexture(string characters, int size = 0) { }
 	}
 
@@ -117,8 +101,6 @@ namespace UnityEngine
 		}
 
 		public float orthographicSize { get; set; } = 5f;
-		public bool orthographic { get; set; }
-		public float depth { get; set; }
 		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 		public RenderTexture targetTexture { get; set; }
 		public float aspect { get { return (float)Screen.width / Screen.height; } }
@@ -132,29 +114,16 @@ namespace UnityEngine
 			float h = orthographicSize, w = h * aspect;
 			return new Vector3((l.x / w * 0.5f + 0.5f) * Screen.width, (l.y / h * 0.5f + 0.5f) * Screen.height, l.z);
 		}
-		public Ray ScreenPointToRay(Vector3 s)
-		{
-			float h = orthographicSize, w = h * aspect;
-			Vector3 p = transform.TransformPoint(new Vector3((s.x / Screen.width - 0.5f) * 2f * w, (s.y / Screen.height - 0.5f) * 2f * h, 0f));
-			return new Ray(p, transform.rotation * Vector3.forward);
-		}
+		public Ray ScreenPointToRay(Vector3 s) { return new Ray(); }
 	}
 
 	public class Renderer : Component
 	{
-		Material[] mats = new Material[0];
+		Material mat;
 
-		public bool enabled { get; set; } = true;
 		public bool castShadows { get; set; }
 		public bool receiveShadows { get; set; }
-		public Material material {
-			get {
-				if (mats.Length == 0) mats = new[] { new Material(Shader.Find("Diffuse")) };
-				return mats[0];
-			}
-			set { if (mats.Length == 0) mats = new[] { value }; else mats[0] = value; }
-		}
-		public Material[] materials { get { return mats; } set { mats = value ?? new Material[0]; } }
+		public Material material { get { return mat ?? (mat = new Material(Shader.Find("Diffuse"))); } set { mat = value; } }
 	}
 
 	public class MeshRenderer : Renderer { }
@@ -165,16 +134,13 @@ namespace UnityEngine
 
 	public struct Bounds
 	{
-		public Vector3 center, extents;
+		Vector3 extents;
 
-		public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
+		public Bounds(Vector3 center, Vector3 size) { extents = size * 0.5f; }
 
 		public Vector3 size { get { return extents * 2f; } set { extents = value * 0.5f; } }
 	}
 
-	public struct Ray
-	{
-		public Vector3 origin, direction;
-		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
-	}
+	// Colliders hit nothing, so a ray carries no values.
+	public struct Ray { }
 }

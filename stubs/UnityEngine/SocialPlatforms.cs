@@ -1,5 +1,5 @@
-// Part of the stand-in for the Unity engine: the UnityEngine.SocialPlatforms namespace the game imports (nothing from it is called).
+// Part of the stand-in for the Unity engine: the UnityEngine.SocialPlatforms namespace the game imports (nothing from it is called; a type keeps the namespace).
 namespace UnityEngine.SocialPlatforms
 {
-	public enum UserScope { Global, FriendsOnly }
+	public enum UserScope { }
 }

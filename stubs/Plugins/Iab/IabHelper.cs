@@ -1,7 +1,6 @@
 // Stand-in for the store's in-app billing helper (IabHelper component, its callback interface and
 // result types). Billing answers unpaid: set-up and inventory succeed with nothing owned, a purchase
 // ends cancelled, a consume finds nothing. Callbacks come on the main thread in the next frame.
-using System.Collections.Generic;
 using UnityEngine;
 
 public enum DemoItemType { PRODUCT, SUBSCRIPTION }
@@ -10,11 +9,9 @@ public interface IabHelperCallback
 {
 	void OnIabSetupFinished(IabResult result);
 	void OnIabQueryInventoryFinished(IabResult result, IabInventory inventory);
-	void OnIabQuerySkuDetailsFinished(IabResult result, Dictionary<string, IabSkuDetails> skuDetailsDictionary);
 	void OnIabPurchaseFinished(IabResult result, IabPurchase purchase);
 	void OnIabSubscriptionPurchaseFinished(IabResult result, IabPurchase purchase);
 	void OnIabConsumeFinished(IabResult result, IabPurchase purchase);
-	void OnIabError(string action, string message);
 }
 
 public class IabResult

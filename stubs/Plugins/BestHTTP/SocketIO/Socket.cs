@@ -130,7 +130,7 @@ namespace BestHTTP.SocketIO
 		{
 			List<SocketIOCallback> list;
 			if ((closed && !evenIfClosed) || !handlers.TryGetValue(eventName, out list)) { return; }
-			var packet = new Packet(eventName);
+			var packet = new Packet();
 			foreach (var cb in list.ToArray()) {
 				try {
 					cb(this, packet, args);

@@ -1,17 +1,9 @@
 // Stand-in for the BestHTTP plugin's Socket.IO types: event kinds, packets, errors, callbacks.
 namespace BestHTTP.SocketIO
 {
-	public enum SocketIOEventTypes { Connect, Disconnect, Event, Error }
+	public enum SocketIOEventTypes { Connect, Disconnect, Error }
 
-	public class Packet
-	{
-		public string EventName { get; private set; }
-
-		internal Packet(string eventName)
-		{
-			EventName = eventName;
-		}
-	}
+	public class Packet { }
 
 	public class Error
 	{
