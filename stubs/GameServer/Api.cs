@@ -1117,8 +1117,7 @@ public partial class Server
 	// A text table of the game's Resources: rows after the header, "#" rows skipped, split by sep.
 	static List<string[]> Table(string name, int skip = 1, char sep = '\t')
 	{
-		string dir = Environment.GetEnvironmentVariable("GAME_RESOURCES");
-		dir = string.IsNullOrEmpty(dir) ? Content.Find("002_part/Resources") : dir;
+		string dir = Locations.Resources;
 		string file = dir == null ? null : Directory.GetFiles(dir).FirstOrDefault(f => Path.GetFileNameWithoutExtension(f) == name);
 		return file == null ? new List<string[]>() : File.ReadAllText(file).Split('\n').Skip(skip)
 			.Where(r => !r.StartsWith("#") && r.Trim().Length > 0).Select(r => r.Trim().Split(sep)).ToList();

@@ -41,8 +41,8 @@ public static class Content
 			body = Encoding.UTF8.GetBytes(string.Concat(ListedBundles.Select(b => b + "\t1\n")));
 		} else if ((m = Regex.Match(name, @"^(\w+?)(_r\d+|_\d+a)?\.unity3d$")).Success) {
 			body = Bundle(m.Groups[1].Value);
-		} else if (path.StartsWith("/Resources/") && ResourcesDir() != null) {
-			string file = Directory.GetFiles(ResourcesDir()).FirstOrDefault(f => Path.GetFileName(f) == name || Path.GetFileNameWithoutExtension(f) == name);
+		} else if (path.StartsWith("/Resources/") && Locations.Resources != null) {
+			string file = Directory.GetFiles(Locations.Resources).FirstOrDefault(f => Path.GetFileName(f) == name || Path.GetFileNameWithoutExtension(f) == name);
 			body = file == null ? null : File.ReadAllBytes(file);
 		}
 		if (body == null) {
@@ -59,7 +59,7 @@ public static class Content
 	// text asset of Resources, a bundle named after a Resources subfolder its files.
 	static byte[] Bundle(string name)
 	{
-		string dir = ResourcesDir();
+		string dir = Locations.Resources;
 		string sub = dir == null ? null : name == "Root" ? dir : Path.Combine(dir, name);
 		var files = sub != null && Directory.Exists(sub) ? Directory.GetFiles(sub) : new string[0];
 		return Zip(new[] { new KeyValuePair<string, byte[]>(name + (name.StartsWith("BGM_") ? ".ogg" : string.Empty), new byte[0]) }
@@ -77,25 +77,5 @@ public static class Content
 			}
 		}
 		return ms.ToArray();
-	}
-
-	static string ResourcesDir()
-	{
-		string dir = Environment.GetEnvironmentVariable("GAME_RESOURCES");
-		return string.IsNullOrEmpty(dir) ? Find("002_part/Resources") : dir;
-	}
-
-	// Walks up from the current directory and from the server's own directory.
-	public static string Find(string relative)
-	{
-		foreach (string start in new[] { Directory.GetCurrentDirectory(), AppDomain.CurrentDomain.BaseDirectory }) {
-			for (var d = new DirectoryInfo(start); d != null; d = d.Parent) {
-				string p = Path.Combine(d.FullName, relative);
-				if (File.Exists(p) || Directory.Exists(p)) {
-					return p;
-				}
-			}
-		}
-		return null;
 	}
 }

@@ -20,7 +20,7 @@ public static class DicBundle
 	{
 		lock (Gate) {
 			if (bundle == null) {
-				bundle = Build(File.ReadAllLines(Content.Find("stubs/GameServer/words.txt"), Encoding.UTF8)
+				bundle = Build(File.ReadAllLines(Locations.Find("stubs/GameServer/words.txt"), Encoding.UTF8)
 					.Where(l => l.Contains('\t')).Select(l => l.Split('\t')).ToList());
 			}
 			return bundle;

@@ -9,28 +9,11 @@ namespace UnityEngine
 {
 	public static class Resources
 	{
-		static string found;
-
-		// GAME_RESOURCES, else the first 002_part/Resources above the current or the assembly's directory.
-		static string Folder {
-			get {
-				string env = Environment.GetEnvironmentVariable("GAME_RESOURCES");
-				if (!string.IsNullOrEmpty(env)) return env;
-				if (found != null) return found;
-				foreach (string start in new[] { Directory.GetCurrentDirectory(), AppDomain.CurrentDomain.BaseDirectory })
-					for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent) {
-						string p = Path.Combine(d.FullName, "002_part", "Resources");
-						if (Directory.Exists(p)) return found = p;
-					}
-				return null;
-			}
-		}
-
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
 
 		public static Object Load(string path, Type systemTypeInstance)
 		{
-			string root = Folder;
+			string root = Locations.Resources;
 			if (root == null || string.IsNullOrEmpty(path)) return null;
 			string dir = Path.GetDirectoryName(Path.Combine(root, path));
 			string name = Path.GetFileName(path);
