@@ -1,7 +1,8 @@
-// Part of the stand-ins, linked into the engine and the server: where the project's files are
-// (the GAME_RESOURCES setting of the README).
+// Part of the stand-ins, linked into the engine, the plugins and the server: where the project's files
+// and the game server are (the GAME_RESOURCES and GAME_SERVER settings of the README).
 using System;
 using System.IO;
+using System.Net;
 
 internal static class Locations
 {
@@ -24,5 +25,20 @@ internal static class Locations
 				if (File.Exists(p) || Directory.Exists(p)) return p;
 			}
 		return null;
+	}
+
+	// $GAME_SERVER with the path and query of an absolute http(s) address: the stand-in clients send
+	// every request there. Null when GAME_SERVER is unset or not an absolute URL.
+	public static Uri Server(Uri uri)
+	{
+		string server = Environment.GetEnvironmentVariable("GAME_SERVER");
+		Uri baseUri;
+		return string.IsNullOrEmpty(server) || !Uri.TryCreate(server, UriKind.Absolute, out baseUri) ? null : new Uri(server.TrimEnd('/') + uri.PathAndQuery);
+	}
+
+	// BestHTTP's error for a request when no game server is configured.
+	public static Exception Unreachable(Uri uri)
+	{
+		return new WebException("Network unreachable: no game server configured (GAME_SERVER) for " + uri.Host, WebExceptionStatus.ConnectFailure);
 	}
 }

@@ -149,12 +149,9 @@ namespace UnityEngine
 		}
 
 		// Absolute http(s) addresses go to $GAME_SERVER, keeping path and query.
-		internal static string Rewrite(string address)
+		internal static Uri Rewrite(string address)
 		{
-			var uri = new Uri(address);
-			string server = Environment.GetEnvironmentVariable("GAME_SERVER");
-			if (string.IsNullOrEmpty(server)) throw new WebException("Cannot resolve destination host (GAME_SERVER is not set)");
-			return server.TrimEnd('/') + uri.PathAndQuery;
+			return Locations.Server(new Uri(address)) ?? throw new WebException("Cannot resolve destination host (GAME_SERVER is not set)");
 		}
 
 		// application/x-www-form-urlencoded over UTF-8.

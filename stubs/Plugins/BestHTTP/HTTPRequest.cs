@@ -49,9 +49,9 @@ namespace BestHTTP
 		public HTTPRequest Send()
 		{
 			State = HTTPRequestStates.Queued;
-			Uri target = GameServer.Rewrite(uri);
+			Uri target = Locations.Server(uri);
 			if (target == null) {
-				EngineLoop.Post(() => Finish(HTTPRequestStates.Error, null, GameServer.Unreachable(uri)));
+				EngineLoop.Post(() => Finish(HTTPRequestStates.Error, null, Locations.Unreachable(uri)));
 				return this;
 			}
 			State = HTTPRequestStates.Processing;

@@ -57,8 +57,8 @@ namespace BestHTTP.SocketIO
 		{
 			string path = uri.AbsolutePath.TrimEnd('/');
 			if (!path.EndsWith("/socket.io")) { path += "/socket.io"; }
-			var target = GameServer.Rewrite(new Uri(uri, path + "/" + action + query));
-			if (target == null) { throw GameServer.Unreachable(uri); }
+			var target = Locations.Server(new Uri(uri, path + "/" + action + query));
+			if (target == null) { throw Locations.Unreachable(uri); }
 			var web = (HttpWebRequest)WebRequest.Create(target);
 			web.Timeout = 15000;
 			if (body != null) {
