@@ -9,10 +9,6 @@ using System.Text;
 
 public static class DicBundle
 {
-	// Chars' digest rule (Chars.cs needs the game, so it is mirrored): the kana's index in this
-	// order names the index file, and '!' + index is its one-byte digest.
-	const string Digestable = "あいうえおかきくけこさしすせそたちつてとなにぬねのはひふへほまみむめもやゆよらりるれろわ"
-		+ "がぎぐげござじずぜぞだぢづでどばびぶべぼぱぴぷぺぽぁぃぅぇぉっゃゅょゎをんゔー";
 	static readonly object Gate = new object();
 	static byte[] bundle;
 
@@ -40,7 +36,7 @@ public static class DicBundle
 		words.Insert(0, new[] { string.Empty, string.Empty });
 		for (int id = 0; id < words.Count; ++id) {
 			string yomi = words[id][0];
-			string digested = new string(yomi.Select(c => Digestable.IndexOf(c) < 0 ? c : (char)('!' + Digestable.IndexOf(c))).ToArray());
+			string digested = Chars.DigestKey(yomi);
 			using (var w = writer((id / 256).ToString())) {
 				w.Write(digested);
 				byte[] word = Encoding.BigEndianUnicode.GetBytes(Codec.Encode(words[id][1]));
@@ -49,7 +45,7 @@ public static class DicBundle
 			}
 			if (2 <= yomi.Length && yomi.Length <= 10) {
 				// The head is left out: Database takes it from the file's key.
-				using (var w = writer(string.Format("{0}_{1}", Digestable.IndexOf(yomi[0]), yomi.Length))) {
+				using (var w = writer(string.Format("{0}_{1}", Chars.DigestIndex(yomi[0]), yomi.Length))) {
 					w.Write(digested.Substring(1).ToCharArray());
 					w.Write((uint)id);
 				}
@@ -57,4 +53,10 @@ public static class DicBundle
 		}
 		return Content.Zip(entries.Select(e => new KeyValuePair<string, byte[]>(e.Key, e.Value.ToArray())));
 	}
+}
+
+// The game's GameManager.rnd, named by the random kana of the linked Chars.cs (the server draws none).
+static class GameManager
+{
+	public static readonly Random rnd = new Random();
 }
