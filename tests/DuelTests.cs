@@ -1,24 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text;
 using BestHTTP.SocketIO;
 using UnityEngine;
 using Xunit;
 
 public class DuelTests
 {
-	// Socket arguments travel as Base64 of UTF-8 text.
-	static string Encode(string text)
-	{
-		return Convert.ToBase64String(Encoding.UTF8.GetBytes(text));
-	}
-
-	static string Decode(object arg)
-	{
-		return Encoding.UTF8.GetString(Convert.FromBase64String((string)arg));
-	}
-
 	static void Wait(Func<bool> done)
 	{
 		Assert.True(EngineLoop.RunUntil(done, 20), string.Join("\n", EngineLoop.Logs));
@@ -47,11 +35,11 @@ public class DuelTests
 		Func<string, object[]> last = name => got.Last(e => e.Key == name).Value;
 		NetworkManager.BattleInfoVs info = GameManager.playerVs.GetBattleInfo();
 		info.name = "フレンド";
-		string friendInfo = Encode(NetworkManager.ToJson(info));
+		string friendInfo = Codec.Encode(NetworkManager.ToJson(info));
 
 		friend.Emit("knock", DuelUtil.roomKey, "friend");
 		Wait(() => got.Any(e => e.Key == "knock"));
-		Assert.Equal("決闘", NetworkManager.FromJson<NetworkManager.BattleInfoVs>(Decode(last("knock")[1])).name);
+		Assert.Equal("決闘", NetworkManager.FromJson<NetworkManager.BattleInfoVs>(Codec.Decode((string)last("knock")[1])).name);
 		friend.Emit("join", DuelUtil.roomKey, "friend", friendInfo);
 		Wait(() => DuelUtil.IsEnemy);
 		Assert.Equal("フレンド", DuelUtil.EnemyName);
@@ -77,8 +65,8 @@ public class DuelTests
 
 		GameManager.playerVs.Said("りんご", InputTextVs.frames);
 		Wait(() => got.Any(e => e.Key == "attack"));
-		Assert.Equal(Dictionary.GetId("りんご"), NetworkManager.FromJson<WordInfo>(Decode(last("attack")[1])).id);
-		friend.Emit("attack", "friend", Encode(NetworkManager.ToJson(new WordInfo(Dictionary.GetId("ごりら"), "ごりら") { time = 500 })));
+		Assert.Equal(Dictionary.GetId("りんご"), NetworkManager.FromJson<WordInfo>(Codec.Decode((string)last("attack")[1])).id);
+		friend.Emit("attack", "friend", Codec.Encode(NetworkManager.ToJson(new WordInfo(Dictionary.GetId("ごりら"), "ごりら") { time = 500 })));
 		Wait(() => GameManager.enemyVs.GetWordInfos().Any());
 		Assert.Equal(new[] { "ごりら" }, GameManager.enemyVs.GetWordInfos().Select(w => w.yomi));
 

@@ -1,10 +1,12 @@
 // Starts the program as the host does (the common objects with the managers) against the stand-in
 // server, and runs the managers' calls to their end on the engine's frame loop.
+extern alias GameServer; // the server links the game's Codec and Chars; the alias keeps its copies apart
 using System;
 using System.IO;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using Server = GameServer::Server;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
