@@ -133,72 +133,61 @@ public abstract class UITweener : MonoBehaviour
 	}
 }
 
-public class TweenAlpha : UITweener
+// A tween of one value of a widget or panel (T) on the object, else among its children; with none
+// there, the value is only kept.
+public abstract class RectTweener<T, V> : UITweener where T : UIRect
 {
-	public float from = 1f;
-	public float to = 1f;
-	UIRect mRect;
-	float mValue = 1f;
+	public V from;
+	public V to;
+	T mTarget;
+	V mValue;
 
-	UIRect target {
+	protected RectTweener(V start) { from = to = mValue = start; }
+
+	T target {
 		get {
-			if (mRect == null) mRect = GetComponent<UIRect>();
-			if (mRect == null) mRect = GetComponentInChildren<UIRect>();
-			return mRect;
+			if (mTarget == null) mTarget = GetComponent<T>();
+			if (mTarget == null) mTarget = GetComponentInChildren<T>();
+			return mTarget;
 		}
 	}
 
-	public float value {
-		get { return target != null ? target.alpha : mValue; }
+	protected abstract V Get(T t);
+	protected abstract void Set(T t, V v);
+
+	public V value {
+		get { return target != null ? Get(target) : mValue; }
 		set {
 			mValue = value;
-			if (target != null) target.alpha = value;
+			if (target != null) Set(target, value);
 		}
 	}
 
-	protected override void OnUpdate(float factor, bool isFinished) { value = from + (to - from) * factor; }
-
-	public static TweenAlpha Begin(GameObject go, float duration, float alpha)
+	protected static W Begin<W>(GameObject go, float duration, V end) where W : RectTweener<T, V>
 	{
-		TweenAlpha comp = Begin<TweenAlpha>(go, duration);
+		W comp = Begin<W>(go, duration);
 		comp.from = comp.value;
-		comp.to = alpha;
+		comp.to = end;
 		return Started(comp);
 	}
 }
 
-public class TweenColor : UITweener
+public class TweenAlpha : RectTweener<UIRect, float>
 {
-	public Color from = Color.white;
-	public Color to = Color.white;
-	UIWidget mWidget;
-	Color mValue = Color.white;
-
-	UIWidget target {
-		get {
-			if (mWidget == null) mWidget = GetComponent<UIWidget>();
-			if (mWidget == null) mWidget = GetComponentInChildren<UIWidget>();
-			return mWidget;
-		}
-	}
-
-	public Color value {
-		get { return target != null ? target.color : mValue; }
-		set {
-			mValue = value;
-			if (target != null) target.color = value;
-		}
-	}
-
+	public TweenAlpha() : base(1f) { }
+	protected override float Get(UIRect t) { return t.alpha; }
+	protected override void Set(UIRect t, float v) { t.alpha = v; }
 	protected override void OnUpdate(float factor, bool isFinished) { value = from + (to - from) * factor; }
+	public static TweenAlpha Begin(GameObject go, float duration, float alpha) { return Begin<TweenAlpha>(go, duration, alpha); }
+}
 
-	public static TweenColor Begin(GameObject go, float duration, Color color)
-	{
-		TweenColor comp = Begin<TweenColor>(go, duration);
-		comp.from = comp.value;
-		comp.to = color;
-		return Started(comp);
-	}
+public class TweenColor : RectTweener<UIWidget, Color>
+{
+	public TweenColor() : base(Color.white) { }
+	protected override Color Get(UIWidget t) { return t.color; }
+	protected override void Set(UIWidget t, Color v) { t.color = v; }
+	protected override void OnUpdate(float factor, bool isFinished) { value = from + (to - from) * factor; }
+	public static TweenColor Begin(GameObject go, float duration, Color color) { return Begin<TweenColor>(go, duration, color); }
 }
 
 public class TweenPosition : UITweener
