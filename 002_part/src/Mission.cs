@@ -137,7 +137,7 @@ public class Mission : ICacheable
     // パネル画面を開いて再バトルしたら、もう一回マッチングを再割り振りするとき
     public void SetupMatch()
     {
-        // Always replaces matchParams; rules should already be UNKNOWN, otherwise only an error is
+        // Always replaces matchParams; rules should already be None, otherwise only an error is
         // logged.
         matchParams = new MissionManager.MissionMatchParams();
         foreach (var rule in rules) {

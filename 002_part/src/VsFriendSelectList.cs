@@ -206,7 +206,7 @@ public class VsFriendSelectList : MonoBehaviour
             if (mode == Mode.LeagueRanking)
             {
                 // Rows more than 3 away from the own place use the cheaper render mode; for
-                // example, with myIndex 10, rows 7 to 13 use Normal and the rest FastAndSimple.
+                // example, with myIndex 10, rows 7 to 13 use Normal and the rest Fast.
                 if (i == myIndex)
                 {// 自分のカードは特殊イメージ
                     req = VsRenderManager.RequestMode.TroppyRankingWinTop;
