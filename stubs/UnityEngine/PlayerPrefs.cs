@@ -1,5 +1,4 @@
 // Part of the stand-in for the Unity engine: PlayerPrefs kept in a file under persistentDataPath.
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;

@@ -1,5 +1,4 @@
 // Part of the stand-in for the Unity engine: textures, materials, shaders, cameras, renderers, fonts (plain value holders; nothing is drawn).
-using System;
 using System.Collections.Generic;
 
 namespace UnityEngine

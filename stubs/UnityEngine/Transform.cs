@@ -1,5 +1,4 @@
 // Part of the stand-in for the Unity engine: Transform (hierarchy, paths, positions as plain values).
-using System;
 using System.Collections;
 using System.Collections.Generic;
 
