@@ -96,6 +96,7 @@ public class GachaStoreTests
 	public void StaminaRecoverRefillsBattleCoinsForGems()
 	{
 		NewAccount("スタミナ");
+		EventManager.UpdateVsCoinRecoverSpeed(); // as the top menu does
 		var dialog = Node("dialogs").GetComponent<MessageDialog>();
 		Node("StaminaRecoverBasePanel");
 		foreach (string label in new[] { "UseDia/ItemName", "UseFull/Num", "UseHalf/Num" }) {

@@ -66,6 +66,7 @@ public class VersusTests
 	public void BattleCoinsCountAlikeOnBothSides()
 	{
 		GameRun.NewAccount("コイン");
+		EventManager.UpdateVsCoinRecoverSpeed(); // as the top menu does
 		for (int n = 3; n >= 0; n--) {
 			GameRun.Call(done => NetworkManager.RankingMatching(false, 0, done));
 			Assert.Equal(n, GameManager.playerVs.GetVsCoins());
