@@ -1428,7 +1428,8 @@ public class BattleResult : MonoBehaviour
         if (isFinished)
             return;
 
-        OnFinish();
+        if (OnFinish != null)
+            OnFinish();
         isFinished = true;
     }
 
