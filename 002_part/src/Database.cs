@@ -190,8 +190,11 @@ public class Database
         if (string.IsNullOrEmpty(yomi)) {
             return;
         }
-        // An unknown reading gives id 0 here, and the async load still runs for it.
+        // An unknown reading gives id 0 here, and nothing is loaded for it.
         uint id = GetId(yomi);
+        if (id == 0) {
+            return;
+        }
         if (IdYomiWordMap.ContainsKey(id)) {
             var pair = IdYomiWordMap[id];
             AsyncWords[id] = new WordInfo()
