@@ -12,6 +12,10 @@ public class DownLoader : MonoBehaviour {
   private IEnumerator DoDownload(string filename, System.Action<string> action) {
     WWW www = new WWW("http://192.168.1.103:3005/Resources/" + filename);
     yield return www;
+    if (!string.IsNullOrEmpty(www.error)) {
+      Debug.LogError(filename + " failed: " + www.error);
+      yield break;
+    }
     action(www.text);  
     print(filename + " finished.");
   }
@@ -22,6 +26,10 @@ public class DownLoader : MonoBehaviour {
   private IEnumerator DoDownload(string filename, System.Action<System.Collections.Generic.IEnumerable<string>> action) {
     WWW www = new WWW("http://192.168.1.103:3005/Resources/" + filename);
     yield return www;
+    if (!string.IsNullOrEmpty(www.error)) {
+      Debug.LogError(filename + " failed: " + www.error);
+      yield break;
+    }
     // Calls the callback once for each row, with that row split into columns.
     foreach (var row in GameManager.SplitRow(www.text)) {
       var cols = GameManager.SplitCol(row);
