@@ -24,6 +24,8 @@ public class DrawCharaPhotoVs : MonoBehaviour
 	private const int renderTextureHeight = 128;
 	private const int renderTextureDepth  = 24;
 	protected static GameObject prefabTemp;
+	private static Camera baseSizeCamera;
+	private static float baseOrthographicSize;
 
 	// Methods ---------------------------------------------
 
@@ -34,7 +36,12 @@ public class DrawCharaPhotoVs : MonoBehaviour
 		prefabTemp = this.prefab;
 		Camera cam = DrawUtil.photoCamera;
 		float height = DrawUtil.rootActiveHeight;
-		float orthographicSizeTmp = cam.orthographicSize;
+		if (baseSizeCamera != cam)
+		{
+			baseSizeCamera = cam;
+			baseOrthographicSize = cam.orthographicSize;
+		}
+		float orthographicSizeTmp = baseOrthographicSize;
 		// Scales the shared photo camera by the active root height against 960 (320 × 3); at a
 		// height of 960 the size is unchanged, at 480 it doubles.
 		float sizeRate = 320f * 3f / height;
