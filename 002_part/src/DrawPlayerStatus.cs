@@ -41,6 +41,8 @@ public class DrawPlayerStatus : MonoBehaviour {
 		equipNum = DrawUtil.GetLabel("CommonPlayerStatus/EquipNum");
 		infoText = rootGo.FindChild("InfoText/Label");
 		openGemStoreButton = rootGo.FindChild("OpenGemStoreButton");
+		// The coin slots of a new header are drawn on the first update.
+		lastVsCoin = -1;
 		stopwatch.Start();
 	}
 
@@ -165,7 +167,7 @@ public class DrawPlayerStatus : MonoBehaviour {
 
 	static void UpdateRecyclePoints() {
 		int point = GameManager.playerVs.RecyclePoint;
-		if (lastRecyclePoints != point) {
+		if (string.IsNullOrEmpty(recyclePoints.text) || lastRecyclePoints != point) {
 			recyclePoints.text = string.Format("{0:#,0}", int.Parse(point.ToString()));
 			lastRecyclePoints = point;
 		}
