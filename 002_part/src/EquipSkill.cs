@@ -1,7 +1,8 @@
 using System.Collections.Generic;
+using System.Globalization;
 
 /// <summary>
-/// One skill level row. value is parsed with the current culture's float format.
+/// One skill level row. value is parsed with the invariant culture's float format.
 /// </summary>
 public class EquipSkill : ICacheable
 {
@@ -27,7 +28,7 @@ public class EquipSkill : ICacheable
 		id = int.Parse(cols[0]);
 		typeId = int.Parse(cols[1]);
 		level = int.Parse(cols[2]);
-		value = float.Parse(cols[3]);
+		value = float.Parse(cols[3], CultureInfo.InvariantCulture);
 	}
 
 	/// <summary>
