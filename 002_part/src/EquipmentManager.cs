@@ -981,7 +981,7 @@ public class EquipmentManager
 	private static readonly SkillTarget[] AttDefTargets = new[] {
 		SkillTarget.ShortWord, SkillTarget.MiddleWord, SkillTarget.LongWord,
 		SkillTarget.Hiragana, SkillTarget.Katakana, SkillTarget.Kanji, SkillTarget.Symbol,
-		SkillTarget.EvenWord, SkillTarget.OddWord, SkillTarget.Word7, SkillTarget.Word8, SkillTarget.Word9, SkillTarget.Word10,
+		SkillTarget.EvenWord, SkillTarget.OddWord, SkillTarget.Word4, SkillTarget.Word5, SkillTarget.Word6, SkillTarget.Word7, SkillTarget.Word8, SkillTarget.Word9, SkillTarget.Word10,
 		SkillTarget.MyWordBook, SkillTarget.EquipWordBook, SkillTarget.CompanionWordBook
 	};
 	private static readonly SkillTarget[] AttDefDmgTargets = new[] {
