@@ -16,8 +16,7 @@ public class EventManager
 	private static EventReward[] eventRewards = new EventReward[0];
 
 	/// <summary>
-	/// Filled on first lookup and never cleared, so it keeps pointing at the first normal-mission
-	/// info even after SetEventInfos replaces the array.
+	/// Filled on first lookup and cleared when SetEventInfos replaces the array.
 	/// </summary>
 	private static EventInfo _normalMissionEventInfo = null;
 
@@ -29,6 +28,7 @@ public class EventManager
 	public static void SetEventInfos(EventInfo[] _eventInfos)
 	{
 		eventInfos = _eventInfos;
+		_normalMissionEventInfo = null;
 
 		// Runs after eventInfos is replaced; a parse failure in int.Parse throws and leaves the
 		// remaining infos unparsed while the new array is already stored.
