@@ -186,6 +186,10 @@ public class EventMenu : MonoBehaviour
         LoadingIcon.Show();
         
         infos = GetCurrentBattleEventsWithKinGinInfo();
+        if (infos.Count > MaxEventCount)
+        {
+            infos.RemoveRange(MaxEventCount, infos.Count - MaxEventCount);
+        }
         
         for (int i = 0; i < MaxEventCount; ++i)
         {
