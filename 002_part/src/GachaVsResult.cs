@@ -68,6 +68,7 @@ public class GachaVsResult : MonoBehaviour
 	{
 		panel = GameObject.Find ("GachaVsResultPanel");
 		int indexItem = 0;
+		System.Array.Clear (isNewEquip, 0, isNewEquip.Length);
 		for (int i = 0; i < getEquips.Count (); ++i) {
 			if (indexItem >= MAX_GET_ITEM_NUM) {
 				break;
