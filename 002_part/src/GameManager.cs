@@ -121,6 +121,7 @@ public class GameManager : MonoBehaviour
 	public static bool IsReadVoiceEnable = false;
 	static ReadInfo Info = new ReadInfo(0, string.Empty, true);
 	static int PrevInfoId = 0;
+	static IEnumerator ReadRoutine;
 	static float ReadSpan = 0.1f;
 	static readonly Dictionary<string, string> WordVoiceTableLong = new Dictionary<string, string>
 	{
@@ -579,6 +580,10 @@ public class GameManager : MonoBehaviour
 
 	static MonoBehaviour mb;
 
+	private class CoroutineRunner : MonoBehaviour
+	{
+	}
+
 	public static void SetFont(MonoBehaviour mono)
 	{
 		// Rescans labels on every call once any label has been replaced, so a later font change
@@ -916,13 +921,17 @@ public class GameManager : MonoBehaviour
 
 	private void Update()
 	{
-		// Starts Read on this component, while the static StartCoroutine runs it on mb. Which
-		// object owns a running reading therefore depends on the call path.
+		// Stops the reading still playing and starts the new one; both run on mb through the
+		// static StartCoroutine, so the kept enumerator finds it.
 		if (Info.id != PrevInfoId)
 		{
 			PrevInfoId = Info.id;
-			base.StopCoroutine("Read");
-			StartCoroutine(Read(Info.text));
+			if (ReadRoutine != null)
+			{
+				mb.StopCoroutine(ReadRoutine);
+			}
+			ReadRoutine = Read(Info.text);
+			StartCoroutine(ReadRoutine);
 		}
 	}
 
@@ -1256,7 +1265,7 @@ public class GameManager : MonoBehaviour
 		// run them whatever scene is loaded.
 		var go = new GameObject("_GameManager");
 		DontDestroyOnLoad(go);
-		mb = go.AddComponent<MonoBehaviour>();
+		mb = go.AddComponent<CoroutineRunner>();
 	}
 
 	void Start()
