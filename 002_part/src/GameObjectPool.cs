@@ -30,7 +30,7 @@ public class GameObjectPool
 	IEnumerator CreatePool (int capacity, GameObject parent, int intervalPerCount)
 	{
 		if (parent == null) {
-			root = new GameObject (prefab.name + "Pool");
+			root = new GameObject ((prefab != null ? prefab.name : "") + "Pool");
 			parent = root;
 		}
 		pool = new List<GameObject> (capacity);
