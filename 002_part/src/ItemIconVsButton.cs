@@ -130,7 +130,7 @@ public class ItemIconVsButton : MonoBehaviour
     {
         if(goItemIconVs != null)
         {
-            SetDisableSelection(!IsEnable, true);
+            SetDisableSelection(info.bDisable, true);
         }
 
     }
