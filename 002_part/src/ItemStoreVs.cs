@@ -31,10 +31,10 @@ public class ItemStoreVs : MonoBehaviour
 
 		DrawUtil.DelayAction(0.25f, () => GameManager.PlaySFX("Sys_Women01_019"));
 
-		// The panels are cached statically; once found they are reused on later enables and not
-		// searched again.
-		vsStoreRecycleListPanel = vsStoreRecycleListPanel ?? GameObject.Find("VsStoreRecycleListPanel");
-		vsStoreMaskPanel = vsStoreMaskPanel ?? GameObject.Find("VsStoreMaskPanel");
+		// The panels are cached statically; once found they are reused on later enables and only
+		// searched again after they have been destroyed.
+		vsStoreRecycleListPanel = vsStoreRecycleListPanel != null ? vsStoreRecycleListPanel : GameObject.Find("VsStoreRecycleListPanel");
+		vsStoreMaskPanel = vsStoreMaskPanel != null ? vsStoreMaskPanel : GameObject.Find("VsStoreMaskPanel");
 		StartCoroutine(RecycleItemListInit());
 
 		if ( Tutorial.StartTutorial( Tutorial.TutorialType.vsItemStore ) ) {
