@@ -122,7 +122,7 @@ public class ItemStrengthen : MonoBehaviour
 		mainPanel.SetLabelColor("ButtonsAndExps/NeedButtons/Value", needCoins > (int)GameManager.player.status.coins ? Color.red : Color.black);
 
 		// 予想レベルアップ数値
-		var estimatedGetExps = CalcGetExps(baseItem, sozaiItems);
+		estimatedGetExps = CalcGetExps(baseItem, sozaiItems);
 		mainPanel.SetLabel("ButtonsAndExps/GetExps/Value", estimatedGetExps.ToString());
 
 		// 次元の鍵
@@ -151,7 +151,7 @@ public class ItemStrengthen : MonoBehaviour
 	// 期待レベルアップ数値
 	private int CalcGetExps(PlayerVs.Equip baseItem, PlayerVs.Equip[] sozaiItems)
 	{
-		estimatedGetExps = 0;
+		int estimatedGetExps = 0;
 		foreach (var sozaiItem in sozaiItems)
 		{
 			if (sozaiItem != null)
