@@ -78,8 +78,7 @@ public class LruDictionary<TKey, TValue> : Dictionary<TKey, TValue>
       return true;
     }
 
-    // The value from onMissing is stored, so a missing key is cached from then on, including
-    // default(TValue) from the plain overload.
+    // The value from onMissing is stored, so a missing key is cached from then on.
     value = onMissing( key );
     this.Add( key, value, onOverflowed );
 
@@ -95,7 +94,14 @@ public class LruDictionary<TKey, TValue> : Dictionary<TKey, TValue>
 
   public new bool TryGetValue( TKey key, out TValue value )
   {
-    return TryGetValue( key, out value, _ => default(TValue), null );
+    if ( base.TryGetValue( key, out value ) )
+    {
+      // Reading through the indexer also counts as a use.
+      value = this[ key ];
+      return true;
+    }
+
+    return false;
   }
 
   public void Clear( Action<TValue> onDestroy )
