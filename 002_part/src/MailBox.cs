@@ -219,7 +219,7 @@ public class MailBox : MonoBehaviour {
     // 1つだけ受け取る
     void ReceiveItem (ListViewItem<NetworkManager.InboxInfo> selected) {
         // 空きがなければ受け取れないメッセージ
-        if (coinCount > 0 && DrawUtil.IsCoinFull()) {
+        if (selected.item.items.Any(i => i.Key == "20001" && i.Value > 0) && DrawUtil.IsCoinFull()) {
             ShowCoinFullMsg();
             return;
         }
@@ -339,10 +339,10 @@ public class MailBox : MonoBehaviour {
     // ゲームオブジェクトが表示された時に呼ばれる
     // 起動時の順序は、Awake < OnEnable < Start < Update
     void OnEnable () {
-        // The ?? keeps the first found panels, so later enables skip the scene search.
-        mailBoxFramePanel = mailBoxFramePanel ?? GameObject.Find("MailBoxFramePanel");
-        mailBoxListPanel = mailBoxListPanel ?? GameObject.Find("MailBoxListPanel");
-        mailBoxMaskPanel = mailBoxMaskPanel ?? GameObject.Find("MailBoxMaskPanel");
+        // The null check keeps the first found panels while they exist, so later enables skip the scene search.
+        mailBoxFramePanel = mailBoxFramePanel != null ? mailBoxFramePanel : GameObject.Find("MailBoxFramePanel");
+        mailBoxListPanel = mailBoxListPanel != null ? mailBoxListPanel : GameObject.Find("MailBoxListPanel");
+        mailBoxMaskPanel = mailBoxMaskPanel != null ? mailBoxMaskPanel : GameObject.Find("MailBoxMaskPanel");
 
         // Panels start hidden and are shown only through Open.
         HidePanel();
