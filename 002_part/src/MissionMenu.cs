@@ -92,7 +92,8 @@ public class MissionMenu : MonoBehaviour
         var goBasePanel = goCardList.FindChild("Root/MissionCardBase");
         var count = MissionManager.GetAllCardCount();
         // Reserves room before the loop adds panels. If Awake runs again, the panels from the
-        // earlier run stay in the static list.
+        // earlier run are dropped from the static list first.
+        allCardPanels.Clear();
         allCardPanels.Capacity = count;
         for (var i = 0; i < count; i++)
         {
