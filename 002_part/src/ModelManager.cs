@@ -308,10 +308,10 @@ public class ModelManager {
 
                     tex.face.name = SelectTexName(resPath, ModelManager.TexturePrefix, new[] { faceKey }, sexStr + "_face001");
                     tex.eye.name = SelectTexName(resPath, ModelManager.TexturePrefix, new[] { eyeKey }, sexStr + "_eye001");
-                    // Derives the mask texture name from the resolved eye path by dropping the
+                    // Derives the mask texture name from the resolved eye path by dropping the folder and
                     // prefix and adding "_M". Passing no default means a missing mask yields null,
                     // so the eye shader then gets a null mask texture.
-                    tex.eye_m.name = SelectTexName(resPath, ModelManager.TexturePrefix, new[] { tex.eye.name.Substring(TexturePrefix.Length) + "_M" });
+                    tex.eye_m.name = SelectTexName(resPath, ModelManager.TexturePrefix, new[] { tex.eye.name.Substring((resPath + ModelManager.TexturePrefix).Length) + "_M" });
                 }
 
                 // Teturearが無ければ優先順位に従って別の頭装備を付けるかデフォルトデータを利用
@@ -330,7 +330,7 @@ public class ModelManager {
                     tex.head.name = SelectTexName(resPath, ModelManager.TexturePrefix, new[] { headHairKey, headKey, hairKey }, sexStr + "_head001");
                     // The head mask follows whichever head texture won the priority search, so the
                     // mask always pairs with the texture actually used, including the sex default.
-                    tex.head_m.name = SelectTexName(resPath, ModelManager.TexturePrefix, new[] { tex.head.name.Substring(TexturePrefix.Length) + "_M" });
+                    tex.head_m.name = SelectTexName(resPath, ModelManager.TexturePrefix, new[] { tex.head.name.Substring((resPath + ModelManager.TexturePrefix).Length) + "_M" });
                 }
 
                 // Teturearが無ければ優先順位に従って別の体装備を付けるかデフォルトデータを利用
