@@ -77,8 +77,8 @@ public class MusicPlayer : MonoBehaviour {
 		for(int i = 0; i < MUSIC_NUM; i++) {
 			if(musicStates[i] == PlayState.FadeOut || musicStates[i] == PlayState.FastFadeOut) {
                 // A normal fade drops 0.1 per tick, so a full 0.8 volume takes 8 ticks, about 0.4
-                // s; a fast fade drops half the playing level per tick and ends in 2 ticks.
-                float decVol = (musicStates[i] == PlayState.FastFadeOut) ? bgmVolume * 0.8f * 0.5f : 0.1f;
+                // s; a fast fade drops half the playing level per tick (at least 0.1) and ends in 2 ticks.
+                float decVol = (musicStates[i] == PlayState.FastFadeOut) ? Mathf.Max(bgmVolume * 0.8f * 0.5f, 0.1f) : 0.1f;
                 float nextVol = musicSources[i].volume - decVol;
 				if(nextVol <= 0f) {
 					nextVol = 0f;
