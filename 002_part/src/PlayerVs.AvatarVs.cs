@@ -445,9 +445,19 @@ public partial class PlayerVs {
 
         public void Setup() {
             // Ids not in the table, or unknown to EquipmentManager, are skipped. Each found equip
-            // goes to its equipment's own position.
+            // goes to the slot matching its place in GetEquips.
+            var positions = new[] {
+                Equipment.Position.Head, Equipment.Position.Body, Equipment.Position.Accessory, Equipment.Position.Dictionary,
+                Equipment.Position.BG, Equipment.Position.Greeting, Equipment.Position.CutIn, Equipment.Position.Victory, Equipment.Position.Title,
+                Equipment.Position.HeadSub, Equipment.Position.BodySub, Equipment.Position.AccessorySub, Equipment.Position.DictionarySub,
+                Equipment.Position.HeadAppearance, Equipment.Position.BodyAppearance, Equipment.Position.AccessoryAppearance, Equipment.Position.DictionaryAppearance
+            };
+            var index = 0;
             foreach (var id in param.GetEquips()) {
-                Set(id);
+                var position = positions[index++];
+                if (vsMan.equips.ContainsKey(id) && EquipmentManager.Exists(vsMan.equips[id])) {
+                    Set(vsMan.equips[id], position);
+                }
             }
         }
 
