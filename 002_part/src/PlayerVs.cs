@@ -1388,7 +1388,7 @@ public partial class PlayerVs : Player {
         /// skill is an attack or defense skill.
         /// </summary>
         public void Set(AvatarVs avatar, bool attacker, Equip equip, WordInfo word, int baseDamage, int chainBaseDamage, int weakDamageByRatio = 0, int weakDamageByValue = 0) {
-            var skill = equip.GetSkillType();
+            var skill = equip == null ? null : equip.GetSkillType();
             var _ratio = EquipmentManager.GetSkillRatio(equip, word, out attackDefenseSkill);
 
             if (IsEnableSkill(avatar, attacker, equip, skill) && _ratio != 0f) {
