@@ -128,9 +128,10 @@ public class ProgressBar : MonoBehaviour
 	/// <param name="allNum">総処理数</param>
 	public static void SetValue (float target, int currentNum = 1, int allNum = 1)
 	{
-		// Repeating the previous value does nothing, so showing, drawing and hiding happen only on
-		// a change.
-		if (target != prevTarget) {
+		// Repeating the previous value does nothing, except that it still shows a hidden bar, and a
+		// full value on the last item still hides a shown one.
+		bool last = target == 1 && currentNum == allNum;
+		if (target != prevTarget || isEnable == last) {
 			prevTarget = target;
 
 			if (!isEnable) Show ();
@@ -141,7 +142,7 @@ public class ProgressBar : MonoBehaviour
 			count.text = target.ToString ("P2");
 
 			// Hides only at full value on the last item.
-			if (target == 1 && currentNum == allNum) Hide ();
+			if (last) Hide ();
 		}
 	}
 
