@@ -353,9 +353,9 @@ public class QuestManager : MonoBehaviour {
       q.bUnlocked = true;
     }
 
-    currentStageId = 0;
-    // currentStageId is reset first so that selecting a stage other than 0 is not cut short by the
-    // early return in SelectStage.
+    currentStageId = quests.First().stageId - 1;
+    // currentStageId is set to a value other than the first stage's ID so that selecting that stage
+    // is not cut short by the early return in SelectStage.
     SelectStage(quests.First().stageId);
 
     LoadRules();
