@@ -150,7 +150,7 @@ public class SceneManager : MonoBehaviour {
 
             // Split on '\n' only, so a row saved with "\r\n" keeps a trailing '\r' on its last
             // column; Trim on the type column covers that. Rows starting with "#" are comments.
-            transitions = (from row in text.text.Split('\n') where !row.StartsWith("#") && row != string.Empty
+            transitions = (from row in text.text.Split('\n') where !row.StartsWith("#") && row.Trim() != string.Empty
             select row.Split(new[] { "\t" }, StringSplitOptions.RemoveEmptyEntries) into cols
             select new Transition(cols)).ToArray();
 
@@ -236,6 +236,7 @@ public class SceneManager : MonoBehaviour {
         // load, and currentName is pushed so a later Unoverlay can return.
         if (Asyncs.ContainsKey(sceneName)) {
             Asyncs[sceneName].allowSceneActivation = true;
+            Asyncs.Remove(sceneName);
             OverlayStack.Push(currentName);
         } else {
             Application.LoadLevelAdditive(sceneName);
@@ -487,7 +488,7 @@ public class SceneManager : MonoBehaviour {
             transitPhase = TransitPhase.FadeIn;
             if (scenes != null) {
                 // 読み込みオブジェクト一つ一つチェック
-                foreach (var scene in scenes.Select(n => ConvertName(n))) {
+                foreach (var scene in scenes.Where(n => n[0] != '!').Select(n => ConvertName(n.TrimStart('$')))) {
                     // Waits for each scene root by name; a target whose root has another name
                     // keeps this loop waiting forever.
                     while (GameObject.Find(scene) == null) {
