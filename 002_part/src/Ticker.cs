@@ -83,10 +83,11 @@ public class Ticker : MonoBehaviour
             Action<IEnumerable<string>> par = delegate(IEnumerable<string> cols)
             {
                 // Each row needs at least three columns: start date, expiry date, text;
-                // DateTime.Parse throws on an unparsable date.
-                DateTime start = DateTime.Parse(cols.ElementAt(0));
-                DateTime expire = DateTime.Parse(cols.ElementAt(1));
-                string text = cols.ElementAt(2);
+                // a row with fewer columns or an unparsable date is skipped.
+                var arr = cols.ToArray();
+                DateTime start, expire;
+                if (arr.Length < 3 || !DateTime.TryParse(arr[0], out start) || !DateTime.TryParse(arr[1], out expire)) return;
+                string text = arr[2];
                 infos.Add(new TickerInfo(start, expire, text));
             };
             GameManager.InitFromText(res.DataAsText, par);
