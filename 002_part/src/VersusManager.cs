@@ -281,6 +281,7 @@ public class VersusManager
 		isShikkaku = shikkaku;
 		isFinished = finished;
 		isOverKill = overKill;
+		isForceJudge = false;
 
 		if (isShikkaku)
 		{
@@ -298,7 +299,7 @@ public class VersusManager
 				// judge flag also suppresses the extra decision step in NeedHantei.
 				if (EventManager.IsRannyuBossEvent(GameManager.enemyVs.League.id))
 				{
-					// isForceJudge is set here and is never reset in this class.
+					// isForceJudge is set here and is cleared at the start of each Judge call.
 					isForceJudge = true;
 					if (GameManager.enemyVs.HitPoint != 0)
 					{
