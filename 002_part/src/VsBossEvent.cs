@@ -518,7 +518,7 @@ public class VsBossEvent : MonoBehaviour
         }
 
         // detect reward
-        if (bossTable.GetInfo(progress.progress).reward.IsReward()) {
+        if (bossTable.GetInfo(GetCurrentIndex()).reward.IsReward()) {
             MessageDialog.Open("dlgRewardNotice", null);
             while (MessageDialog.isAnyDialogActive()) {
                 yield return null;
