@@ -79,6 +79,13 @@ public class VsBossProgressPanel : MonoBehaviour
 		if (bossTable == null)
 		{
 			Debug.LogError("ERROR");
+			MessageDialog.menuDialogActive = false;
+			if (_instanceFromPrefab != null)
+			{
+				var failedGo = _instanceFromPrefab;
+				_instanceFromPrefab = null;
+				Destroy(failedGo);
+			}
 			this.onFinish();
 			yield break;
 		}
