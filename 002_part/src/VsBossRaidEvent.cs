@@ -165,7 +165,7 @@ public class VsBossRaidEvent : MonoBehaviour
 		// row still stores its rank. Loop rows are never treated as rematches.
 		battleEventRankParam = (!IsLoopIndex(index) && index < GetWinCount()) ? index : -1;
 		// Only the current row opens the start dialog.
-		if (index != GetWinCount()) {
+		if (index != (IsLoopIndex(index) ? GetCurrentIndex() : GetWinCount())) {
 			return;
 		}
 
@@ -576,9 +576,9 @@ public class VsBossRaidEvent : MonoBehaviour
 			yield return new WaitForSeconds(1.5f);
 		}
 
-		// progress.progress counts the new win. Together with the win count here, this is the rank
-		// that was just cleared.
-		var info = bossTable.GetInfo(progress.progress);
+		// GetWinCount still leaves out the new win here, so this is the rank that was just
+		// cleared.
+		var info = bossTable.GetInfo(GetWinCount());
 		if (info.reward.IsReward()) {
 			MessageDialog.Open("dlgRewardNotice", null);
 			while (MessageDialog.isAnyDialogActive()) {
