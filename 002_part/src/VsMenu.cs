@@ -617,6 +617,10 @@ public class VsMenu : MonoBehaviour
 
     void OnDisable()
     {
+        // A running wait coroutine stops with the object, so its flag is cleared here. OnEnable
+        // starts the wait again when it is still needed.
+        waitingForTopMenuWork = false;
+
         vsAvatarSlot.onChangeSlot       -= OnChangeSlot;
         vsAvatarSlot.onClickAddSlotButton  -= OnClickAddSlotButton;
         vsAvatarSlot.onSelectItem       -= OnSelectItem;
@@ -1559,8 +1563,8 @@ public class VsMenu : MonoBehaviour
     }
 
     /// <summary>
-    /// A new button is created under goParent each time this is called. userId 0..4 picks the
-    /// custom position in ShowItemList.
+    /// The button under goParent is created on the first call and redrawn after that. userId 0..4
+    /// picks the custom position in ShowItemList.
     /// </summary>
     void CreateCustomItemIcon(GameObject goParent, int userId, PlayerVs.Equip equip)
     {
