@@ -58,9 +58,9 @@ public class VsScenario : UnityEngine.MonoBehaviour
 		}
 		private int GetInt(string str)
 		{
-			// Empty cells read as 0, but any other non-numeric text makes int.Parse throw and
+			// Empty or blank cells read as 0, but any other non-numeric text makes int.Parse throw and
 			// stops the whole load.
-			return string.IsNullOrEmpty(str) ? 0 : int.Parse(str);
+			return (string.IsNullOrEmpty(str) || str.Trim().Length == 0) ? 0 : int.Parse(str);
 		}
 		public bool IsNA()
 		{
