@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
+using System.Globalization;
 
 public abstract class Human  {
 	/// <summary>
@@ -142,7 +143,7 @@ public abstract class Human  {
 			// gives {1, 2}. Any other token makes int.Parse throw.
 			this.battleScenarios = cols[7].Split(new char[] { ' ', ',' }).Where((o) => o.Trim() != string.Empty).Select((s) => int.Parse(s)).ToArray();
 			this.wordGps = cols[8].Split(new char[] { ' ', ',' }).Where((o) => o.Trim() != string.Empty).Select((s) => int.Parse(s)).ToArray();
-			this.ratioN = float.Parse(cols[10]);
+			this.ratioN = float.Parse(cols[10], CultureInfo.InvariantCulture);
 			this.coins.value = int.Parse(cols[11]);
 			// Gems are always 0 for rows read from the table.
 			this.gems.value = 0;

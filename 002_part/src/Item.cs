@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Globalization;
 
 /*==============================================================================
 	アイテムクラス
@@ -52,9 +53,8 @@ public class Item {
 		whose				= cols[12];
 		where				= cols[13];
 		order				= int.Parse( cols[14] );
-		// float.Parse follows the current culture, so decimal separators in the data must match
-		// it.
-		value				= float.Parse( cols[15] );
+		// The data's decimal point is read the same on every device.
+		value				= float.Parse( cols[15], CultureInfo.InvariantCulture );
 		slotType			= int.Parse( cols[16] );
 
 		go					= null;

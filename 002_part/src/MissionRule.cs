@@ -57,8 +57,8 @@ public class MissionRule : ICacheable {
     ruleText = cols.Count > 3 ? Util.String.ReplaceCR (cols [3]) : string.Empty;
 
     float p;
-    param = cols.Count > 4 && float.TryParse (cols [4], out p) ? p : 0;
-    param2 = cols.Count > 5 && float.TryParse (cols [5], out p) ? p : 0;
+    param = cols.Count > 4 && float.TryParse (cols [4], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out p) ? p : 0;
+    param2 = cols.Count > 5 && float.TryParse (cols [5], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out p) ? p : 0;
 
     param3 = cols.Count > 6 ? cols [6] : string.Empty;
     equipsJSON = cols.Count > 7 ? cols [7] : string.Empty;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 
@@ -758,8 +759,8 @@ public class ModelManager {
             name = csvCols[1];
             color = Color.white.SetFromRgb8(
                 int.Parse(csvCols[2]), int.Parse(csvCols[3]), int.Parse(csvCols[4]));
-            brightness = float.Parse(csvCols[5]);
-            contrast = float.Parse(csvCols[6]);
+            brightness = float.Parse(csvCols[5], CultureInfo.InvariantCulture);
+            contrast = float.Parse(csvCols[6], CultureInfo.InvariantCulture);
             kind = (Kind)Enum.Parse(typeof(Kind), csvCols[7]);
             userSelectable = (UserSelectable)Enum.Parse(typeof(UserSelectable), csvCols[8]);
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using System.Globalization;
 
 using UnityEngine;
 
@@ -1166,8 +1167,8 @@ public class VersusManager
 		{
 			classId = int.Parse(cols[0]);
 			gradeId = int.Parse(cols[1]);
-			winRatio = float.Parse(cols[2]);
-			loseRatio = float.Parse(cols[3]);
+			winRatio = float.Parse(cols[2], CultureInfo.InvariantCulture);
+			loseRatio = float.Parse(cols[3], CultureInfo.InvariantCulture);
 			leagueId = int.Parse(cols[4]);
 			score = int.Parse(cols[5]);
 		}
