@@ -1035,9 +1035,9 @@ public class GameManager : MonoBehaviour
 
 	public static IEnumerable<string> SplitRow(string text, int skip = 1)
 	{
-		// The first line is treated as a header by default; lines starting with "#" and empty
-		// lines are skipped. Rows ending in "\r" are not empty, so they still pass.
-		return text.Split('\n').Skip(skip).Where(r => !r.StartsWith("#") && r != "");
+		// The first line is treated as a header by default; lines starting with "#" and blank
+		// lines, a lone "\r" among them, are skipped. Other rows ending in "\r" still pass.
+		return text.Split('\n').Skip(skip).Where(r => !r.StartsWith("#") && r.Trim() != "");
 	}
 
 	public static IEnumerable<string> SplitCol(string row)
