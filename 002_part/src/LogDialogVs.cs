@@ -313,7 +313,7 @@ public class LogDialogVs : MonoBehaviour
 
         // For a word ending in ん, the "penalty waived" line is shown when the attacker's accessory
         // targets N.
-        if (bs.GetWordInfo().yomi.EndsWith("ん") && attacker.avatar.Accessory.GetSkillType().target == SkillTarget.N)
+        if (bs.GetWordInfo().yomi.EndsWith("ん") && attacker.avatar.Accessory != null && attacker.avatar.Accessory.GetSkillType().target == SkillTarget.N)
         {
             log += string.Format("[{0}]{1}[-]の[{2}]【{3}】[-]で[{4}]ペナルティ無効！[-]\n", FontColors["Green"], attacker.GetName(), FontColors["Yellow"], DrawUtil.GetSkillName(attacker.avatar.Accessory),FontColors["Blue"]);
         }
@@ -328,11 +328,11 @@ public class LogDialogVs : MonoBehaviour
         }
         var attackerEqs = new PlayerVs.Equip[]{ attacker.avatar.Head, attacker.avatar.Body, attacker.avatar.Accessory };
         var weakPlayer = attacker;
-        // Indices 0, 1 and 2 are Head, Body and Accessory. They match skillDamages[i]. Equipment
-        // whose target is N is skipped.
+        // Indices 0, 1 and 2 are Head, Body and Accessory. They match skillDamages[i]. An empty slot
+        // and equipment whose target is N are skipped.
         for (int i = 0; i < 3; i++)
         {
-            if (attackerEqs[i].GetSkillType().target == SkillTarget.N)
+            if (attackerEqs[i] == null || attackerEqs[i].GetSkillType().target == SkillTarget.N)
                 continue;
             if (!weakPlayer.skillDamages[i].effective)
                 continue;
@@ -358,7 +358,7 @@ public class LogDialogVs : MonoBehaviour
         weakPlayer = defender;
         for (int i = 0; i < 3; i++)
         {
-            if (defenderEqs[i].GetSkillType().target == SkillTarget.N)
+            if (defenderEqs[i] == null || defenderEqs[i].GetSkillType().target == SkillTarget.N)
                 continue;
             if (!weakPlayer.skillDamages[i].effective)
                 continue;
