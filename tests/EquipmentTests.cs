@@ -1,4 +1,6 @@
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -115,6 +117,23 @@ public class EquipmentTests
 		Assert.Equal(rp - reward.price, GameManager.playerVs.RecyclePoint);
 		GameRun.Call(done => NetworkManager.Inbox(done));
 		Assert.Contains(NetworkManager.GetInboxInformations(), m => m.items.Keys.SequenceEqual(reward.items.Keys));
+	}
+
+	// Job 16 rule: skill values read alike on a device whose locale writes a decimal comma.
+	[Fact]
+	public void SkillValuesReadAlikeOnEveryLocale()
+	{
+		GameRun.Start();
+		var culture = Thread.CurrentThread.CurrentCulture;
+		try {
+			Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+			EquipmentManager.InitEquipmentInfo();
+			Assert.Equal(0.1f, EquipmentManager.GetEquipSkill(11).value);
+			Assert.Equal(0.15f, EquipmentManager.GetEquipSkill(31).value);
+		} finally {
+			Thread.CurrentThread.CurrentCulture = culture;
+			EquipmentManager.InitEquipmentInfo();
+		}
 	}
 
 	// Job 16 rule: the level of an equipment follows the experience table of its rarity, up to the

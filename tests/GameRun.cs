@@ -47,6 +47,32 @@ public static class GameRun
 		return common;
 	}
 
+	// Runs a test on a copy of the Resources with one table rewritten, as a table saved elsewhere
+	// would be; the transitions table is read again from the copy and after it.
+	public static void WithTable(string file, Func<string, string> edit, Action run)
+	{
+		string shipped = Environment.GetEnvironmentVariable("GAME_RESOURCES");
+		var from = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+		while (shipped == null && !Directory.Exists(Path.Combine(from.FullName, "002_part/Resources"))) from = from.Parent;
+		string resources = shipped ?? Path.Combine(from.FullName, "002_part/Resources");
+		string copy = Path.Combine(Path.GetTempPath(), "wordbattle-tests", Guid.NewGuid().ToString("N"));
+		foreach (string f in Directory.GetFiles(resources, "*", SearchOption.AllDirectories)) {
+			string to = Path.Combine(copy, f.Substring(resources.Length + 1));
+			Directory.CreateDirectory(Path.GetDirectoryName(to));
+			File.Copy(f, to);
+		}
+		File.WriteAllText(Path.Combine(copy, file), edit(File.ReadAllText(Path.Combine(copy, file))));
+		var transitions = typeof(SceneManager).GetField("transitions", BindingFlags.Static | BindingFlags.NonPublic);
+		Environment.SetEnvironmentVariable("GAME_RESOURCES", copy);
+		transitions.SetValue(null, null);
+		try {
+			run();
+		} finally {
+			Environment.SetEnvironmentVariable("GAME_RESOURCES", shipped);
+			transitions.SetValue(null, null);
+		}
+	}
+
 	// Runs a NetworkManager call, handing it the callback that ends the wait; fails on an error.
 	public static void Call(Action<Action> call, float timeoutSeconds = 20f)
 	{

@@ -58,6 +58,23 @@ public class SceneTests
 		Assert.True(scenes.All(s => !s.activeInHierarchy));
 	}
 
+	// Job 2 rule: a table saved with CRLF line ends and a blank row routes as the shipped one, and a
+	// row's async overlay ("$x") ends its transit once that scene is there.
+	[Fact]
+	public void TableSavedWithCrlfRoutesAndAsyncOverlaysEnd()
+	{
+		GameRun.WithTable("transitions.txt", table => table.Replace("\n", "\r\n") + "\r\ntopMenu\tVGoToAsyncMatch\tvsMatch $battleVsAvatars\tfade\r\n", () => {
+			GameRun.Start();
+			GameRun.CreateUi();
+			Transit("topMenu", "topMenu");
+			var scenes = Transit("VGoToAsyncMatch", "vsMatch", "battleVsAvatars");
+			Assert.True(SceneManager.IfCurrentIs("vsMatch"));
+			Assert.True(scenes.All(s => s.activeInHierarchy));
+			Transit("VGoToTopMenu", "topMenu");
+			Assert.Equal("topMenu", SceneManager.GetCurrentSceneName());
+		});
+	}
+
 	// Job 2: the first SceneMerger of the session clears the overlay and merges its scenes
 	// additively; a later one merges nothing.
 	[Fact]

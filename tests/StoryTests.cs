@@ -51,6 +51,18 @@ public class StoryTests
 		Assert.True(Tutorial.WillStartTutorial(Tutorial.TutorialType.vsMission));
 	}
 
+	// Job 6 rule: an empty level or music cell reads as 0 and the rest of the table still loads.
+	[Fact]
+	public void ScenarioTableWithEmptyCellsLoads()
+	{
+		GameRun.WithTable("VS_Scenario.txt", table => table.Replace("\t0\tNone\t", "\t\tNone\t"), () => {
+			GameRun.Start();
+			VsScenario.ReloadScenarioData();
+			Assert.True(VsScenario.IsValidScenarioId(10101));
+		});
+		VsScenario.ReloadScenarioData();
+	}
+
 	// Job 6: the help list opens the prologue (the opening, skipped by taps) and a story scenario,
 	// which plays its rows from VS_Scenario and is recorded as cleared in prefs; both come back to help.
 	[Fact]
