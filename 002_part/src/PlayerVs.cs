@@ -367,13 +367,13 @@ public partial class PlayerVs : Player {
         if (flag == -1) {
             flag = GetWordFlag(yomi);
         }
-        if ((flag & 4) != 0) {
+        if ((flag & (int)WordFlag.WORD_BOOK) != 0) {
             res += EquipmentManager.GetSkillValue(equips, SkillTarget.MyWordBookEx);
         }
-        if ((flag & 2) != 0) {
+        if ((flag & (int)WordFlag.COMPANION) != 0) {
             res += EquipmentManager.GetSkillValue(equips, SkillTarget.CompanionWordBookEx);
         }
-        if ((flag & 1) != 0) {
+        if ((flag & (int)WordFlag.EQUIP) != 0) {
             res += EquipmentManager.GetSkillValue(equips, SkillTarget.EquipWordBookEx);
         }
         return res;
@@ -768,12 +768,12 @@ public partial class PlayerVs : Player {
     /// </summary>
     public int GetWordFlag(string yomi) {
         var equippedWordBook = GetEquippedWordBook();
-        return ((GetWordBook().Contains(yomi) ? 4 : 0) |
+        return ((GetWordBook().Contains(yomi) ? (int)WordFlag.WORD_BOOK : 0) |
                 ((Companion != null && Companion.GetWordBook().Contains(yomi))
-                 ? 2
+                 ? (int)WordFlag.COMPANION
                  : 0) |
                 ((equippedWordBook != null && equippedWordBook.Contains(yomi))
-                 ? 1
+                 ? (int)WordFlag.EQUIP
                  : 0));
                                     
     }
@@ -838,17 +838,17 @@ public partial class PlayerVs : Player {
         // always counts as the player's attack. A companion word counts as the player's only when
         // an equipped skill allows it. That means a companion-book skill, or a my-book or
         // equip-book skill when the word is also in that enabled book.
-        if ((flag & 2) == 0 || !CanUseCompanionWordBook) {
+        if ((flag & (int)WordFlag.COMPANION) == 0 || !CanUseCompanionWordBook) {
             return true;
         }
         var equips = avatar.GetCurrentEquipmentsWithSkill();
         if (equips.Any(EquipmentManager.IsSkillTargetPlayerCompanionWordBook)) {
             return true;
         }
-        if (CanUseMyWordBook && ((flag & 4) != 0) && equips.Any(EquipmentManager.IsSkillTargetPlayerMyWordBook)) {
+        if (CanUseMyWordBook && ((flag & (int)WordFlag.WORD_BOOK) != 0) && equips.Any(EquipmentManager.IsSkillTargetPlayerMyWordBook)) {
             return true;
         }
-        if (CanUseEquipWordBook && ((flag & 1) != 0) && equips.Any(EquipmentManager.IsSkillTargetPlayerEquipWordBook)) {
+        if (CanUseEquipWordBook && ((flag & (int)WordFlag.EQUIP) != 0) && equips.Any(EquipmentManager.IsSkillTargetPlayerEquipWordBook)) {
             return true;
         }
         return false;
