@@ -325,7 +325,7 @@ public class LeagueMenu : MonoBehaviour
 
     void UpdateRecoverItemButton()
     {
-        guiInfo.goRecoverFullButton.SetLabel("Count", GameManager.player.GetItemCount(20003).ToString());
+        guiInfo.goRecoverFullButton.SetLabel("Count", GameManager.player.GetItemCount(Const.ItemId.AP_RECOVER).ToString());
         guiInfo.goRecoverHalfButton.SetLabel("Count", GameManager.player.GetItemCount(20004).ToString());
     }
 

@@ -88,7 +88,7 @@ public class StartUp : MonoBehaviour
 
 	private static void OnChecked() {
 		// Error 10007 makes the name check run again.
-		if (NetworkManager.GetLastErrorCode() == 10007) {
+		if (NetworkManager.GetLastErrorCode() == NetworkManager.ERROR_REVIEW_VER) {
 			NetworkManager.CheckName(OnChecked, true);
 			return;
 		}
@@ -117,11 +117,11 @@ public class StartUp : MonoBehaviour
 	private static void WaitForLogin() {
 		// WaitForLogin calls itself after each pending step, so all checks run again until none
 		// applies and the game loads.
-		if (NetworkManager.GetLastErrorCode() == 10007) {
+		if (NetworkManager.GetLastErrorCode() == NetworkManager.ERROR_REVIEW_VER) {
 			NetworkManager.Login(WaitForLogin, true);
 			return;
 		}
-		else if (NetworkManager.GetLastErrorCode() == 10005) {
+		else if (NetworkManager.GetLastErrorCode() == NetworkManager.ERROR_MAINTENANCE) {
 			SceneManager.GoToBoot();
 			return;
 		}
