@@ -138,7 +138,7 @@ public class BattleSequence
         // when isPlayer is set.
         if (wordInfo.isPlayer) return (int)actor;
 
-        return (int)actor == (int)Actor.Player ? (int)Actor.PlayerCompanion : (int)Actor.EnemyCompanion;
+        return actor == Actor.Player ? (int)Actor.PlayerCompanion : (int)Actor.EnemyCompanion;
     }
 
     public bool IsPlayerSide()
@@ -373,10 +373,10 @@ public class BattleSequence
     {
         switch (actor)
         {
-            case 0: return GameManager.playerVs;
-            case 1: return GameManager.playerVs.Companion;
-            case 2: return GameManager.enemyVs;
-            case 3: return GameManager.enemyVs.Companion;
+            case (int)Actor.Player: return GameManager.playerVs;
+            case (int)Actor.PlayerCompanion: return GameManager.playerVs.Companion;
+            case (int)Actor.Enemy: return GameManager.enemyVs;
+            case (int)Actor.EnemyCompanion: return GameManager.enemyVs.Companion;
             default: throw new System.Exception("Unknown actor:" + actor);
         }
     }
@@ -390,10 +390,10 @@ public class BattleSequence
     {
         switch (actor)
         {
-            case 0: return GameManager.enemyVs;
-            case 1: return GameManager.enemyVs;
-            case 2: return GameManager.playerVs;
-            case 3: return GameManager.playerVs;
+            case (int)Actor.Player: return GameManager.enemyVs;
+            case (int)Actor.PlayerCompanion: return GameManager.enemyVs;
+            case (int)Actor.Enemy: return GameManager.playerVs;
+            case (int)Actor.EnemyCompanion: return GameManager.playerVs;
             default: throw new System.Exception("Unknown actor:" + actor);
         }
     }
