@@ -201,14 +201,14 @@ public class BattleSequence
 
         // The enemy's lead time pushes the player's words later. Copies are made so the player's
         // stored WordInfos keep their times.
-        var spd = enemy.GetLeadTime();
-        if (spd != 0)
+        var leadTime = enemy.GetLeadTime();
+        if (leadTime != 0)
         {
             var newWords = new List<WordInfo>();
             myWords.ForEach(w =>
             {
                 var new_w = new WordInfo(w);
-                new_w.time += spd * 1000;
+                new_w.time += leadTime * 1000;
                 newWords.Add(new_w);
             });
             myWords = newWords;
@@ -227,12 +227,12 @@ public class BattleSequence
         }
 
         // 相手の呪文
-        spd = player.GetLeadTime();
-        if (spd != 0)
+        leadTime = player.GetLeadTime();
+        if (leadTime != 0)
         {
             // Unlike the player's words, these WordInfos are shifted in place, so the enemy's
             // stored times change.
-            opWords.ForEach(w => { w.time += spd * 1000; });
+            opWords.ForEach(w => { w.time += leadTime * 1000; });
         }
 
         // Enemy words are not filtered by IsValid, unlike the player's words.
@@ -271,9 +271,9 @@ public class BattleSequence
         // 先頭から正規化していく
         for (var i = start; i < sequences.Count(); i++)
         {
-            var bePrevSeq = sequences.ElementAt(i - 1);
+            var prevSeq = sequences.ElementAt(i - 1);
             var curSeq = sequences.ElementAt(i);
-            var curSpan = curSeq.time - bePrevSeq.time;
+            var curSpan = curSeq.time - prevSeq.time;
             // Gaps are checked in order against already-adjusted times, so a stretch made earlier
             // can change the next gap.
             if (curSpan > LongSpan)
@@ -284,7 +284,7 @@ public class BattleSequence
                     bs.time -= curSpan - LongSpan;
                 }
             }
-            else if (bePrevSeq.actor == curSeq.actor)
+            else if (prevSeq.actor == curSeq.actor)
             {
                 // 同じ人が行動した場合
                 if (curSpan < ShortSpan)
