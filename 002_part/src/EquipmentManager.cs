@@ -368,7 +368,7 @@ public class EquipmentManager
 	/// <returns>True: 自分の単語帳系, False: その他</returns>
 	public static bool IsSkillTargetMyWordBook(PlayerVs.Equip equip)
 	{
-		return equip != null && IsSkillTarget(equip, new[] { SkillTarget.MyWordBook, SkillTarget.MyWordBookDmg });
+		return equip != null && IsSkillTarget(equip, MyWordBookTargets);
 	}
 
 	/// <summary>
@@ -378,7 +378,7 @@ public class EquipmentManager
 	/// <returns>True: 装備単語帳系, False: その他</returns>
 	public static bool IsSkillTargetEquipWordBook(PlayerVs.Equip equip)
 	{
-		return equip != null && IsSkillTarget(equip, new[] { SkillTarget.EquipWordBook, SkillTarget.EquipWordBookDmg });
+		return equip != null && IsSkillTarget(equip, EquipWordBookTargets);
 	}
 
 	/// <summary>
@@ -388,7 +388,7 @@ public class EquipmentManager
 	/// <returns>True: 仲間の単語帳系, False: その他</returns>
 	public static bool IsSkillTargetCompanionWordBook(PlayerVs.Equip equip)
 	{
-		return equip != null && IsSkillTarget(equip, new[] { SkillTarget.CompanionWordBook, SkillTarget.CompanionWordBookDmg });
+		return equip != null && IsSkillTarget(equip, CompanionWordBookTargets);
 	}
 
 
