@@ -656,11 +656,11 @@ public class EquipmentManager
 						skillValue = GetSkillAdjustedValue(equip);
 					}
 				}
-				else if(AttDefTargets.Select(v => v).Contains(type.target))
+				else if(AttDefTargets.Contains(type.target))
 				{
 					skillValue = GetSkillAdjustedValue(equip, word);
 				}
-				else if(AttDefDmgTargets.Select(v => v).Contains(type.target))
+				else if(AttDefDmgTargets.Contains(type.target))
 				{
 					skillValue = GetSkillAdjustedValue(equip, word);
 				}
@@ -728,7 +728,7 @@ public class EquipmentManager
 	    // Script counts are needed only by the Hiragana, Katakana and Kanji cases. Any target that
 	    // reads word needs a non-null word, so word-less callers must only pass targets that reach
 	    // branches which ignore it.
-	    var info = word != null ? word.GetWordTypeCounts() : null;
+	    var typeCounts = word != null ? word.GetWordTypeCounts() : null;
 
 		switch(type.target)
 		{
@@ -759,15 +759,15 @@ public class EquipmentManager
 			case SkillTarget.Hiragana:
 				// Scaled by the share of characters. For example, value 0.3 with 2 hiragana in a
 				// 6-character word gives 0.1. Index 0 is hiragana, 1 katakana and 2 kanji.
-				skillValue = skill.value * info[0] / word.GetWord().Length;
+				skillValue = skill.value * typeCounts[0] / word.GetWord().Length;
 				break;
 
 			case SkillTarget.Katakana:
-				skillValue = skill.value * info[1] / word.GetWord().Length;
+				skillValue = skill.value * typeCounts[1] / word.GetWord().Length;
 				break;
 
 			case SkillTarget.Kanji:
-				skillValue = skill.value * info[2] / word.GetWord().Length;
+				skillValue = skill.value * typeCounts[2] / word.GetWord().Length;
 				break;
 
 			case SkillTarget.OddWord:
