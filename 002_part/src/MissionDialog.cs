@@ -155,13 +155,13 @@ public class MissionDialog : MonoBehaviour
             labelText.SetText(text);
         }
 
-        // Despite its name, this is true when the mission is not yet cleared; rewards show only
+        // This is true when the mission is not yet cleared; rewards show only
         // then.
-        bool cleared = !mission.cleared;
+        bool notCleared = !mission.cleared;
         // Always false, so the "Secret" reward child is always hidden here.
         bool isSecret = false;
-        goReward.FindChild("Secret").SetActive(cleared && isSecret);
-        if (cleared && !isSecret)
+        goReward.FindChild("Secret").SetActive(notCleared && isSecret);
+        if (notCleared && !isSecret)
         {
             var reward = mission.reward.reward;
             int count = 0;
