@@ -33,7 +33,7 @@ public partial class PlayerVs : Player {
     }
 
     public int GetVsCoins() {
-        int num = vsCoins;
+        int coins = vsCoins;
         // A stored count below 4 is replaced by one derived from the time left until full
         // recovery; a stored count of 4 or more is returned unchanged. Any part of a minute counts
         // as a whole minute, and any part of a coin's interval as a whole coin. With 20 minutes
@@ -45,13 +45,13 @@ public partial class PlayerVs : Player {
             // 4 is returned.
             if (remaining.Hours > 0 || remaining.Minutes > 0 || remaining.Seconds > 0 || remaining.Milliseconds > 0) {
                 var totalMinutes = (remaining.Hours * 60 + remaining.Minutes) + ((remaining.Seconds > 0 || remaining.Milliseconds > 0) ? 1 : 0);
-                var vsCoinCount = totalMinutes / MinutesPerCoin() + ((totalMinutes % MinutesPerCoin()) > 0 ? 1 : 0);
-                num = Mathf.Clamp(4 - vsCoinCount, 0, 4);
+                var missingCoins = totalMinutes / MinutesPerCoin() + ((totalMinutes % MinutesPerCoin()) > 0 ? 1 : 0);
+                coins = Mathf.Clamp(4 - missingCoins, 0, 4);
             } else {
-                num = 4;
+                coins = 4;
             }
         }
-        return num;
+        return coins;
     }
 
     private readonly EncryptedInt rp = new EncryptedInt(17823, 0);
@@ -552,9 +552,9 @@ public partial class PlayerVs : Player {
         var damage = GetDamage(this, defender, word, true);
         defender.Damage += damage;
 
-        var tp = damage;
-        var ap = word.score.baseScore + word.score.chainScore;
-        AddAPTP(tp, ap);
+        var ap = damage;
+        var tp = word.score.baseScore + word.score.chainScore;
+        AddAPTP(ap, tp);
 
         return damage;
     }
