@@ -813,10 +813,9 @@ public partial class PlayerVs : Player {
         // word and any duel attack it starts use a fixed strength.
         var strength = status.strength;
         status.strength = 100;
-        var msec = 0;
         // Stopwatch ticks are 100 ns, so dividing by 10000 gives milliseconds since the stopwatch
         // started.
-        msec = (int)(GameManager.stopwatch.Elapsed.Ticks / 10000L);
+        var msec = (int)(GameManager.stopwatch.Elapsed.Ticks / 10000L);
         var flag = GetWordFlag(yomi);
         var word = new WordInfo(yomi, Dictionary.GetId(yomi), msec, frames, flag, this);
         words.Add(word);
