@@ -136,7 +136,7 @@ public class TextInputResetButtonVs : MonoBehaviour {
             {
                 InitInputPanelVs.HideFavWordHints();
 
-                string lastText = inputTextVs.GetText();
+                string currentText = inputTextVs.GetText();
                 var mustChars = new KeyValuePair<string, int>();
 
                 // 1~3回仕掛けるまでの間は、単語が仕掛られたら必ず最後の一文字以外がその単語になるように25文字をセットする
@@ -145,7 +145,7 @@ public class TextInputResetButtonVs : MonoBehaviour {
                 // letters and keep the first set for which GetHint2 finds a word.
                 if (resetUntilFlash > 0)
                 {
-                    var baseUsedChars = InitInputPanelVs.GetUsedButtonChars(lastText).ToArray();
+                    var baseUsedChars = InitInputPanelVs.GetUsedButtonChars(currentText).ToArray();
                     for (; resetUntilFlash > 0; resetUntilFlash--)
                     {
                         // 仕掛ける候補決定
@@ -159,9 +159,9 @@ public class TextInputResetButtonVs : MonoBehaviour {
                         if (!string.IsNullOrEmpty(mustChars.Key))
                         {
                             StartCoroutine(initInputPanelVs.SpecifiedReplaceSimultaneously(chars));
-                            // The static lastText is distinct from the local; remembering the text
+                            // Remembering the text
                             // lets a second reset on the same input replace tiles completely.
-                            TextInputResetButtonVs.lastText = lastText;
+                            TextInputResetButtonVs.lastText = currentText;
                             break;
                         }
                     }
@@ -172,14 +172,14 @@ public class TextInputResetButtonVs : MonoBehaviour {
                 {
                     // First reset for a given text replaces unused tiles; repeating it without
                     // typing replaces them completely.
-                    if (TextInputResetButtonVs.lastText != lastText)
+                    if (TextInputResetButtonVs.lastText != currentText)
                     {
-                        initInputPanelVs.ReplaceNotUsedButtonsWithTween(lastText);
-                        TextInputResetButtonVs.lastText = lastText;
+                        initInputPanelVs.ReplaceNotUsedButtonsWithTween(currentText);
+                        TextInputResetButtonVs.lastText = currentText;
                     }
                     else
                     {
-                        initInputPanelVs.ReplaceNotUsedButtonsCompletelyWithTween(lastText);
+                        initInputPanelVs.ReplaceNotUsedButtonsCompletelyWithTween(currentText);
                     }
                 }
                 // isEnable is cleared until set again elsewhere, so one press consumes at most one
