@@ -345,7 +345,7 @@ public class TopMenu : MonoBehaviour
 		SetupBanners();
 		banners.Clear();
 
-		int seed = 0;
+		int bannerIndex = 0;
 
 		var eventList = new List<EventManager.EventInfo>();
 		eventList.AddRange(EventManager.GetEventInfos());
@@ -357,10 +357,10 @@ public class TopMenu : MonoBehaviour
 		{
 			if (!string.IsNullOrEmpty(eventInfo.bannerImage))
 			{
-				// seed counts only events that have a banner image, keeping Banner{seed} aligned
+				// bannerIndex counts only events that have a banner image, keeping Banner{bannerIndex} aligned
 				// with the banners list index used by OnClickBanner. More than MaxBannerNum (24)
 				// such events would run past the child objects that exist.
-				GameObject go = goBannerRoot.transform.FindChild("Banner" + (seed++)).gameObject;
+				GameObject go = goBannerRoot.transform.FindChild("Banner" + (bannerIndex++)).gameObject;
 				// Marks the texture as pending so WaitForBannerDownload can tell when Download has
 				// replaced it.
 				go.GetComponent<UITexture>().mainTexture.name = "isDownload";
@@ -369,13 +369,13 @@ public class TopMenu : MonoBehaviour
 				// than once to the same banner.
 				EventDelegate.Add(go.GetComponent<UIButton>().onClick, OnClickBanner);
 				
-				EventBanner temp = new EventBanner();
-				temp.go = go;
-				temp.id = eventInfo.id;
-				temp.target = eventInfo.bannerTarget;
-				temp.start = eventInfo.GetStart();
-				temp.end = eventInfo.GetEnd();
-				banners.Add(temp);
+				EventBanner banner = new EventBanner();
+				banner.go = go;
+				banner.id = eventInfo.id;
+				banner.target = eventInfo.bannerTarget;
+				banner.start = eventInfo.GetStart();
+				banner.end = eventInfo.GetEnd();
+				banners.Add(banner);
 			}
 		}
 		
