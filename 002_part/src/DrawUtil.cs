@@ -556,10 +556,10 @@ public static class DrawUtil
 		int id = ItemManager.GetItemIdFromTypeOrItemId(itemId);
 		var icon = go.FindChild("Icon") ?? go;
 		icon.SetSprite(ItemManager.GetItemIconSpriteName(id));
-		var num = GetLabel(icon, "Num") ?? GetLabel(go, "Num");
-		if (num != null)
+		var numLabel = GetLabel(icon, "Num") ?? GetLabel(go, "Num");
+		if (numLabel != null)
 		{
-			num.text = showType == ItemIconShowType.itemList && itemNum > 0 ? itemNum + ItemManager.GetItemUnit(id) : string.Empty;
+			numLabel.text = showType == ItemIconShowType.itemList && itemNum > 0 ? itemNum + ItemManager.GetItemUnit(id) : string.Empty;
 		}
 	}
 
