@@ -163,7 +163,7 @@ public class InitInputPanelVs : MonoBehaviour
         }
     }
 
-    static Button[] nButtons;
+    static Button[] gridButtons;
     static InputTextVs inputTextVs;
 
     /// <summary>
@@ -171,9 +171,9 @@ public class InitInputPanelVs : MonoBehaviour
     /// tweens it back to its own slot, so it looks as if the letter slid over.
     /// </summary>
     void MoveButton(int srcIdx, int dstIdx, char oldC) {
-        var srcPos = nButtons[srcIdx].position;
-        var dst    = nButtons[dstIdx];
-        var dstPos = nButtons[dstIdx].position;
+        var srcPos = gridButtons[srcIdx].position;
+        var dst    = gridButtons[dstIdx];
+        var dstPos = gridButtons[dstIdx].position;
         dst.MoveTo(srcPos);
         dst.SetText(oldC);
         dst.MoveToWithTween(dstPos, 0.3f * animTimeScale, UITweener.Method.EaseOut);
@@ -192,7 +192,7 @@ public class InitInputPanelVs : MonoBehaviour
                 var newChar = supplier.Sample();
                 oldOrder[i] = newChar;
                 supplied.Add(newChar);
-                StartCoroutine(nButtons[i].OffAndReplaceWith(newChar));
+                StartCoroutine(gridButtons[i].OffAndReplaceWith(newChar));
             }
         }
 
@@ -248,8 +248,8 @@ public class InitInputPanelVs : MonoBehaviour
         var currentButtons = GetButtonText().ToArray();
         // In complete mode every current letter is excluded from the supplier, so unused buttons
         // get letters that are not already on the grid.
-        var freeChars = bCompletely ? currentButtons : usedChars;
-        var supplier = new Chars.Supplier(freeChars);
+        var excludedChars = bCompletely ? currentButtons : usedChars;
+        var supplier = new Chars.Supplier(excludedChars);
         var reorder = bCompletely ? Shuffle(currentButtons) : currentButtons;
         // Used letters are kept as they are; any other letter is resampled while the supplier
         // still has letters, otherwise it stays unchanged.
@@ -269,7 +269,7 @@ public class InitInputPanelVs : MonoBehaviour
 
         // Expects newOrder to hold at least 25 letters.
         for (int i = 0; i < 25; i++) {
-            StartCoroutine(nButtons[i].BounceAndReplaceWith(newOrder[i]));
+            StartCoroutine(gridButtons[i].BounceAndReplaceWith(newOrder[i]));
         }
         while(changingWordCount > 0)
             yield return null;
@@ -286,7 +286,7 @@ public class InitInputPanelVs : MonoBehaviour
         var hints = s.Where(c => !prevHintWord.Contains(c)).ToArray();
         var citations = s.Where(c => prevHintWord.Contains(c)).ToArray();
         prevHintWord = s;
-        foreach (var button in nButtons) {
+        foreach (var button in gridButtons) {
             // Only the first character of a label is checked, which matches SetText writing one
             // character per button.
             if (hints.Contains(button.label.text[0])) {
@@ -319,7 +319,7 @@ public class InitInputPanelVs : MonoBehaviour
         // An empty previous word means no hint is showing, so there is nothing to clear.
         if (string.IsNullOrEmpty(prevHintWord))
             return;
-        foreach (var button in nButtons) {
+        foreach (var button in gridButtons) {
             // A positive x scale is taken as the sign that the hint effect is visible; hidden
             // effects are left alone.
             if (button.favWordHintEffect.transform.localScale.x > 0f) {
@@ -381,7 +381,7 @@ public class InitInputPanelVs : MonoBehaviour
     /// index 7.
     /// </summary>
     static Button GetButton(int i, int j) {
-        return nButtons[i + j * 5];
+        return gridButtons[i + j * 5];
     }
 
     static void SetButtonText(IEnumerable<char> chars) {
@@ -508,13 +508,13 @@ public class InitInputPanelVs : MonoBehaviour
     void Start()
     {
         inputTextVs = GameObject.Find("TextInputButton").GetComponent<InputTextVs>();
-        nButtons = new Button[25];
+        gridButtons = new Button[25];
         for (int j = 0; j < 5; j++) {
             for (int i = 0; i < 5; i++) {
                 // Format puts the row (j + 1) before the column (i + 1), so column 2 of row 3
                 // becomes "InputButton32".
                 var name = string.Format("InputButton{1}{0}", i + 1, j + 1);
-                nButtons[i + j * 5] = new Button(name);
+                gridButtons[i + j * 5] = new Button(name);
             }
         }
 
