@@ -374,8 +374,7 @@ public class VsItemSelectList : MonoBehaviour
 			RemoveSelectItemCursor(cursorInfo.key);
 		}
 		else if (selectCursorList.Count < maxSelectCount) {
-			var select = itemButton;
-			AddSelectItemCursor(button: select);
+			AddSelectItemCursor(button: itemButton);
 		}
 	}
 
@@ -950,8 +949,8 @@ public class VsItemSelectList : MonoBehaviour
 		// Each list view entry is one line of five icons, so the list is sized by lineCount rather
 		// than by listCount.
 		ListView.Initialize(lineCount, idx => Instantiate(Instance.ListItemPrefab, Vector3.zero, Quaternion.identity) as GameObject, listItemViewWidth, itemIconSize.y, listItemOffsetY, "Base");
-		var enableFooter1 = (maxSelectCount > 1);
-		goFooter2.SetActive(enableFooter1);
+		var enableFooter2 = (maxSelectCount > 1);
+		goFooter2.SetActive(enableFooter2);
 		// These handlers are added on every Open. Close removes them, so every Open must be paired
 		// with a Close, or the handlers would be added twice.
 		ListView.OnPostUpdate += OnPostUpdate;
