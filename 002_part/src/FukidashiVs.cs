@@ -110,9 +110,9 @@ public class FukidashiVs : MonoBehaviour
 	{
 		// The sign of the attacker's balloon position decides which side is treated as the player.
 		var isPlayer = attacker.avatar.GetFukidashiPos() > 0.0f;
-		var pvs = isPlayer ? GameManager.playerVs : GameManager.enemyVs;
-		var evs = isPlayer ? GameManager.enemyVs : GameManager.playerVs;
-		StartCoroutine( DoShow( null, isPlayer, text, ruby, type, pvs, evs, damage, duration ) );
+		var attackerVs = isPlayer ? GameManager.playerVs : GameManager.enemyVs;
+		var defenderVs = isPlayer ? GameManager.enemyVs : GameManager.playerVs;
+		StartCoroutine( DoShow( null, isPlayer, text, ruby, type, attackerVs, defenderVs, damage, duration ) );
 	}
 	public void Show( BattleSequence bs, bool isPlayer, string text, string ruby, FukidashiType type, PlayerVs attackerVs, PlayerVs defenderVs, int damage = -1, float duration = 0.0f )
 	{
@@ -246,8 +246,7 @@ public class FukidashiVs : MonoBehaviour
 				// The gauge first shows HP after only the basic damage, clamped at 0. -1 is passed
 				// for the side not being hit. The skill part is applied later by the second
 				// UpdateGauge call.
-				int s = Mathf.Max( 0, defenderVs.HitPointBeforeAttack - basicDamage );
-				DrawHPVs.UpdateGauge( -1, s, 0.3f, false );
+				DrawHPVs.UpdateGauge( -1, Mathf.Max( 0, defenderVs.HitPointBeforeAttack - basicDamage ), 0.3f, false );
 			}
 			else
 			{
@@ -295,8 +294,8 @@ public class FukidashiVs : MonoBehaviour
 			}
 			
 			// スキルスコアのベース
-			GameObject goSkiilScoreRoot = goScoreRoot.FindChild( "SkillScore" );
-			goSkiilScoreRoot.SetActive( true );
+			GameObject goSkillScoreRoot = goScoreRoot.FindChild( "SkillScore" );
+			goSkillScoreRoot.SetActive( true );
 			
 			// idx only advances for non-zero entries, so visible icons are packed from Position0
 			// up. The loop then hides every unused slot up to the 6 that exist.
