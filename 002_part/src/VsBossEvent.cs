@@ -274,7 +274,7 @@ public class VsBossEvent : MonoBehaviour
         Color textColor = isEnable ? Color.white : Color.gray;
         // Multiplied by the text color further down, so locked entries show this green dimmed
         // toward gray.
-        Color valueColor = new Color32((byte)30, (byte)138, (byte)9, 255);
+        Color valueColor = new Color32(30, 138, 9, 255);
 
         // ラベル：数値は各テキストのカラーワークを参考に決定
         UIWidget[] widgets = goBase.GetComponentsInChildren<UIWidget>();
@@ -607,13 +607,13 @@ public class VsBossEvent : MonoBehaviour
         // loop panel; every other entry is instantiated from the boss or regular prefab according
         // to its table entry.
         for (int i=0; i<MaxListCount; i++) {
-            int scoreIndex = MaxListCount-i;
+            int entryNumber = MaxListCount-i;
 
             GameObject go;
-            if (HasLoop && scoreIndex == MaxListCount) {
+            if (HasLoop && entryNumber == MaxListCount) {
                 go = goLoopPanel;
             } else {
-                EventManager.Boss.Info ebi = bossTable.GetInfo(scoreIndex-1);
+                EventManager.Boss.Info ebi = bossTable.GetInfo(entryNumber-1);
                 if (ebi.IsBoss()) {
                     go = Instantiate(prefabBoss) as GameObject;
                 } else {
@@ -625,7 +625,7 @@ public class VsBossEvent : MonoBehaviour
             go.SetAtlas("Base", DrawUtil.GetAssetBundledAtlas("BossEventPanels"));
             list.Add(go);
             // This name is the 1-based entry number that OnSelectList parses.
-            go.name = scoreIndex.ToString();
+            go.name = entryNumber.ToString();
 
             EventDelegate.Add(go.GetComponent<UIButton>().onClick, OnSelectList);
         }
