@@ -212,11 +212,11 @@ public class LeagueMenu : MonoBehaviour
                     }
                     else
                     {
-                        var orderdItems = items.ToList();
-                        orderdItems.Sort((i1, i2) => Int32.Parse(i2.Key) - Int32.Parse(i1.Key));
+                        var orderedItems = items.ToList();
+                        orderedItems.Sort((i1, i2) => Int32.Parse(i2.Key) - Int32.Parse(i1.Key));
 
-                        itemId = orderdItems.ElementAt(0).Key;
-                        itemCount = orderdItems.ElementAt(0).Value;
+                        itemId = orderedItems.ElementAt(0).Key;
+                        itemCount = orderedItems.ElementAt(0).Value;
                     }
 
                     // Item 20001 is shown as a count of buttons instead of by its item name.
@@ -482,12 +482,12 @@ public class LeagueMenu : MonoBehaviour
     {
         GameManager.SetFont(this);
 
-        deltaTime += Time.deltaTime;
+        timeSinceRefresh += Time.deltaTime;
 
-        if (deltaTime > 1.0f)
+        if (timeSinceRefresh > 1.0f)
         {
             UpdateWeekLeftTime();
-            deltaTime = 0.0f;
+            timeSinceRefresh = 0.0f;
         }
     }
 
@@ -495,5 +495,5 @@ public class LeagueMenu : MonoBehaviour
     /// Fields declared here are used by Update.
     /// </summary>
     int debugCount = 0;
-    float deltaTime = 0f;
+    float timeSinceRefresh = 0f;
 }
