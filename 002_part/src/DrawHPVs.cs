@@ -166,15 +166,11 @@ public class DrawHPVs : MonoBehaviour
 	{
 		if (isPlayer)
 		{
-			var dur = duration;
-			UpdateGauge(GameManager.playerVs.HitPoint, -1, dur, bLinear);
+			UpdateGauge(GameManager.playerVs.HitPoint, -1, duration, bLinear);
 		}
 		else
 		{
-			var enemyVs = GameManager.enemyVs;
-			var hp = enemyVs.HitPoint;
-
-			UpdateGauge(-1, hp, duration, bLinear);
+			UpdateGauge(-1, GameManager.enemyVs.HitPoint, duration, bLinear);
 		}
 	}
 
@@ -192,15 +188,15 @@ public class DrawHPVs : MonoBehaviour
 	{
 		// A zero duration jumps straight to the value. Otherwise, unless the change is linear,
 		// damage and recovery animate the counter over 0.6 s.
-		var isImmidate = duration == 0;
-		var Overridedduratin = (isImmidate || bLinear) ? duration : 0.6f;
+		var isImmediate = duration == 0;
+		var overriddenDuration = (isImmediate || bLinear) ? duration : 0.6f;
 
 		if (playerHitPoint >= 0)
 		{
 			// SetTarget first flushes any running animation, so a new target always starts from
 			// the last target.
 			playerValue.SetTarget(playerHitPoint, duration);
-			if (isImmidate) {
+			if (isImmediate) {
 				playerValue.Flush();
 				SetGaugeFillAmount(playerInfo, playerValue);
 				// Clearing the updater stops Update from animating a value that has already been
@@ -212,14 +208,14 @@ public class DrawHPVs : MonoBehaviour
 			{
 				playerUpdater = PlayerDamage;
 				DamageEffect(playerInfo);
-				duration = Overridedduratin;
+				duration = overriddenDuration;
 			}
 			else if (playerValue.current < playerValue.target)
 			{
 				playerUpdater = PlayerRecovery;
-				duration = Overridedduratin;
+				duration = overriddenDuration;
 			}
-			if (isImmidate)
+			if (isImmediate)
 			{
  				// The counter never shows a negative HP.
  				var val= Mathf.Max(playerValue.target, 0);
@@ -234,7 +230,7 @@ public class DrawHPVs : MonoBehaviour
 		if (enemyHitPoint >= 0)
 		{
 			enemyValue.SetTarget(enemyHitPoint, duration);
-			if (isImmidate)
+			if (isImmediate)
 			{
 				enemyValue.Flush();
 				SetGaugeFillAmount(enemyInfo, enemyValue);
@@ -246,14 +242,14 @@ public class DrawHPVs : MonoBehaviour
 			{
 				enemyUpdater = EnemyDamage;
 				DamageEffect(enemyInfo);
-				duration = Overridedduratin;
+				duration = overriddenDuration;
 			}
 			else if (enemyValue.current < enemyValue.target)
 			{
 				enemyUpdater = EnemyRecovery;
-				duration = Overridedduratin;
+				duration = overriddenDuration;
 			}
-			if (isImmidate)
+			if (isImmediate)
 			{
 				var val = Mathf.Max(enemyValue.target, 0);
 				DrawUtil.AnimCounterInit(enemyInfo.labelHpValue, "{0}", val);
@@ -687,11 +683,10 @@ public class DrawHPVs : MonoBehaviour
 			timer = 0;
 		}
 		
-		public void Set(int value, int width)
+		public void Set(int value, int maxHitPoint)
 		{
-			// Set's second argument is the max HP, despite its name.
 			start = current = target = max = value;
-			maxHp = width;
+			maxHp = maxHitPoint;
 		}
 
 		public void SetTarget(int val, float duration = 0)
