@@ -30,7 +30,7 @@ public class ColorInfo
         int g = int.Parse(cols[3]);
         int b = int.Parse(cols[4]);
         int a = int.Parse(cols[5]);
-        this.color = new Color((float)r / 255f, (float)g / 255f, (float)b / 255f, (float)a / 255f);
+        this.color = new Color(r / 255f, g / 255f, b / 255f, a / 255f);
         this.brightness = float.Parse(cols[6]);
         this.contrast = float.Parse(cols[7]);
         var useArea = cols[8];

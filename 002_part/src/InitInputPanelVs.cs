@@ -86,7 +86,7 @@ public class InitInputPanelVs : MonoBehaviour
             this.SetText(c);
             changingWordCount--;
             this.go.transform.localScale = new Vector3(1.1f, 1.1f, 1f);
-            TweenScale tween = TweenScale.Begin(this.go, 0.2f * animTimeScale, Vector3.one);
+            TweenScale.Begin(this.go, 0.2f * animTimeScale, Vector3.one);
         }
 
         public IEnumerator OffAndReplaceWith(char c) {

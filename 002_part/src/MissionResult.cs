@@ -218,8 +218,7 @@ public class MissionResult : MonoBehaviour {
             // method returns 0 and adds nothing to the wait.
             float duration = (resultValue < 20) ? MissionResult.durationCountUpShort : MissionResult.durationCountUpLong;
             if (this.isValueText) {
-                float countSpeed = duration;
-                DrawUtil.AnimCounterBegin(this.labelValue.gameObject, resultValue, false, countSpeed, "{0}", 0);
+                DrawUtil.AnimCounterBegin(this.labelValue.gameObject, resultValue, false, duration, "{0}", 0);
                 return duration;
             }
             return 0f;
