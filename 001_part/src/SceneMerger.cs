@@ -10,10 +10,10 @@ public class SceneMerger : MonoBehaviour {
     semaphore  = true;
     ClearOverlay();
     {
-      int count = mergeScenes.Length, i2 = 0;
+      int count = mergeScenes.Length, i = 0;
       string sceneName;
       // Each name loads additively into the current scene; an empty list loads nothing.
-      for( ; i2 < count; ++i2)  { sceneName = mergeScenes[i2]; Application.LoadLevelAdditive(sceneName); }
+      for( ; i < count; ++i)  { sceneName = mergeScenes[i]; Application.LoadLevelAdditive(sceneName); }
     }
   }
 

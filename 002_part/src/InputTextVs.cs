@@ -403,8 +403,8 @@ public partial class InputTextVs : MonoBehaviour
         if(disableLine > 0)
         {
             // ラインアウトしている
-            string unchaged = Chars.Unchange(hint);
-            if(InitInputPanelVs.GetButtonTextAll().Skip((disableLine - 1) * 5).Take(5).Any(c => unchaged.Contains(c)))
+            string unchanged = Chars.Unchange(hint);
+            if(InitInputPanelVs.GetButtonTextAll().Skip((disableLine - 1) * 5).Take(5).Any(c => unchanged.Contains(c)))
             {
                 return false;
             }

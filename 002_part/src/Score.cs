@@ -33,7 +33,7 @@ public class Score {
     /// Mean reading length of the up to two earlier words and this one; a missing or empty earlier
     /// word is left out. E.g. 4 and 6 with no second word gives 5.
     /// </summary>
-    private static float GetAvarateCharacters(WordInfo[] last2Info, string yomi) {
+    private static float GetAverageCharacters(WordInfo[] last2Info, string yomi) {
         int char0 = last2Info[0] != null ? last2Info[0].yomi.Length : 0;
         int char1 = last2Info[1] != null ? last2Info[1].yomi.Length : 0;
         return (char0 + char1 + yomi.Length) / ((char0 == 0 ? 0 : 1) + (char1 == 0 ? 0 : 1) + 1f);
@@ -59,7 +59,7 @@ public class Score {
         if (count >= 2) {
             // E.g. strength 100, count 3, average 5: 100*2*5^1.65*0.05 is about 143 after rounding
             // up.
-            result.chainScore = (int)Math.Ceiling(man.GetStrengthForScore() * (count - 1) * Math.Pow(GetAvarateCharacters(last2Info, yomi), 1.65f) * 0.05f);
+            result.chainScore = (int)Math.Ceiling(man.GetStrengthForScore() * (count - 1) * Math.Pow(GetAverageCharacters(last2Info, yomi), 1.65f) * 0.05f);
             result.chainCount = count;
             // Only the last word's class is checked, and chainScore does not use these counters;
             // the result starts at 0, so ++ just gives 1.
