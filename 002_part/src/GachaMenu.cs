@@ -350,7 +350,7 @@ public class GachaMenu : MonoBehaviour
 
     void UpdateButtonTexture()
     {
-        var waitDownload = true;
+        var allDownloaded = true;
 
         deltaTime += Time.deltaTime;
         // The timeout is 180 seconds of frame time added up since SetupGachaDatas or OnEnable set
@@ -372,14 +372,14 @@ public class GachaMenu : MonoBehaviour
             if (info.list.Count > 0) {
                 foreach(var slot in info.list) {
                     if (slot.tex.mainTexture == null) {
-                        waitDownload = false;
+                        allDownloaded = false;
                         break;
                     }
                 }
             }
         }
 
-        if (waitDownload) {
+        if (allDownloaded) {
             for(var i = 0; i < SlotTabCount; ++i) {
                 var info = slotListInfos[i];
                 // Each tab stacks its banners downward from 0. Each step is the image height plus
@@ -387,7 +387,7 @@ public class GachaMenu : MonoBehaviour
                 // the third at -600.
                 var y = 0f;
                 foreach(var slot in info.list) {
-                    var gachaInfo = GetSlotInfo(slot.expenseTypeOrItemId);
+                    var slotInfo = GetSlotInfo(slot.expenseTypeOrItemId);
                     slot.buttonGo.SetActive(true);
                     // The widget height is taken from the downloaded image, so banners may differ
                     // in height.
@@ -405,13 +405,13 @@ public class GachaMenu : MonoBehaviour
                     goStartButton.FindChild("Group-Gem").SetActive(false);
                     goStartButton.FindChild("Group-Ticket").SetActive(false);
 
-                    if (gachaInfo != null) {
-                        var goLabel = goStartButton.FindChild(gachaInfo.bannerLabel);
+                    if (slotInfo != null) {
+                        var goLabel = goStartButton.FindChild(slotInfo.bannerLabel);
                         goLabel.SetActive (true);
                         // "#,0" adds thousands separators, so 1500 shows as "1,500", followed by "
                         // )".
                         goLabel.SetLabel ("LabelR", string.Concat(slot.expenseCost.ToString ("#,0")," )"));
-                        goStartButton.SetSpriteAtlas (gachaInfo.bannerLabel + "/Sprite", gachaInfo.bannerSpriteName, DrawItemIconVs.GetIconAtlas ());
+                        goStartButton.SetSpriteAtlas (slotInfo.bannerLabel + "/Sprite", slotInfo.bannerSpriteName, DrawItemIconVs.GetIconAtlas ());
                     }
                     y += slot.buttonHeight + spacerHeight;
                 }
@@ -422,7 +422,7 @@ public class GachaMenu : MonoBehaviour
             SetSlotTab (tabIndex, false);
 
             updater = null;
-            waitDownload = false;
+            allDownloaded = false;
             ShowLoadingIcon(false);
             bUpdatedBanners = true;
             // This time drives the five-minute refresh check in NeedUpdateButtons.
@@ -487,13 +487,13 @@ public class GachaMenu : MonoBehaviour
             return;
         }
 
-        var gachaInfo = GetSlotInfo(slot.expenseTypeOrItemId);
+        var slotInfo = GetSlotInfo(slot.expenseTypeOrItemId);
         // A draw is allowed when the owned amount is at least the cost, so having exactly the cost
         // is enough.
-        if ((slot.expenseCost <= gachaInfo.costCount)) {
-            var message = string.Format("「{0}」に\n{1} {2}{3}で\n挑戦しますか？", slot.name, gachaInfo.name, slot.expenseCost, gachaInfo.unit);
-            if (gachaInfo.IsTicketSlot()) {
-                message += gachaInfo.GetCostCountText ();
+        if ((slot.expenseCost <= slotInfo.costCount)) {
+            var message = string.Format("「{0}」に\n{1} {2}{3}で\n挑戦しますか？", slot.name, slotInfo.name, slot.expenseCost, slotInfo.unit);
+            if (slotInfo.IsTicketSlot()) {
+                message += slotInfo.GetCostCountText ();
             }
             // Error 4902 is handled before the confirm dialog opens. If the slot has ended during
             // the draw request, the user is told so and the banners are rebuilt.
@@ -513,7 +513,7 @@ public class GachaMenu : MonoBehaviour
 
                     // "000" pads the id to three digits, so id 7 gives "Slot_007".
                     var analyzeLabel = "Slot_" + (slot.id).ToString("000");
-                    switch(gachaInfo.costType) {
+                    switch(slotInfo.costType) {
                         case SlotInfo.CostType.Gem:
                             Analyzer.TrackUseGem(Analyzer.DiaType.Slot, analyzeLabel, slot.expenseCost);
                             break;
@@ -521,7 +521,7 @@ public class GachaMenu : MonoBehaviour
                             Analyzer.TrackUseButton(analyzeLabel, slot.expenseCost);
                             break;
                         case SlotInfo.CostType.SlotTicket:
-                            Analyzer.TrackUseItem(gachaInfo.analyzeLabel);
+                            Analyzer.TrackUseItem(slotInfo.analyzeLabel);
                             break;
                     }
 
@@ -532,11 +532,11 @@ public class GachaMenu : MonoBehaviour
             // reads this slot's id.
             currentGachaId = slot.id;
         } else {
-            var message = string.Format("「{0}」には\n{1} {2}{3}が必要です。", slot.name, gachaInfo.name, slot.expenseCost, gachaInfo.unit);
-            if (gachaInfo.IsTicketSlot()) {
-                message += gachaInfo.GetCostCountText ();
+            var message = string.Format("「{0}」には\n{1} {2}{3}が必要です。", slot.name, slotInfo.name, slot.expenseCost, slotInfo.unit);
+            if (slotInfo.IsTicketSlot()) {
+                message += slotInfo.GetCostCountText ();
             }
-            if (gachaInfo.IsGemSlot ()) {
+            if (slotInfo.IsGemSlot ()) {
                 MessageDialog.TwoButton(
                     string.Empty,
                     message,
