@@ -429,7 +429,7 @@ public class MissionManager
 		// that triggered it.
 		UpdateWork(_params.work, checkAt, wordInfo, useFlash);
 
-		List<MissionRule> rules = new List<MissionRule>();
+		List<MissionRule> decidedRules = new List<MissionRule>();
 		foreach (MissionRule rule in mission.rules)
 		{
 			// A rule that already has a result is never judged again. So the first Success or
@@ -438,11 +438,11 @@ public class MissionManager
 
 			// The array returned lists only the rules that were decided during this call. It is
 			// null when none were decided.
-			bool clear = CheckRules(_params.work, rule, checkAt);
-			if (clear) rules.Add(rule);
+			bool decided = CheckRules(_params.work, rule, checkAt);
+			if (decided) decidedRules.Add(rule);
 		}
 
-		return rules.Count > 0 ? rules.ToArray() : null;
+		return decidedRules.Count > 0 ? decidedRules.ToArray() : null;
 	}
 
 	private static void UpdateWork(MissionMatchParams.Work work, RuleCheckAt checkAt, WordInfo wordInfo, bool useFlash)
@@ -562,8 +562,8 @@ public class MissionManager
 								int cur = GameManager.playerVs.GetExPointPercent();
 								// param is a fraction. For example, 0.75 becomes 75, which is
 								// compared against a whole percent.
-								int max = Mathf.FloorToInt(rule.param * 100f);
-								if (cur >= max) isSuccess = true;
+								int required = Mathf.FloorToInt(rule.param * 100f);
+								if (cur >= required) isSuccess = true;
 								break;
 							}
 						// 完了した単語数がX単語以上
@@ -694,8 +694,8 @@ public class MissionManager
 								// hpPercent is written only by BattleFinished. That must run
 								// before the BattleEnd check, or this compares against 0.
 								int cur = work.hpPercent;
-								int max = Mathf.FloorToInt(rule.param * 100f);
-								if (cur >= max) isSuccess = true;
+								int required = Mathf.FloorToInt(rule.param * 100f);
+								if (cur >= required) isSuccess = true;
 								else isFailed = true;
 								break;
 							}
@@ -967,8 +967,8 @@ public class MissionManager
 	private static void SetMissionEquip(MissionRule rule)
 	{
 		// There is no null check, so a type 24 rule requires the mission to have ruleEquips.
-		MissionRuleEquips mission = rule.mission.ruleEquips;
-		GameManager.playerVs.SetRuleEquips(mission.equips);
+		MissionRuleEquips ruleEquips = rule.mission.ruleEquips;
+		GameManager.playerVs.SetRuleEquips(ruleEquips.equips);
 	}
 	#endregion
 	#endregion
