@@ -912,16 +912,16 @@ public class VsMatch : MonoBehaviour
 		var guiSkill = guiInfo.skills[3];
 
 		var iconSprite = guiSkill.GetComponent<UISprite>("Icon");
-		var rank       = playerVs.avatar.WordBook;
+		var wordBookIndex = playerVs.avatar.WordBook;
 
 		guiSkill.SetActive(disp);
 		if (disp)
 		{
-			guiSkill.SetLabel("Name", DrawUtil.GetWordBookTitle(playerVs, rank));
+			guiSkill.SetLabel("Name", DrawUtil.GetWordBookTitle(playerVs, wordBookIndex));
 
-			// The icon index is 1-based with two digits: rank 0 gives "..._01", rank 4 gives
+			// The icon index is 1-based with two digits: index 0 gives "..._01", index 4 gives
 			// "..._05".
-			var iconName = "120_StatusIcon_MyTango_" + (1 + rank).ToString("00");
+			var iconName = "120_StatusIcon_MyTango_" + (1 + wordBookIndex).ToString("00");
 			iconSprite.spriteName = iconName;
 			iconSprite.gameObject.SetActive(true);
 		}
@@ -1134,10 +1134,10 @@ public class VsMatch : MonoBehaviour
 	private void UpdateTimer()
 	{
 		long msecs = GameManager.stopwatch.ElapsedMilliseconds;
-		float v = Mathf.Max(0, timerTarget - msecs);
-		labelTimerRemainTime.text = Mathf.CeilToInt(v / 1000.0f).ToString();
+		float remainingMs = Mathf.Max(0, timerTarget - msecs);
+		labelTimerRemainTime.text = Mathf.CeilToInt(remainingMs / 1000.0f).ToString();
 		// The callback is cleared after it fires, so a timeout starts the battle only once.
-		if (v == 0.0f)
+		if (remainingMs == 0.0f)
 		{
 			GameManager.stopwatch.Stop();
 			timerTarget = 0;
@@ -1588,19 +1588,19 @@ public class VsMatch : MonoBehaviour
 		public readonly UILabel						hitPoint;
 		public readonly UILabel						attack;
 
-		public GUIInfo(UnityEngine.GameObject root, int num)
+		public GUIInfo(UnityEngine.GameObject root, int slotCount)
 		{
 			this.root = root;
 
-			// num sets how many slot buttons are looked up (3 for the player, 2 for the rival);
+			// slotCount sets how many slot buttons are looked up (3 for the player, 2 for the rival);
 			// there are always 4 skill lines, the fourth being the word book.
-			slots = new UnityEngine.GameObject[num];
+			slots = new UnityEngine.GameObject[slotCount];
 			skills = new UnityEngine.GameObject[4];
 			status = root.FindChild("Status");
 			classGrade = status.FindChild("Degree/Line2/League");
 			skillPanel = root.FindChild("SkillPanel");
 
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < slotCount; i++)
 			{
 				slots[i] = root.FindChild(string.Format("Slot{0}", 1 + i));
 			}
