@@ -36,21 +36,21 @@ public class DrawVsPlayerCard : MonoBehaviour
 	public static GameObject Draw(GameObject parentGo, DrawInfo info)
 	{
 		// Reuses an existing card under the parent and only creates a new one when none is there.
-		GameObject gameObject = (!(parentGo != null)) ? null : parentGo.FindChild("VsPlayerCard");
-		if (gameObject == null)
+		GameObject card = (!(parentGo != null)) ? null : parentGo.FindChild("VsPlayerCard");
+		if (card == null)
 		{
-			gameObject = DrawUtil.CreateGameObject(prefabTemp, "VsPlayerCard", parentGo);
+			card = DrawUtil.CreateGameObject(prefabTemp, "VsPlayerCard", parentGo);
 		}
 		else
 		{
-			gameObject.SetActive(true);
+			card.SetActive(true);
 		}
 		// With the none mode the card is only created or shown, and its content is left as it was.
 		if (info.mode != DrawMode.none)
 		{
-			DrawUpdate(gameObject, info);
+			DrawUpdate(card, info);
 		}
-		return gameObject;
+		return card;
 	}
 
 	public static void DrawUpdate(GameObject go, DrawInfo info)
@@ -122,13 +122,13 @@ public class DrawVsPlayerCard : MonoBehaviour
 
 	private static void SetSkill(GameObject parentGo, PlayerVs.Equip equip)
 	{
-		UISprite component = parentGo.GetComponent<UISprite>("Icon");
+		UISprite icon = parentGo.GetComponent<UISprite>("Icon");
 		if (equip == null)
 		{
 			// With no equipment the card shows a "no skill" label and a gray icon.
 			parentGo.SetLabel("Name", "スキルなし");
 			parentGo.SetLabel("Value", string.Empty);
-			component.spriteName = "123_ItemBox_Skill_H_Gray";
+			icon.spriteName = "123_ItemBox_Skill_H_Gray";
 			return;
 		}
 		EquipSkill skill = equip.GetSkill();
@@ -140,12 +140,12 @@ public class DrawVsPlayerCard : MonoBehaviour
 		{
 			string skillIconName = DrawItemIconVs.GetSkillIconName(type);
 			// Falls back to the gray icon when the skill type has no icon name.
-			component.spriteName = ((!string.IsNullOrEmpty(skillIconName)) ? skillIconName : "123_ItemBox_Skill_H_Gray");
-			component.gameObject.SetActive(true);
+			icon.spriteName = ((!string.IsNullOrEmpty(skillIconName)) ? skillIconName : "123_ItemBox_Skill_H_Gray");
+			icon.gameObject.SetActive(true);
 		}
 		else
 		{
-			component.gameObject.SetActive(true);
+			icon.gameObject.SetActive(true);
 		}
 	}
 
