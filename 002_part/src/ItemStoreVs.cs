@@ -215,15 +215,15 @@ public class ItemStoreVs : MonoBehaviour
 		if(itemName == string.Empty)
 		{
 			// アイテムを選択した場合
-			string kv = item.item.items.Keys.ElementAt(0);
-			int num = item.item.items[kv];
-			int itemId = int.Parse(kv);
+			string itemKey = item.item.items.Keys.ElementAt(0);
+			int count = item.item.items[itemKey];
+			int itemId = int.Parse(itemKey);
 			var itemInfo = ItemManager.GetItemInfo(itemId);
 			if (itemId == Const.ItemId.STONE)
 			{
 				// Only stones prefix the count to the name, e.g. 30 and a stone name gives "30"
 				// followed by the name.
-				itemName = num + itemInfo.name;
+				itemName = count + itemInfo.name;
 			}
 			else
 			{
@@ -231,7 +231,7 @@ public class ItemStoreVs : MonoBehaviour
 			}
 
 			go.transform.FindChild( "ListItem/Icon" ).gameObject.SetActive( true );
-			DrawUtil.UpdateIcon(go.transform.FindChild("ListItem").gameObject, itemId, num, DrawUtil.ItemIconShowType.itemInfo);
+			DrawUtil.UpdateIcon(go.transform.FindChild("ListItem").gameObject, itemId, count, DrawUtil.ItemIconShowType.itemInfo);
 			go.transform.FindChild( "ListItem/ItemIconVs" ).gameObject.SetActive( false );
 		}
 		go.SetLabel("ListItem/Title", itemName, true, 24);
