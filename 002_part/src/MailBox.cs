@@ -107,7 +107,7 @@ public class MailBox : MonoBehaviour {
 
     // リストビューの項目の見た目を変更
     static void UpdateItem (ListViewItem<NetworkManager.InboxInfo> item, GameObject go) {
-        string j_messege = string.Empty;
+        string title = string.Empty;
         go.SetActive(true);
         go.transform.FindChild("ListItem/Base/BaseNormal").gameObject.SetActive(true);
         go.transform.FindChild("ListItem/Base/BaseFriendRequest").gameObject.SetActive(false);
@@ -115,11 +115,11 @@ public class MailBox : MonoBehaviour {
         // Equipment takes priority over items for the title and icon when an entry holds both.
         if (item.item.equips.Count > 0) {
             // アイテムが装備品なら
-            var equip = item.item.equips.Keys.ElementAt(0);
-            var plus = item.item.equips[equip];
-            int equipId = int.Parse(equip);
+            var equipKey = item.item.equips.Keys.ElementAt(0);
+            var plus = item.item.equips[equipKey];
+            int equipId = int.Parse(equipKey);
             var info = EquipmentManager.GetInfo(equipId);
-            j_messege = info.name;
+            title = info.name;
 
             go.transform.FindChild("ListItem/Icon").gameObject.SetActive(false);
             go.transform.FindChild("ListItem/ItemIconVs").gameObject.SetActive(true);
@@ -132,16 +132,16 @@ public class MailBox : MonoBehaviour {
         }
         else {
             // 装備品でなければ
-            var i = item.item.items.Keys.ElementAt(0);
-            var count = item.item.items[i];
-            int itemId = int.Parse(i);
+            var itemKey = item.item.items.Keys.ElementAt(0);
+            var count = item.item.items[itemKey];
+            int itemId = int.Parse(itemKey);
             var info = ItemManager.GetItemInfo(itemId);
             if (itemId == 20001) {
                 // Coinのとき
-                j_messege = count + info.name;
+                title = count + info.name;
             }
             else {
-                j_messege = string.Format(
+                title = string.Format(
                     "{0} × {1}個",
                     info.name,
                     count
@@ -153,12 +153,12 @@ public class MailBox : MonoBehaviour {
         }
         // For an entry with 2 equipment and 1 item the suffix reads "3 - 1 = 2" others.
         if (item.item.equips.Count + item.item.items.Count > 1) {
-            j_messege += string.Format(
+            title += string.Format(
                 "（他{0}件）",
                 item.item.equips.Count + item.item.items.Count - 1
             );
         }
-        go.SetLabel("ListItem/TitleLabel", j_messege);
+        go.SetLabel("ListItem/TitleLabel", title);
         go.SetLabel("ListItem/DescriptionLabel", item.item.description);
 
         go.SetLabel("ListItem/ExpireDateLabel", item.item.expires);
