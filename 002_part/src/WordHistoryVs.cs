@@ -232,15 +232,15 @@ public class WordHistoryVs : MonoBehaviour
         // 出題された単語一覧を更新
         //-------------------------------------------------------------------------
 
-        var words1 = GameManager.WordHistoryVs.GetHistories();
-        var words2 = words1.Select(i => i.yomi).Distinct().ToArray();
+        var histories = GameManager.WordHistoryVs.GetHistories();
+        var historyYomis = histories.Select(i => i.yomi).Distinct().ToArray();
 
         // Only the first distinct readings, up to the slot maximum, are listed; Distinct keeps
         // first-occurrence order.
-        var min = Mathf.Min(words2.Length, Player.GetWordSlotMax());
+        var min = Mathf.Min(historyYomis.Length, Player.GetWordSlotMax());
         for (var i = 0; i < min; i++)
         {
-            var yomi = words2[i];
+            var yomi = historyYomis[i];
             // A history word already in the custom book starts marked as favourite.
             var isFav = ListView.IsFav(fav => fav.item.yomi == yomi);
             var word = new MyWordInfo(yomi);
