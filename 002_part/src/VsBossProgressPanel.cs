@@ -332,25 +332,25 @@ public class VsBossProgressPanel : MonoBehaviour
 		Color stipeColor = (Color32)new Color32(30, 138, 9, 255);
 
 		var widgets = go.GetComponentsInChildren<UIWidget>();
-		foreach (var item in widgets)
+		foreach (var widget in widgets)
 		{
-			switch (item.name)
+			switch (widget.name)
 			{
 				case "PlayerTitle":
-					item.GetComponent<UILabel>().effectColor = c;
+					widget.GetComponent<UILabel>().effectColor = c;
 					break;
 				case "PlayerName":
-					item.color = c;
+					widget.color = c;
 					break;
 				case "ItemName":
 					break;
 				case "ItemInfo":
 					// The item description keeps its green tint and is multiplied by gray when the
 					// panel is dimmed.
-					item.color = stipeColor * c;
+					widget.color = stipeColor * c;
 					break;
 				default:
-					item.color = c;
+					widget.color = c;
 					break;
 			}
 		}
