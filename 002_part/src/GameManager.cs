@@ -854,14 +854,14 @@ public class GameManager : MonoBehaviour
 	/// </summary>
 	private static IEnumerator Read(string text)
 	{
-		string temp = string.Empty;
+		string twoChars = string.Empty;
 		float additinalTime = 0;
 		while (text.Length > 0)
 		{
 			if (text.Length > 1)
 			{
-				temp = text[0].ToString() + text[1].ToString();
-				if (Play50Voice(temp) == false)
+				twoChars = text[0].ToString() + text[1].ToString();
+				if (Play50Voice(twoChars) == false)
 				{
 					additinalTime = CalcAdditionalTime(text[0]);
 					Play50Voice(text[0]);
