@@ -20,17 +20,17 @@ internal static class UILabelExtensions
 		label.SetText(text);
 		// Strips NGUI color tags such as [ff0000] and [-] so markup does not count toward width.
 		text = Regex.Replace(text, "\\[[a-zA-Z0-9\\-]*\\]", string.Empty);
-		int num = text.Length;
+		int weightedLength = text.Length;
 		foreach (char c in text)
 		{
 			if (!narrowChars.Contains(c.ToString()))
 			{
-				num++;
+				weightedLength++;
 			}
 		}
-		if (enableXScale && num > maxLength)
+		if (enableXScale && weightedLength > maxLength)
 		{
-			label.transform.localScale = new Vector3((float)maxLength / (float)num, 1f, 1f);
+			label.transform.localScale = new Vector3((float)maxLength / (float)weightedLength, 1f, 1f);
 		}
 		else
 		{
