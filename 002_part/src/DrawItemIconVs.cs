@@ -222,8 +222,7 @@ public class DrawItemIconVs : MonoBehaviour {
 
 		if (info.bDispName) {
 			go.FindChild("NameBase").SetActive(true);
-			string name = equip.GetName();
-			go.SetLabel("NameText", name, true, 12);
+			go.SetLabel("NameText", equip.GetName(), true, 12);
 		}
 
 		int sex = equip.GetSex();
@@ -532,8 +531,7 @@ public class DrawItemIconVs : MonoBehaviour {
 			go.SetSprite("SkillBase", "123_ItemBox_Textbox");
 			label.color = Color.black;
 			go.SetSprite("SkillCategory", GetSkillIconName(skillType));
-			string value = DrawUtil.GetSkillValue(skill);
-			label.SetText(value, true, 6);
+			label.SetText(DrawUtil.GetSkillValue(skill), true, 6);
 		}
 		else {
 			go.SetSprite("SkillCategory", (string) null);

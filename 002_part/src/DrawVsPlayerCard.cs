@@ -83,8 +83,7 @@ public class DrawVsPlayerCard : MonoBehaviour
 	{
 		go.SetLabel("Status/Degree/Title", playerVs.GetTitle());
 		go.SetLabel("Status/Degree/Line1/Name", playerVs.GetName());
-		string classGradeTextCommon = DrawUtil.GetClassGradeTextCommon(playerVs);
-		go.SetLabel("Status/Degree/Line2/League", classGradeTextCommon);
+		go.SetLabel("Status/Degree/Line2/League", DrawUtil.GetClassGradeTextCommon(playerVs));
 		go.SetLabel("Status/Degree/Line3a/Value", playerVs.MaxHitPoint.ToString());
 		go.SetLabel("Status/Degree/Line3b/Value", playerVs.GetStrength().ToString());
 		switch (mode)

@@ -243,7 +243,6 @@ public class FriendDialog : MonoBehaviour
             Destroy(playerRenderTexture);
         }
         var camera = DrawUtil.photoCamera;
-        PlayerVs _playerVs = playerVs;
 
         // The render result is kept so AfterClose can destroy it; both avatar widgets share one
         // texture.
@@ -259,7 +258,7 @@ public class FriendDialog : MonoBehaviour
             1024,
             camera,
             false,
-            _playerVs,
+            playerVs,
             null,
             false,
             ModelManager.GetTmpPlayerForPlayerDialog(playerVs.avatar.Sex),

@@ -375,8 +375,7 @@ public class ServerMessageUtil : MonoBehaviour
         // prefix are rejected without a server call.
         jizenCode.Add(presentCode.Substring(0, 2));
         GameManager.PrefsSet("jizenCode", jizenCode.ToArray());
-        string text = NetworkManager.GetMessage();
-        MessageDialog.OneButtonLong("プレゼント", text, "閉じる");
+        MessageDialog.OneButtonLong("プレゼント", NetworkManager.GetMessage(), "閉じる");
     }
 
     #endregion //code
@@ -399,8 +398,7 @@ public class ServerMessageUtil : MonoBehaviour
 
     private static void ShowInviteMessage()
     {
-        string text = NetworkManager.GetMessage();
-        MessageDialog.OneButtonLong("招待コード", text, "閉じる");
+        MessageDialog.OneButtonLong("招待コード", NetworkManager.GetMessage(), "閉じる");
     }
 
     public static void InviteCode(string code)
@@ -429,8 +427,7 @@ public class ServerMessageUtil : MonoBehaviour
 
     private static void ShowInviteCodeMessage()
     {
-        string text = NetworkManager.GetMessage();
-        MessageDialog.OneButtonLong("招待コード入力", text, "閉じる");
+        MessageDialog.OneButtonLong("招待コード入力", NetworkManager.GetMessage(), "閉じる");
     }
 
     #endregion //invite

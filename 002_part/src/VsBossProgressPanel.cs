@@ -219,8 +219,7 @@ public class VsBossProgressPanel : MonoBehaviour
 			{
 				StartCoroutine(GekihaCountAnim(labelGekiha, index, delay: 0.1f));
 
-				bool stampIsComplete = isComplete;
-				SetupStamp(goInfo, disp: true, isComplete: stampIsComplete, isAnim: true);
+				SetupStamp(goInfo, disp: true, isComplete: isComplete, isAnim: true);
 
 				yield return new WaitForSeconds(0.25f);
 				SetupBossPanel(goInfoPanel, info, on: false);
@@ -329,7 +328,7 @@ public class VsBossProgressPanel : MonoBehaviour
 		// Defeated or inactive panels are drawn gray with half-brightness reward icons.
 		float a = on ? 1.0f : 0.5f;
 		Color c = on ? Color.white : Color.gray;
-		Color stipeColor = (Color32)new Color32(30, 138, 9, 255);
+		Color stipeColor = new Color32(30, 138, 9, 255);
 
 		var widgets = go.GetComponentsInChildren<UIWidget>();
 		foreach (var widget in widgets)

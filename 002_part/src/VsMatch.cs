@@ -310,8 +310,7 @@ public class VsMatch : MonoBehaviour
 					Analyzer.TrackRannyuCall(itemId, e.costAmount);
 					RannyuMenu.Close(goRannyuMenu);
 					DisableDoubleUp();
-					var id = e.id;
-					Matching(true, id);
+					Matching(true, e.id);
 				}
 				else
 				{
