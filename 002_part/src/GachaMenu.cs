@@ -138,9 +138,9 @@ public class GachaMenu : MonoBehaviour
         /// </summary>
         public static CostType GetCostType (int typeOrItemId)
         {
-            if (typeOrItemId == 0) {
+            if (typeOrItemId == Const.ItemType.STONE) {
                 return CostType.Gem;
-            } else if (typeOrItemId == 1) {
+            } else if (typeOrItemId == Const.ItemType.COIN) {
                 return CostType.Coin;
             } else {
                 return CostType.SlotTicket;
@@ -595,9 +595,9 @@ public class GachaMenu : MonoBehaviour
 
         // Only analyzeLabel is set here. Unlisted ids get a generic label with the id appended.
         switch(info.itemId) {
-            case 20002:
+            case Const.ItemId.STONE:
                 break;
-            case 20001:
+            case Const.ItemId.COIN:
                 break;
             case 20007:
                 info.analyzeLabel = "Slot_Ticket_01";

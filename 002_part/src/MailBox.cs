@@ -136,7 +136,7 @@ public class MailBox : MonoBehaviour {
             var count = item.item.items[itemKey];
             int itemId = int.Parse(itemKey);
             var info = ItemManager.GetItemInfo(itemId);
-            if (itemId == 20001) {
+            if (itemId == Const.ItemId.COIN) {
                 // Coinのとき
                 title = count + info.name;
             }

@@ -855,7 +855,7 @@ public class VersusManager
 
 		if (isUseFull)
 		{
-			if (GameManager.player.GetItemCount(20003) > 0)
+			if (GameManager.player.GetItemCount(Const.ItemId.AP_RECOVER) > 0)
 			{
 				MessageDialog.Open(
 						"dlgFullBottleUseBattleCoin",

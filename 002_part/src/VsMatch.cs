@@ -316,7 +316,7 @@ public class VsMatch : MonoBehaviour
 				{
 					// A shortfall of this item id leads to the gem store dialog; any other item
 					// shows the generic item-shortage dialog.
-					if (itemId == 20002)
+					if (itemId == Const.ItemId.STONE)
 					{
 						MessageDialog.Open("dlgGemLackBuy", GemStoreDialog.OpenDialog);
 					}
