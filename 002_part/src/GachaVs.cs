@@ -401,18 +401,18 @@ public class GachaVs : MonoBehaviour
         };
 
         // 抽選用スロット定義生成
-        Slot[,] virtcalReels = new Slot[REEL_NUM, REEL_COLUMN];
+        Slot[,] virtualReels = new Slot[REEL_NUM, REEL_COLUMN];
         for (int i = 0; i < REEL_NUM; i++)
         {
             for (int j = 0; j < REEL_COLUMN; j++)
             {
-                virtcalReels[i,j] = new Slot();
-                // Columns 3 to 5 of each CSV row hold the symbol names for the left, middle and
+                virtualReels[i,j] = new Slot();
+                // Columns 3 to 5 of each tab-separated row hold the symbol names for the left, middle and
                 // right reels; a name missing from symbolTable throws KeyNotFoundException. The
-                // CSV needs at least REEL_NUM rows.
+                // table needs at least REEL_NUM rows.
                 int slotSymbol = symbolTable[slots[i][j + 3]];
-                virtcalReels[i,j].spriteName_ = spriteSeven[slotSymbol];
-                virtcalReels[i,j].id_ = slotSymbol;
+                virtualReels[i,j].spriteName_ = spriteSeven[slotSymbol];
+                virtualReels[i,j].id_ = slotSymbol;
             }
         }
 
@@ -424,7 +424,7 @@ public class GachaVs : MonoBehaviour
         wayToSettle = 0;
         rareness    = 0;
 
-        var opeacyrChangeDwonMax_ = new int[] { 0, 0, 0 };     // 停止までの残りコマ数
+        var stepsToStop = new int[] { 0, 0, 0 };     // 停止までの残りコマ数
         // Gives, for each of the five lines, the row each reel must stop on: straight rows 0 to 2,
         // then the two diagonals.
         var patternTable = new int[,]
@@ -459,7 +459,7 @@ public class GachaVs : MonoBehaviour
                     int                 iconIndex   = (reelTop + j) % REEL_NUM;
 
                     sevenObj.GetComponent<UISprite>().spriteName =
-                        virtcalReels[iconIndex, i].spriteName_;
+                        virtualReels[iconIndex, i].spriteName_;
                 }
             }
         };
@@ -469,7 +469,7 @@ public class GachaVs : MonoBehaviour
             {
                 // Four rows per line pattern, one for each reel row. Row 0 is the hidden row and
                 // is always 0. The rows on the winning line get 1.0 and the rest 0.15.
-                float[,] glowPatrem =
+                float[,] glowPattern =
                 {
                     { 0.0f,  0.0f,  0.0f  },
                     { 1.0f,  1.0f,  1.0f  },
@@ -507,14 +507,14 @@ public class GachaVs : MonoBehaviour
                         int             iconIndex = (top1stPos + row) % REEL_NUM;
 
                         sevenObj.GetComponent<UISprite>().spriteName =
-                            virtcalReels[iconIndex, col].spriteName_;
+                            virtualReels[iconIndex, col].spriteName_;
 
                         if (isOpacityDown)
                         {
                             // Chooses the 4-row block for the line pattern (0 to 4), matching
                             // patternTable.
-                            int                 colOffset= pattern * 4;
-                            sevenObj.GetComponent<UISprite>().alpha = glowPatrem[colOffset + row, col];
+                            int                 rowOffset= pattern * 4;
+                            sevenObj.GetComponent<UISprite>().alpha = glowPattern[rowOffset + row, col];
                         }
                         else
                         {
@@ -540,13 +540,13 @@ public class GachaVs : MonoBehaviour
             {
                 // Scans backwards from the current top until it finds the target symbol; if a reel
                 // strip holds no symbol with id equal to rareness, this loop never ends.
-                if (virtcalReels[position, reelId].id_ == rareness)
+                if (virtualReels[position, reelId].id_ == rareness)
                 {
                     // The patternTable offset shifts the stop by 0 to 2 frames, so the target
                     // symbol lands on the row this reel needs for the chosen line.
                     distance += offset;
                     // The +1 is there because glowRange decrements before it compares with zero.
-                    opeacyrChangeDwonMax_[reelId] = distance + 1;
+                    stepsToStop[reelId] = distance + 1;
                     break;
                 }
                 distance++;
@@ -565,7 +565,7 @@ public class GachaVs : MonoBehaviour
             const float changeFactor = 96.0f;
             // Two full turns of the strip, 21 * 2 = 42 frames, so the right reel spins that much
             // longer before stopping, which builds suspense.
-            int opeacyrChangeDwonMax = REEL_NUM * 2;
+            int extraSpinSteps = REEL_NUM * 2;
 
             // スクロールさせる
             reelUpdate(delta, reelId);
@@ -606,7 +606,7 @@ public class GachaVs : MonoBehaviour
                     {
                         calcStopDistance(reelId);
                         if (reelId == 2)
-                            opeacyrChangeDwonMax_[reelId] += opeacyrChangeDwonMax;
+                            stepsToStop[reelId] += extraSpinSteps;
                         return 2;
                     }
                 }
@@ -622,9 +622,9 @@ public class GachaVs : MonoBehaviour
         // 追加SEの抽選
         Func<string> getSeSlow = () =>
         {
-            int[]              v_p0     = { 100, 0, 0, 0, 0, 100, 0, 0, 0, 0, 0, 100, 0, 0, 1, 0, 0, 100, 0, 2, 0, 0, 0, 100, 3 };
-            int[]              v_p1     = { 100, 0, 0, 0, 0, 100, 0, 0, 0, 1, 50, 50, 0, 0, 2, 50, 0, 50, 0, 2, 20, 0, 0, 80, 3 };
-            string[]           soundIn0 = {"null", "Sys_Women01_016", "Sys_Women01_017", "Sys_Women01_018" };
+            int[]              oneLineThresholds     = { 100, 0, 0, 0, 0, 100, 0, 0, 0, 0, 0, 100, 0, 0, 1, 0, 0, 100, 0, 2, 0, 0, 0, 100, 3 };
+            int[]              otherThresholds     = { 100, 0, 0, 0, 0, 100, 0, 0, 0, 1, 50, 50, 0, 0, 2, 50, 0, 50, 0, 2, 20, 0, 0, 80, 3 };
+            string[]           extraSeNames = {"null", "Sys_Women01_016", "Sys_Women01_017", "Sys_Women01_018" };
             // Each rarity owns 5 entries in the table: four thresholds, then a fallback index. For
             // example, rareness 2 reads entries 10 to 14.
             int                basis    = rareness * 5;
@@ -636,21 +636,21 @@ public class GachaVs : MonoBehaviour
                 {
                     // The first index whose roll falls below its threshold wins. A threshold of
                     // 100 always hits, and 0 never does.
-                    if (random.Next() % 100 < v_p0[basis + i]) { result = i; break; }
+                    if (random.Next() % 100 < oneLineThresholds[basis + i]) { result = i; break; }
                 }
                 // When no threshold hits, the fifth entry is used as the fallback sound index (0
                 // to 3).
-                if (result < 0) result = v_p0[basis + 4];
+                if (result < 0) result = oneLineThresholds[basis + 4];
             }
             else
             {
                 for (int i = 0; i < 4; i++)
                 {
-                    if (random.Next() % 100 < v_p1[basis + i]) { result = i; break; }
+                    if (random.Next() % 100 < otherThresholds[basis + i]) { result = i; break; }
                 }
-                if (result < 0) result = v_p1[basis + 4];
+                if (result < 0) result = otherThresholds[basis + 4];
             }
-            return soundIn0[result];
+            return extraSeNames[result];
         };
 
         // 停止中：停止位置まで回し、リーチ演出のSEを鳴らす
@@ -702,14 +702,14 @@ public class GachaVs : MonoBehaviour
                         else
                         {
                             // 追加SEがなければ一周分早く止める
-                            opeacyrChangeDwonMax_[reelId] -= REEL_NUM;
+                            stepsToStop[reelId] -= REEL_NUM;
                         }
                     }
                 }
 
                 // This reaches zero only if the counter started positive. If it went to zero or
                 // below after the subtraction above, the reel never stops.
-                if (--opeacyrChangeDwonMax_[reelId] == 0)
+                if (--stepsToStop[reelId] == 0)
                 {
                     GameManager.PlaySFX("se_result_koumoku");
 
@@ -719,7 +719,7 @@ public class GachaVs : MonoBehaviour
                         patternTestEnd              = 3;
                         slowDownSECnt_              = 20;
 
-                        int[,]     virtcalReelIndex = new int[3, 2];
+                        int[,]     visibleSymbolIds = new int[3, 2];
 
                         // 左
                         {
@@ -729,7 +729,7 @@ public class GachaVs : MonoBehaviour
                             top1stPos++;
                             for (int row = 0; row < 3; row++)
                             {
-                                virtcalReelIndex[row, 0] = virtcalReels[(top1stPos + row) % REEL_NUM, 0].id_;
+                                visibleSymbolIds[row, 0] = virtualReels[(top1stPos + row) % REEL_NUM, 0].id_;
                             }
                         }
                         // 中
@@ -738,7 +738,7 @@ public class GachaVs : MonoBehaviour
                             top1stPos++;
                             for (int row = 0; row < 3; row++)
                             {
-                                virtcalReelIndex[row, 1] = virtcalReels[(top1stPos + row) % REEL_NUM, 1].id_;
+                                visibleSymbolIds[row, 1] = virtualReels[(top1stPos + row) % REEL_NUM, 1].id_;
                             }
                         }
 
@@ -747,14 +747,14 @@ public class GachaVs : MonoBehaviour
                         for (int row = 0; row < 3; row++)
                         {
                             // Ids 5 and up (cherry and blank) do not count toward a possible line.
-                            if (virtcalReelIndex[row, 0] == virtcalReelIndex[row, 1] && virtcalReelIndex[row, 0] < 5)
+                            if (visibleSymbolIds[row, 0] == visibleSymbolIds[row, 1] && visibleSymbolIds[row, 0] < 5)
                                 patternShot++;
                         }
 
                         // 斜め判定加点
-                        if (virtcalReelIndex[0, 0] == virtcalReelIndex[1, 1] && virtcalReelIndex[0, 0] < 5)
+                        if (visibleSymbolIds[0, 0] == visibleSymbolIds[1, 1] && visibleSymbolIds[0, 0] < 5)
                             patternShot++;
-                        if (virtcalReelIndex[2, 0] == virtcalReelIndex[1, 1] && virtcalReelIndex[2, 0] < 5)
+                        if (visibleSymbolIds[2, 0] == visibleSymbolIds[1, 1] && visibleSymbolIds[2, 0] < 5)
                             patternShot++;
                     }
                     return 3;
@@ -937,7 +937,7 @@ public class GachaVs : MonoBehaviour
 
     public void OnClickUiButton()
     {
-        switch (ienums[currentState])
+        switch (stateNames[currentState])
         {
         case "StartWait":
         case "SetupPuncher":
@@ -965,38 +965,38 @@ public class GachaVs : MonoBehaviour
     //                              state manager
     //---------------------------------------------------------------------//
 
-    List<string>  ienums = new List<string>();
+    List<string>  stateNames = new List<string>();
 
     private void ResetState()
     {
-        ienums.Clear();
+        stateNames.Clear();
         currentState = 0;
     }
 
     private void AddState(string state)
     {
-        ienums.Add(state);
+        stateNames.Add(state);
     }
 
     private void StartState()
     {
-        StartCoroutine(ienums[currentState]);
+        StartCoroutine(stateNames[currentState]);
     }
 
     private void GoToNextState()
     {
         // Stays on the last state instead of running past the end of the list.
-        if (currentState >= ienums.Count - 1)
+        if (currentState >= stateNames.Count - 1)
             return;
 
         // States are started by name, so they must be stopped by the same string.
-        StopCoroutine(ienums[currentState]);
-        StartCoroutine(ienums[++currentState]);
+        StopCoroutine(stateNames[currentState]);
+        StartCoroutine(stateNames[++currentState]);
     }
 
     private void StopAllState()
     {
-        foreach (string coroutineName in ienums.ToArray())
+        foreach (string coroutineName in stateNames.ToArray())
             StopCoroutine(coroutineName);
     }
 
