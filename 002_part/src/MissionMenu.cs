@@ -188,7 +188,7 @@ public class MissionMenu : MonoBehaviour
 
         // 後続カード
         // レイアウト確認のため一拍おく
-        StartCoroutine(OnEnable2());
+        StartCoroutine(LoadCardBgsAfterTransit());
 
         // 成功体験演出
         if (succeededMissionInBattle != null)
@@ -210,7 +210,7 @@ public class MissionMenu : MonoBehaviour
     }
 
     // カード背景ロードタイミング調整
-    IEnumerator OnEnable2()
+    IEnumerator LoadCardBgsAfterTransit()
     {
         while (SceneManager.IsTransitBeforeWaitLoading()) yield return null;
 
@@ -620,16 +620,16 @@ public class MissionMenu : MonoBehaviour
         {
             this.card = card;
 
-            var oold = card.IsComplete;
+            var isComplete = card.IsComplete;
 
             // The left and right arrows show only when there is a neighbouring card in that
             // direction among the active panels.
-            var had = index > 0;
-            var needs = index < MissionMenu.cardPanels.Count - 1;
+            var hasPrev = index > 0;
+            var hasNext = index < MissionMenu.cardPanels.Count - 1;
             goTitle.SetLabel("Label", card.name);
-            goTitle.FindChild("ArrowLeft").SetActive(had);
-            goTitle.FindChild("ArrowRight").SetActive(needs);
-            goRoot.FindChild("CompleteStamp").SetActive(oold);
+            goTitle.FindChild("ArrowLeft").SetActive(hasPrev);
+            goTitle.FindChild("ArrowRight").SetActive(hasNext);
+            goRoot.FindChild("CompleteStamp").SetActive(isComplete);
 
             UpdateBossPanel(card.BeBoss, card.boss.cleared);
             EventDelegate.Add(goBoss.GetComponent<UIButton>("Base").onClick, OnClickBossButton);
@@ -755,7 +755,7 @@ public class MissionMenu : MonoBehaviour
 
         // The boss appears when 8 panels are cleared. Counting the mission just won, that means
         // the last panel has been taken.
-        var boss = mission.card.GetClearedCount() >= 8;
+        var bossAppears = mission.card.GetClearedCount() >= 8;
 
         // ボスモード
         cardPanel.goNoBoss.SetActive(true);
@@ -786,7 +786,7 @@ public class MissionMenu : MonoBehaviour
 
         // ボス演出
         yield return new WaitForSeconds(0.5f);
-        if (boss)
+        if (bossAppears)
         {
             // 登場アニメ非再生時の板
             var animBossPanel = cardPanel.goBoss.GetComponent<Animator>();
