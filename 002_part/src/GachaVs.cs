@@ -332,10 +332,8 @@ public class GachaVs : MonoBehaviour
         }
 
         // スプライト名初期化
-        int REEL_COLUMN   = 3;      // リール列数
-        int REEL_ROW_ALL  = 4;      // リール行数
         for (int j = 0; j < REEL_COLUMN; j++)
-        for(int i = 0; i < REEL_ROW_ALL; i++)
+        for(int i = 0; i < REEL_ROWS; i++)
         {
             var gameObjs = new[]
             {
@@ -859,8 +857,7 @@ public class GachaVs : MonoBehaviour
                     {
                         // Each state function returns the index of the next state: 1 spin, 2
                         // stopping, 3 fixed.
-                        int status = reelState[patternList[i]](i);
-                        patternList[i] = status;
+                        patternList[i] = reelState[patternList[i]](i);
                     }
 
                     // リールの絵柄を反映
