@@ -80,10 +80,10 @@ public class DuelMenu : MonoBehaviour
 
 	private void Awake()
 	{
-		GameObject gameObject = base.gameObject.FindChild("Camera/Anchor");
-		goMenuPanel = gameObject.FindChild("DuelMenuPanel");
-		goRulePanel = gameObject.FindChild("DuelRulePanel");
-		goMatchingPanel = gameObject.FindChild("DuelMatchingPanel");
+		GameObject anchor = base.gameObject.FindChild("Camera/Anchor");
+		goMenuPanel = anchor.FindChild("DuelMenuPanel");
+		goRulePanel = anchor.FindChild("DuelRulePanel");
+		goMatchingPanel = anchor.FindChild("DuelMatchingPanel");
 		goMenuPanel.SetActive(false);
 		goRulePanel.SetActive(false);
 		goMatchingPanel.SetActive(false);
@@ -109,20 +109,20 @@ public class DuelMenu : MonoBehaviour
 	{
 		// Starts with bits 0 to 4 all set. Each enabled rule clears one bit: MyDict clears bit 0,
 		// Equip bit 1 and Candidate bit 2. The defaults give 0x1C.
-		int num = 0x1F;
+		int wbSetting = 0x1F;
 		if (rules[RuleId.MyDict])
 		{
-			num &= -2;
+			wbSetting &= -2;
 		}
 		if (rules[RuleId.Equip])
 		{
-			num &= -3;
+			wbSetting &= -3;
 		}
 		if (rules[RuleId.Candidate])
 		{
-			num &= -5;
+			wbSetting &= -5;
 		}
-		matchParams.wbSetting = num;
+		matchParams.wbSetting = wbSetting;
 		matchParams.companion = rules[RuleId.Candidate];
 		// The flag is inverted: ruleEquips being true means fixed equipment is forced, which is
 		// the case when the Equip rule is off.
@@ -131,18 +131,17 @@ public class DuelMenu : MonoBehaviour
 
 	private void UpdateRuleSwitch()
 	{
-		RuleId[] array = (RuleId[])Enum.GetValues(typeof(RuleId));
-		foreach (RuleId ruleId in array)
+		foreach (RuleId ruleId in (RuleId[])Enum.GetValues(typeof(RuleId)))
 		{
 			// Rule panels are named "Rule" plus the enum value; a missing panel is skipped.
-			GameObject gameObject = goRulePanel.FindChild("Rule" + (int)ruleId);
-			if (!(gameObject == null))
+			GameObject rulePanel = goRulePanel.FindChild("Rule" + (int)ruleId);
+			if (!(rulePanel == null))
 			{
-				bool flag = rules[ruleId];
-				gameObject.FindChild("OnButton").SetSprite((!flag) ? "023_Button1_Base_OFF" : "023_Button1_Base");
-				gameObject.FindChild("OffButton").SetSprite((!flag) ? "023_Button1_Base" : "023_Button1_Base_OFF");
-				gameObject.FindChild("OnButton/Check").SetActive(flag);
-				gameObject.FindChild("OffButton/Check").SetActive(!flag);
+				bool isOn = rules[ruleId];
+				rulePanel.FindChild("OnButton").SetSprite((!isOn) ? "023_Button1_Base_OFF" : "023_Button1_Base");
+				rulePanel.FindChild("OffButton").SetSprite((!isOn) ? "023_Button1_Base" : "023_Button1_Base_OFF");
+				rulePanel.FindChild("OnButton/Check").SetActive(isOn);
+				rulePanel.FindChild("OffButton/Check").SetActive(!isOn);
 			}
 		}
 	}
@@ -156,15 +155,15 @@ public class DuelMenu : MonoBehaviour
 	{
 		// These texts come from DuelUtil.matchParam rather than the local rules, so a joiner sees
 		// the room's settings.
-		string text = "装備" + GetRuleOnOffText(!DuelUtil.matchParam.ruleEquips);
+		string equipText = "装備" + GetRuleOnOffText(!DuelUtil.matchParam.ruleEquips);
 		// Bit 0 being clear means the personal word book is allowed.
-		string text2 = "My単語帳" + GetRuleOnOffText((DuelUtil.matchParam.wbSetting & 1) == 0);
-		string text3 = "助っ人" + GetRuleOnOffText(DuelUtil.matchParam.companion);
+		string wordBookText = "My単語帳" + GetRuleOnOffText((DuelUtil.matchParam.wbSetting & 1) == 0);
+		string companionText = "助っ人" + GetRuleOnOffText(DuelUtil.matchParam.companion);
 		return new string[3]
 		{
-			text,
-			text2,
-			text3
+			equipText,
+			wordBookText,
+			companionText
 		};
 	}
 
@@ -307,11 +306,11 @@ public class DuelMenu : MonoBehaviour
 	public void OnClickRuleButton()
 	{
 		GameManager.PlaySFX("se_sys_kettei02");
-		UIButton uIButton = UIButton.current;
+		UIButton button = UIButton.current;
 		// The rule index is parsed from the parent's name, for example "Rule2" becomes 2. A name
 		// without a number throws.
-		int ruleIndex = int.Parse(uIButton.transform.parent.name.Replace("Rule", string.Empty));
-		if (uIButton.name.StartsWith("Help"))
+		int ruleIndex = int.Parse(button.transform.parent.name.Replace("Rule", string.Empty));
+		if (button.name.StartsWith("Help"))
 		{
 			switch (ruleIndex)
 			{
@@ -324,10 +323,10 @@ public class DuelMenu : MonoBehaviour
 			}
 			return;
 		}
-		bool flag = uIButton.name.StartsWith("On");
+		bool isOn = button.name.StartsWith("On");
 		// Only the static dictionary changes here; the new values reach matchParams in
 		// SetupMatchParams when a room is created.
-		rules[(RuleId)ruleIndex] = flag;
+		rules[(RuleId)ruleIndex] = isOn;
 		UpdateRuleSwitch();
 	}
 
@@ -354,7 +353,7 @@ public class DuelMenu : MonoBehaviour
 		DuelUtil.KnockDuel(roomId, delegate
 		{
 			string[] ruleTexts = GetRuleTexts();
-			string[] text = new string[4]
+			string[] messages = new string[4]
 			{
 				DuelUtil.EnemyName,
 				ruleTexts[0],
@@ -367,15 +366,14 @@ public class DuelMenu : MonoBehaviour
 				{
 					SetMode(Mode.Matching);
 				});
-			}, null, text);
+			}, null, messages);
 		});
 	}
 
 	public void OnClickBattle()
 	{
 		GameManager.PlaySFX("se_sys_kettei02");
-		Action okEvent = GotoBattle;
-		MessageDialog.TwoButton(string.Empty, "バトル開始（マッチ画面へ）", "開始", "CANCEL", okEvent, null);
+		MessageDialog.TwoButton(string.Empty, "バトル開始（マッチ画面へ）", "開始", "CANCEL", GotoBattle, null);
 	}
 
 	private IEnumerator DoGotoBattle()
