@@ -539,9 +539,9 @@ public class BattleVs : MonoBehaviour
 		
 		if(! isLast){
 			// ラベルを揺らします
-			const float scaryRate = 30.0f;
+			const float shakeRange = 30.0f;
 			float scale_ = UnityEngine.Random.Range (0.9f, 1.2f);
-			goScoreRoot.transform.localPosition = new Vector3 (UnityEngine.Random.Range (-scaryRate, scaryRate), UnityEngine.Random.Range (-scaryRate, scaryRate), 0);
+			goScoreRoot.transform.localPosition = new Vector3 (UnityEngine.Random.Range (-shakeRange, shakeRange), UnityEngine.Random.Range (-shakeRange, shakeRange), 0);
 			goScoreRoot.transform.localScale = new Vector3 (scale_, scale_, 1);
 		}else{
 			// 最終位置へ戻す
@@ -1016,9 +1016,9 @@ public class BattleVs : MonoBehaviour
 		extraStrengthEffectR.GetComponent<ParticleSystem>().emissionRate = 0.0f;
 
 		// ゼロにするアイテム
-		GameObject fukidashiVsPanel = go.FindChild("FukidashiVsPanel/Root/ResetItemEffect");
-		resetItemEffectL = fukidashiVsPanel.FindChild("RootL");
-		resetItemEffectR = fukidashiVsPanel.FindChild("RootR");
+		GameObject resetItemEffectRoot = go.FindChild("FukidashiVsPanel/Root/ResetItemEffect");
+		resetItemEffectL = resetItemEffectRoot.FindChild("RootL");
+		resetItemEffectR = resetItemEffectRoot.FindChild("RootR");
 		resetItemEffectL.SetActive(false);
 		resetItemEffectR.SetActive(false);
 	}
@@ -1047,8 +1047,8 @@ public class BattleVs : MonoBehaviour
 	/// </summary>
 	void InitBattleResultButtons()
 	{
-		List<UIButton> ret = GameObject.Find("battleEffectVs").transform.GetComponentsInChildren<UIButton>().ToList();
-		ret.ForEach(
+		List<UIButton> buttons = GameObject.Find("battleEffectVs").transform.GetComponentsInChildren<UIButton>().ToList();
+		buttons.ForEach(
 			delegate(UIButton button)
 			{
 				EventDelegate.Add(button.onClick, new EventDelegate.Callback(this.BattleButtonClick));
@@ -1075,7 +1075,7 @@ public class BattleVs : MonoBehaviour
 		BgManager.ResetPos();
 
 		// 背景をランダムに選ぶか
-		bool bIsPlayer = true;
+		bool pickRandomScene = true;
 
 		bgTexSceneId = 0;
 
@@ -1084,7 +1084,7 @@ public class BattleVs : MonoBehaviour
 		if (VersusManager.IsDuelBattle()) 
 		{
 			bUseLeagueClass = DuelUtil.IsOwner;
-			bIsPlayer = false; // デュエルは先頭の背景に固定
+			pickRandomScene = false; // デュエルは先頭の背景に固定
 		}
 
 		VersusManager.League league = bUseLeagueClass ? GameManager.playerVs.Grade.league : GameManager.enemyVs.League;
@@ -1096,7 +1096,7 @@ public class BattleVs : MonoBehaviour
 			string[] sceneIds = league.scene.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 			if (sceneIds != null && sceneIds.Length > 0)
 			{
-				bgTexSceneId = int.Parse(sceneIds[bIsPlayer ? UnityEngine.Random.Range(0, sceneIds.Length) : 0]);
+				bgTexSceneId = int.Parse(sceneIds[pickRandomScene ? UnityEngine.Random.Range(0, sceneIds.Length) : 0]);
 			}
 		}
 
@@ -1568,7 +1568,7 @@ public class BattleVs : MonoBehaviour
 		InputCanceler.SetActive(true);
 		yield return new WaitForSeconds(0.3f);
 		
-		Action kariAction = delegate()
+		Action onFadeOut = delegate()
 		{
 			state = State.battleResult;
 			SetPlayerBattlePosition();
@@ -1576,7 +1576,7 @@ public class BattleVs : MonoBehaviour
 		};
 		// The state changes to battleResult only inside the transition callback, so Update starts
 		// the replay after the transition finishes.
-		SceneManager.Transit("VGoToBattleResult", false, kariAction);
+		SceneManager.Transit("VGoToBattleResult", false, onFadeOut);
 	}
 
 	/// <summary>
@@ -1964,7 +1964,7 @@ public class BattleVs : MonoBehaviour
 	{
 		yield return GameManager.StartCoroutine(MyWaitForSeconds(0.1f));
 
-		float stop_tm = Time.timeScale;
+		float prevTimeScale = Time.timeScale;
 		Time.timeScale = 0;
 		BgManager.PauseShake(true);
 		DrawHPVs.PauseShakeHpGauge(true);
@@ -1974,7 +1974,7 @@ public class BattleVs : MonoBehaviour
 		battleKOEffectPanel.SetActive(true);
 		yield return GameManager.StartCoroutine(MyWaitForSeconds(1.7f));
 
-		Time.timeScale = stop_tm;
+		Time.timeScale = prevTimeScale;
 		BgManager.PauseShake(false);
 		DrawHPVs.PauseShakeHpGauge(false);
 		yield return GameManager.StartCoroutine(MyWaitForSeconds(1.0f));
@@ -2033,10 +2033,10 @@ public class BattleVs : MonoBehaviour
 		string ruby = wordInfo.ruby ?? attacker.HowDoYouRead(wordInfo.yomi);
 		string word = wordInfo.word ?? attacker.HowDoYouSay(wordInfo.id);
 		// Censored readings are stored masked, so log and history never show the raw word.
-		string tmpText = Dictionary.IsCensored(ruby) ? Dictionary.Censor(word, true) : word;
+		string historyText = Dictionary.IsCensored(ruby) ? Dictionary.Censor(word, true) : word;
 		Human.ChainHistory newHistory = new Human.ChainHistory(
 			ruby,
-			tmpText
+			historyText
 		);
 		attacker.chainHistory.Add(newHistory);
 		
@@ -2492,7 +2492,7 @@ public class BattleVs : MonoBehaviour
 		bool doEffect = chain > 1;
 		float ratio = !doEffect ? 0 : isFinish ? 1 : Mathf.Min((int)damage, maxParam) / maxParam;
 		float scroll = Mathf.Lerp(10, 200, ratio);
-		float scrollTime = !doEffect ? 0 : Mathf.Lerp(5, 25, ratio);
+		float shakeTime = !doEffect ? 0 : Mathf.Lerp(5, 25, ratio);
 		float scrollDelay = Mathf.Lerp(0.2f, 0.7f, ratio);
 		if (scroll > 0)
 		{
@@ -2506,9 +2506,9 @@ public class BattleVs : MonoBehaviour
 			}
 		}
 
-		if (scrollTime > 0)
+		if (shakeTime > 0)
 		{
-			BgManager.BeginShake(scrollTime, scrollDelay);
+			BgManager.BeginShake(shakeTime, scrollDelay);
 		}
 	}
 
@@ -2674,22 +2674,22 @@ public class BattleVs : MonoBehaviour
 				// 同期できたか一人だけなら続ける
 				if (DuelUtil.SyncFinishBattle || DuelUtil.IsAlone)
 				{
-					this.ExitTextInput2();
+					this.FinishTextInput();
 				}
 				else
 				{
 					// 同期失敗はダイアログを出してから続ける
-					var dialog = MessageDialog.Open("dlgDuelFailedSync", this.ExitTextInput2);
+					var dialog = MessageDialog.Open("dlgDuelFailedSync", this.FinishTextInput);
 				}
 			});
 		}
 		else
 		{
-			ExitTextInput2();
+			FinishTextInput();
 		}
 	}
 
-	private void ExitTextInput2()
+	private void FinishTextInput()
 	{
 		DrawUtil.FadeOut(panels[(int)Panel.timeUpPanel], 0.0f);
 
@@ -2845,11 +2845,11 @@ public class BattleVs : MonoBehaviour
 		}
 		else if (VersusManager.IsEventBattle())
 		{
-			var eventType = VersusManager.GetEventInfo();
-			if (eventType.UseBossGekihaMenu()) {
+			var eventInfo = VersusManager.GetEventInfo();
+			if (eventInfo.UseBossGekihaMenu()) {
 				strGotoMenu = "VGoToBossEvent";
 			}
-			else if (eventType.UseBossRaidMenu()) {
+			else if (eventInfo.UseBossRaidMenu()) {
 				strGotoMenu = "VGoToBossRaidEvent";
 			}
 			else {
