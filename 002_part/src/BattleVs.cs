@@ -1051,7 +1051,7 @@ public class BattleVs : MonoBehaviour
 		buttons.ForEach(
 			delegate(UIButton button)
 			{
-				EventDelegate.Add(button.onClick, new EventDelegate.Callback(this.BattleButtonClick));
+				EventDelegate.Add(button.onClick, BattleButtonClick);
 			});
 	}
 
@@ -1209,14 +1209,14 @@ public class BattleVs : MonoBehaviour
 		if (roBgPlayer != null)
 		{
 			UITexture texBgPlayer = panels[(int)Panel.battleStartPanel].GetComponent<UITexture>("BG_Player");
-			texBgPlayer.SetTexture(null as Texture2D);
+			texBgPlayer.SetTexture(null);
 			ResourceManager.UnloadResource(roBgPlayer);
 			roBgPlayer = null;
 		}
 		if (roBgRival != null)
 		{
 			UITexture texBgRival = panels[(int)Panel.battleStartPanel].GetComponent<UITexture>("BG_Rival");
-			texBgRival.SetTexture(null as Texture2D);
+			texBgRival.SetTexture(null);
 			ResourceManager.UnloadResource(roBgRival);
 			roBgRival = null;
 		}
@@ -2359,7 +2359,7 @@ public class BattleVs : MonoBehaviour
 	{
 		// Bubble type precedence: overkill first, then chain 0 as first chain, then finish, then
 		// normal.
-		FukidashiVs.FukidashiType type = (FukidashiVs.FukidashiType)(isOverkill ? FukidashiVs.FukidashiType.overkill : chain == 0 ? FukidashiVs.FukidashiType.chain : isFinish ? FukidashiVs.FukidashiType.finish : FukidashiVs.FukidashiType.normal);
+		FukidashiVs.FukidashiType type = isOverkill ? FukidashiVs.FukidashiType.overkill : chain == 0 ? FukidashiVs.FukidashiType.chain : isFinish ? FukidashiVs.FukidashiType.finish : FukidashiVs.FukidashiType.normal;
 
 		fukidashiVs.Show(
 			bs,
@@ -2490,7 +2490,7 @@ public class BattleVs : MonoBehaviour
 		// ダメージ量に応じて背景をスクロールさせて揺らす
 		const float maxParam = 20000;
 		bool doEffect = chain > 1;
-		float ratio = !doEffect ? 0 : isFinish ? 1 : Mathf.Min((int)damage, maxParam) / maxParam;
+		float ratio = !doEffect ? 0 : isFinish ? 1 : Mathf.Min(damage, maxParam) / maxParam;
 		float scroll = Mathf.Lerp(10, 200, ratio);
 		float shakeTime = !doEffect ? 0 : Mathf.Lerp(5, 25, ratio);
 		float scrollDelay = Mathf.Lerp(0.2f, 0.7f, ratio);
@@ -2679,7 +2679,7 @@ public class BattleVs : MonoBehaviour
 				else
 				{
 					// 同期失敗はダイアログを出してから続ける
-					var dialog = MessageDialog.Open("dlgDuelFailedSync", this.FinishTextInput);
+					MessageDialog.Open("dlgDuelFailedSync", this.FinishTextInput);
 				}
 			});
 		}
@@ -2719,8 +2719,7 @@ public class BattleVs : MonoBehaviour
 
 		yield return new WaitForSeconds(1.0f);
 
-		Action kariFadeOut = onFadeOut;
-		SceneManager.Transit("VGoToTextInput", false, kariFadeOut);
+		SceneManager.Transit("VGoToTextInput", false, onFadeOut);
 		
 		// The state changes right after the transition starts. Update waits for the transition to
 		// finish, so ShowTextInput runs afterward.
@@ -2888,7 +2887,7 @@ public class BattleVs : MonoBehaviour
 			if (!VsScenario.IsEndTutorialScenario1())
 			{
 				// 演出で負けさせられちゃったのでトライし直し
-				var dialog = MessageDialog.Open("dlgTutorialLose1", delegate
+				MessageDialog.Open("dlgTutorialLose1", delegate
 				{
 					if (VsScenario.Tutorial_VsStarting())
 					{
@@ -2903,7 +2902,7 @@ public class BattleVs : MonoBehaviour
 			else
 			{
 				// 本当に負けたのでトライし直し
-				var dialog = MessageDialog.Open(
+				MessageDialog.Open(
 					"dlgTutorialLose2",
 					delegate { onGotoMenu(); }
 				);
@@ -2968,8 +2967,7 @@ public class BattleVs : MonoBehaviour
 				
 				if (scenarioId != 0 && VsScenario.IsValidScenarioId(scenarioId))
 				{
-					Action onFinishScenario = onGotoMenu;
-					VsScenario.StartScenario(scenarioId, false, onFinish: onFinishScenario);
+					VsScenario.StartScenario(scenarioId, false, onFinish: onGotoMenu);
 				}
 				else
 				{
