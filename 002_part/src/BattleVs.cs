@@ -627,9 +627,9 @@ public class BattleVs : MonoBehaviour
 			if(battleSkip || now >= bs.time){
 				switch (bs.action)
 				{
-					case 1:
-					case 2:
-					case 5:
+					case (int)BattleSequence.Action.Attack:
+					case (int)BattleSequence.Action.AttackWeakPoint:
+					case (int)BattleSequence.Action.ChainBreak:
 						KeyValuePair<bool, bool> result = AnimAttack(bs, index, lastPlayerAttackIndex);
 						isFinished = result.Key;
 						isOverkill = result.Value;
@@ -648,21 +648,21 @@ public class BattleVs : MonoBehaviour
 							}
 						}
 						break;
-					case 3:
+					case (int)BattleSequence.Action.LongTime:
 						if (IsBattleAnimSkip())
 						{
 							break;
 						}
 						AnimLongTime(bs, index);
 						break;
-					case 4:
+					case (int)BattleSequence.Action.Reset:
 						if (IsBattleAnimSkip())
 						{
 							break;
 						}
 						AnimReset(bs, index);
 						break;
-					case 0:
+					case (int)BattleSequence.Action.None:
 						break;
 				}
 	
@@ -1171,7 +1171,7 @@ public class BattleVs : MonoBehaviour
 
 		SetupFriends();
 
-		if (GameManager.playerVs.avatar.Sex == 0)
+		if (GameManager.playerVs.avatar.Sex == AvatarSex.Male)
 		{
 			GameManager.SetSFXSexPlayer(true);
 		}
@@ -1179,7 +1179,7 @@ public class BattleVs : MonoBehaviour
 		{
 			GameManager.SetSFXSexPlayer(false);
 		}
-		if (GameManager.enemyVs.avatar.Sex == 0)
+		if (GameManager.enemyVs.avatar.Sex == AvatarSex.Male)
 		{
 			GameManager.SetSFXSexEnemy(true);
 		}
@@ -2451,7 +2451,7 @@ public class BattleVs : MonoBehaviour
 	private static void WeakDamage(BattleSequence bs, PlayerVs defenderVs)
 	{
 		// Only action 2 flashes the defender red.
-		if (bs != null && bs.action == 2)
+		if (bs != null && bs.action == (int)BattleSequence.Action.AttackWeakPoint)
 		{
 			GameManager.StartCoroutine(FlashCharacter(defenderVs, new Color32(255, 0,0, 255), 0.0f));
 		}
@@ -2881,7 +2881,7 @@ public class BattleVs : MonoBehaviour
 		};
 
 		// Only a result above 1 counts as a win here.
-		bool iWin = VersusManager.GetResult() > 1;
+		bool iWin = VersusManager.GetResult() > (int)VersusManager.WinLoseStatus.Lose;
 		if (VersusManager.LoseInTutorialBattle())
 		{
 			if (!VsScenario.IsEndTutorialScenario1())

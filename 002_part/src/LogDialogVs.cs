@@ -237,7 +237,7 @@ public class LogDialogVs : MonoBehaviour
         UILabel logLabel = DrawUtil.GetLabel(go, "Root/Log/Label");
 
         int dmg = bs.GetAttacker().Attack(bs.GetDefender(), bs.GetWordInfo());
-        if (bs.action == 2)
+        if (bs.action == (int)BattleSequence.Action.AttackWeakPoint)
         {
             wordLabel.text = string.Format("[4444ff]{0}[-]", bs.GetAttacker().HowDoYouSay(bs.yomi));
             rubyLabel.text = string.Format("[4444ff]{0}[-]", bs.GetAttacker().HowDoYouRead(bs.yomi));
@@ -306,7 +306,7 @@ public class LogDialogVs : MonoBehaviour
         string log = string.Empty;
 
         // 弱点ワードでボーナスあるようだったら入れる
-        if (bs.action == 2)
+        if (bs.action == (int)BattleSequence.Action.AttackWeakPoint)
         {
             log += string.Format("[{0}]弱点ワード[-]でダメージUp！\n\n", FontColors["Red"]);
         }

@@ -605,7 +605,7 @@ public class VsScenario : UnityEngine.MonoBehaviour
 		int sceneId = scenarioId;
 		// Sex value 1 picks the female variant when one exists. Test playback always uses the
 		// given id.
-		if (!bTest && GameManager.playerVs.GetAvatarSex() == 1) // 女性
+		if (!bTest && GameManager.playerVs.GetAvatarSex() == AvatarSex.Female) // 女性
 		{
 			// 1XXXXは男性、2XXXXは女性
 			if ((scenarioId / 10000) == 1) // 1成分を調べて 1なら女性用を再生する
