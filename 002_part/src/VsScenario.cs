@@ -256,12 +256,12 @@ public class VsScenario : UnityEngine.MonoBehaviour
 								OnFailed();
 							});
 							// マッチング
-							System.Action success2 = NetworkManager.OnSuccess(() =>
+							System.Action onMatched = NetworkManager.OnSuccess(() =>
 							{
 								SceneManager.Transit("VGoToVsMatch", true);
 								InputCanceler.SetActiveInTransit();
 							});
-							NetworkManager.EventMatching(VersusManager.GetEventId(), -1, false, success2, true);
+							NetworkManager.EventMatching(VersusManager.GetEventId(), -1, false, onMatched, true);
 						}
 						else
 						{
@@ -602,7 +602,7 @@ public class VsScenario : UnityEngine.MonoBehaviour
 		BgManager.Hide();
 
 		// 性別を確認して適切なシナリオを再生する
-		int sceneId = scenarioId;
+		int playScenarioId = scenarioId;
 		// Sex value 1 picks the female variant when one exists. Test playback always uses the
 		// given id.
 		if (!bTest && GameManager.playerVs.GetAvatarSex() == AvatarSex.Female) // 女性
@@ -612,17 +612,17 @@ public class VsScenario : UnityEngine.MonoBehaviour
 			{
 				// For example, 10104 becomes 20104. This only applies to ids in 10000..19999, and
 				// only if that row set exists.
-				int tempId = scenarioId + 10000;
-				if (IsValidScenarioId(tempId))
+				int femaleScenarioId = scenarioId + 10000;
+				if (IsValidScenarioId(femaleScenarioId))
 				{
-					sceneId = tempId;
+					playScenarioId = femaleScenarioId;
 				}
 				// 替え分がない場合男性用
 			}
 		}
 		// An empty result leaves the array empty. StateUpdate then only logs a warning, and the
 		// next click exits.
-		scenario = GetScenarios(sceneId).ToArray();
+		scenario = GetScenarios(playScenarioId).ToArray();
 
 		scenarioIndex = 0;
 
