@@ -147,8 +147,7 @@ public class VsScenario : UnityEngine.MonoBehaviour
 		List<ScenarioVs> results = new List<ScenarioVs>();
 		System.Action<IEnumerable<string>> line2item = cols =>
 		{
-			var one = new ScenarioVs(cols);
-			results.Add(one);
+			results.Add(new ScenarioVs(cols));
 		};
 		// Doubled tabs get a space between them before Trim and Split. This keeps an empty middle
 		// column from becoming an empty field. Trim only removes whitespace at the ends of the
@@ -324,9 +323,7 @@ public class VsScenario : UnityEngine.MonoBehaviour
 		if (AlreadyShowed(new int[] { 10101, 10102, 10103 })
 			  && !AlreadyShowed(new int[] { 10104, 10105 }))
 		{
-			System.Action<bool> onTransitScenario = onTransit;
-			System.Action onFinishScenario = onFinish;
-			StartScenarioInScene(10104, onTransit: onTransitScenario, onFinish: onFinishScenario);
+			StartScenarioInScene(10104, onTransit: onTransit, onFinish: onFinish);
 
 			return true;
 		}
