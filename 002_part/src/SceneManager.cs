@@ -52,7 +52,7 @@ public class SceneManager : MonoBehaviour {
     /// twice in one pass is told only once.
     /// </summary>
     private static readonly HashSet<string> SentScripts = new HashSet<string>();
-    private static readonly List<KeyValuePair<string, GameObject>> DeferredDestoryScenes = new List<KeyValuePair<string, GameObject>>();
+    private static readonly List<KeyValuePair<string, GameObject>> DeferredDestroyScenes = new List<KeyValuePair<string, GameObject>>();
 
     //　フルスクリーンマスクモード移行時に遷移する画面リスト
     private static readonly string[] fullScreenMaskTransitList = new string[]
@@ -92,7 +92,7 @@ public class SceneManager : MonoBehaviour {
     /// Unknown text logs an error and falls back to none, so a typo in the table gives a cut with
     /// no fade.
     /// </summary>
-    private static TransitionType GetType(string text)
+    private static TransitionType ParseTransitionType(string text)
     {
         switch(text.ToUpper())
         {
@@ -121,8 +121,8 @@ public class SceneManager : MonoBehaviour {
         public readonly string[] sceneTo;
         public readonly TransitionType type;
 
-        public Transition(string scneneFrom, string buttonName, string[] sceneTo, TransitionType type) {
-            this.sceneFrom = scneneFrom;
+        public Transition(string sceneFrom, string buttonName, string[] sceneTo, TransitionType type) {
+            this.sceneFrom = sceneFrom;
             this.buttonName = buttonName;
             this.sceneTo = sceneTo;
             this.type = type;
@@ -135,7 +135,7 @@ public class SceneManager : MonoBehaviour {
             // "a, b" gives ["a","b"].
             sceneTo = cols[2].Split(Delimiter).Where(o => o.Trim() != string.Empty).ToArray();
             // Every row needs at least four non-empty tab columns, or this throws an index error.
-            type = SceneManager.GetType(cols[3].Trim());
+            type = SceneManager.ParseTransitionType(cols[3].Trim());
         }
     }
 
@@ -170,10 +170,10 @@ public class SceneManager : MonoBehaviour {
     /// holder is reused so the map can be rebuilt after a reload.
     /// </summary>
     private static GameObject CreateCache(string name) {
-        string nname = "_" + name;
-        var result = GameObject.Find(string.Format("/{0}/{1}", RootCache, nname));
+        string holderName = "_" + name;
+        var result = GameObject.Find(string.Format("/{0}/{1}", RootCache, holderName));
         if (result == null) {
-            result = new GameObject(nname);
+            result = new GameObject(holderName);
             // Needs the "_cache" root, which Start creates.
             result.transform.parent = GameObject.Find(RootCache).transform;
             result.SetActive(false);
@@ -374,7 +374,7 @@ public class SceneManager : MonoBehaviour {
     public static void DeferredRemove(params string[] sceneNames)
     {
         foreach (var name in new List<string>(sceneNames).Where(name => AllCache.ContainsKey(name))) {
-            DeferredDestoryScenes.Add(new KeyValuePair<string, GameObject>(name, Find(name)));
+            DeferredDestroyScenes.Add(new KeyValuePair<string, GameObject>(name, Find(name)));
         }
     }
 
@@ -596,15 +596,15 @@ public class SceneManager : MonoBehaviour {
 
     void Update() {
         // とっておきのシーンをバツグンに削除
-        var tmpDeferredDestoryScene = DeferredDestoryScenes.FindAll(scene => scene.Key != currentName);
-        foreach (var scene in tmpDeferredDestoryScene) {
+        var nonCurrentScenes = DeferredDestroyScenes.FindAll(scene => scene.Key != currentName);
+        foreach (var scene in nonCurrentScenes) {
             Traverse(scene.Value.transform);
         }
-        var tmpDestoryParentlessScenes = DeferredDestoryScenes.FindAll(scene => scene.Value.transform.childCount == 0);
-        foreach (var scene in tmpDestoryParentlessScenes) {
+        var emptiedScenes = DeferredDestroyScenes.FindAll(scene => scene.Value.transform.childCount == 0);
+        foreach (var scene in emptiedScenes) {
             AllCache.Remove(scene.Key);
         }
-        DeferredDestoryScenes.RemoveAll(scene => scene.Value.transform.childCount == 0);
+        DeferredDestroyScenes.RemoveAll(scene => scene.Value.transform.childCount == 0);
 
         if (!bUpdateBarrier) {
             foreach (var sceneName in DeferredHideScenes) {
