@@ -1384,9 +1384,9 @@ public class VsMenu : MonoBehaviour
 
     public void OnClickDicPanelButton()
     {
-        var go = UIButton.current;
+        var button = UIButton.current;
 
-        if (go.name == "CloseButton")
+        if (button.name == "CloseButton")
         {
             CloseWordBookPanel();
         }
@@ -1396,19 +1396,19 @@ public class VsMenu : MonoBehaviour
             // Buttons are named Dic1..5, EditButton1..5 and RenameButton1..5, so the last
             // character is the book number counted from 1. Names that don't end in a digit do
             // nothing.
-            if (int.TryParse(go.name.Substring(go.name.Length - 1, 1), out n))
+            if (int.TryParse(button.name.Substring(button.name.Length - 1, 1), out n))
             {
                 int idx = n - 1;
 
-                if (go.name.StartsWith("Dic"))
+                if (button.name.StartsWith("Dic"))
                 {
                     SelectWordBook(idx);
                 }
-                else if (go.name.StartsWith("Edit"))
+                else if (button.name.StartsWith("Edit"))
                 {
                     EditWordBook(idx);
                 }
-                else if (go.name.StartsWith("Rename"))
+                else if (button.name.StartsWith("Rename"))
                 {
                     RenameWordBook(idx);
                 }
@@ -1672,10 +1672,10 @@ public class VsMenu : MonoBehaviour
     {
         // 選択したオブジェクトをUIButtonにキャストし、
         // 名前属性に格納するインデックスを取得をする。
-        var go = UIButton.current;
+        var button = UIButton.current;
         // The lock object's name is the slot param (0..7) set in Item.Init. A name that isn't a
         // number would throw here.
-        var param = int.Parse(go.name);
+        var param = int.Parse(button.name);
 
         // アバター情報を保存(失敗するとNWメッセージが表示される)
         PostUpdateAvatar(() =>
