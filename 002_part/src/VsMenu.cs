@@ -721,9 +721,7 @@ public class VsMenu : MonoBehaviour
 
     void OnSelectItem(Equipment.Position equipPos, ItemIconVsButton itemButton)
     {
-        var pos = equipPos;
-
-        VsItemSelectList.Show(VsItemSelectList.Mode.Equip, OnCloseItemList, OnSelectedItemList, null, pos);
+        VsItemSelectList.Show(VsItemSelectList.Mode.Equip, OnCloseItemList, OnSelectedItemList, null, equipPos);
     }
 
     void UpdatePlayerInfo(int hp, int str)
@@ -1479,9 +1477,7 @@ public class VsMenu : MonoBehaviour
             // back to zero, because the equip view does not use the offset.
             foreach (var go in allPanels.Where(e => !scrollPanels.Contains(e)))
             {
-                var pos = Vector3.zero;
-
-                TweenPosition.Begin(go, scrollDuration, pos).method = UITweener.Method.EaseInOut;
+                TweenPosition.Begin(go, scrollDuration, Vector3.zero).method = UITweener.Method.EaseInOut;
             }
         }
 
