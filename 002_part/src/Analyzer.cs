@@ -88,11 +88,11 @@ public class Analyzer
     /// <param name="itemId">消費アイテムID</param>
     public static void TrackRannyuCall(int itemId, int amount)
     {
-        string label_BossProgress3001 = "CallEnemy";
+        string label = "CallEnemy";
         // ダイヤの場合
         if (itemId == 20002)
         {
-            TrackUseGem(DiaType.Other, label_BossProgress3001, amount);
+            TrackUseGem(DiaType.Other, label, amount);
         }
     }
 

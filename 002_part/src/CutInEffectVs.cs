@@ -151,12 +151,12 @@ public class CutInEffectVs : MonoBehaviour {
   /// </summary>
   private void SetZoom(float t) {
     float ratio  = 1f + 1.5f * t;
-    float ratio2 = 1f + 1.2f * t;
+    float bgRatio = 1f + 1.2f * t;
 
     float scale  = 1f / ratio;
-    float scale2 = 1f / ratio2;
+    float bgScale = 1f / bgRatio;
     Vector3 pos  = new Vector3(150f * -direction * t, -100f * t, 0);
-    commonCameraBg.orthographicSize = scale2;
+    commonCameraBg.orthographicSize = bgScale;
     // The background moves only 80% as far as the characters, giving a parallax effect.
     commonCameraBg.transform.localPosition = pos * 0.8f;
     commonCameraChara.orthographicSize = scale;
@@ -175,8 +175,8 @@ public class CutInEffectVs : MonoBehaviour {
     ResetActive();
     this.isActive = true;
 
-    PlayerVs _playerVs = (isPlayer) ? GameManager.playerVs : GameManager.enemyVs;
-    PlayerVs attackerVs = ((isFriend) ? _playerVs.Companion : _playerVs);
+    PlayerVs sideVs = (isPlayer) ? GameManager.playerVs : GameManager.enemyVs;
+    PlayerVs attackerVs = ((isFriend) ? sideVs.Companion : sideVs);
 
     // Values outside 1 to 3 are clamped, so every level picks one of the three background, sound
     // and motion sets.

@@ -82,10 +82,10 @@ public class DrawCharaPhotoVs : MonoBehaviour
 	public static void DrawUpdate(GameObject go, DrawInfo info )
 	{
 		//既にレンダーされている場合は再レンダーしない(レリック一括合成で、一気に使った全素材表示で重くなるのを軽減)
-		var firstSet = (go.GetComponent<UITexture>("RenderPhoto").mainTexture != null);
+		var alreadyRendered = (go.GetComponent<UITexture>("RenderPhoto").mainTexture != null);
 		// Skips rendering when late rendering is requested or a texture is already set, so a photo
 		// that was already rendered is never rendered again.
-		if (!info.bLateRender && !firstSet)
+		if (!info.bLateRender && !alreadyRendered)
 		{
 			
 			// Releases any previous render texture before requesting a new one.

@@ -225,7 +225,7 @@ public class EventMenu : MonoBehaviour
         }
 
         bool hasError = false;
-        DateTime time = DateTime.Now;
+        DateTime startTime = DateTime.Now;
 
         if (infos.Count > 0)
         {
@@ -246,7 +246,7 @@ public class EventMenu : MonoBehaviour
 
                 // Gives up after 30 seconds of waiting for banner textures; hasError then skips
                 // layout and shows a failure dialog instead.
-                if (time.AddSeconds(30) < DateTime.Now)
+                if (startTime.AddSeconds(30) < DateTime.Now)
                 {
                     hasError = true;
                 }

@@ -99,8 +99,8 @@ public class FriendManager : MonoBehaviour
 	public static bool IsFriend(PlayerVs who)
 	{
 		// 自分のフレンドリストから特定ユーザーを探す
-		PlayerVs obj = friends.FirstOrDefault(f => f.serverId.Equals(who.serverId));
-		if (obj != null) {
+		PlayerVs friend = friends.FirstOrDefault(f => f.serverId.Equals(who.serverId));
+		if (friend != null) {
 			return true;
 		}
 

@@ -291,8 +291,8 @@ public class LogDialogVs : MonoBehaviour
             goLogFinished.transform.localEulerAngles = Vector3.zero;
         }
 
-        const int HEIGH = 108;// 「たたかいがおわった」＋エフェクト
-        maxH += HEIGH;
+        const int FinishLineHeight = 108;// 「たたかいがおわった」＋エフェクト
+        maxH += FinishLineHeight;
         return maxH;
     }
 

@@ -115,10 +115,10 @@ public class ProgressBar : MonoBehaviour
 		// This is the step's finished fraction times its weight. For example, DicDownload with
 		// target 0.5 and item 1 of 1 gives preValue 0 and (0.5 + 0) / 1 * 10 = 5, so 5 / 162 ≈
 		// 0.031 overall. None has no weight and throws here.
-		float tmpFloat = ((target + currentNum - 1) / allNum) * startupProcessTimeTable[type];
+		float stepValue = ((target + currentNum - 1) / allNum) * startupProcessTimeTable[type];
 
 		// Passes 1, 1 so the bar hides as soon as the overall ratio is exactly 1.
-		SetValue ( (preValue + tmpFloat) / startupProcessTimeTable[StartUpProcessType.Total], 1, 1);
+		SetValue ( (preValue + stepValue) / startupProcessTimeTable[StartUpProcessType.Total], 1, 1);
 	}
 	/// <summary>
 	/// プログレスバー値変更処理

@@ -222,13 +222,13 @@ public class SnsPostUtil : MonoBehaviour
                 camera.orthographicSize = cameraScale * screenScale;
 
 				string yomi = GameManager.player.HowDoYouRead(SnsPostUtil.word);
-                string text = GameManager.player.HowDoYouSay(SnsPostUtil.word);
+                string wordText = GameManager.player.HowDoYouSay(SnsPostUtil.word);
 				// Frame art exists per reading length, so the length is clamped to 2..10 and picks
 				// e.g. "SnsImage_wd02" for a one-character reading.
 				int yomiCount = Mathf.Clamp(yomi.Length, 2, 10);
 				string imageName = string.Format("SnsImage_wd{0:00}", yomiCount);
 
-				Debug.Log("[Tweet] word:" + SnsPostUtil.word + " yomi:" + yomi + " text:" + text + " yomiCount:" + yomiCount + " imageName:" + imageName);
+				Debug.Log("[Tweet] word:" + SnsPostUtil.word + " yomi:" + yomi + " text:" + wordText + " yomiCount:" + yomiCount + " imageName:" + imageName);
 
 				ReffedObject roTexFrame = null;
                 var snsFrame = root.transform.FindChild("CameraForSNS/Frame").GetComponent<UITexture>();
@@ -242,7 +242,7 @@ public class SnsPostUtil : MonoBehaviour
 				DrawUtil.SetLabelFont(cameraForSns, "Frame/Label-Word");
 				DrawUtil.SetLabelFont(cameraForSns, "Frame/Label-Player");
 				DrawUtil.SetLabel(cameraForSns, "Frame/Label-Yomi", yomi);
-				DrawUtil.SetLabel(cameraForSns, "Frame/Label-Word", text);
+				DrawUtil.SetLabel(cameraForSns, "Frame/Label-Word", wordText);
 				DrawUtil.SetLabel(cameraForSns, "Frame/Label-Point", Score.Calc(word).ToString() + "点");
 				DrawUtil.SetLabel(cameraForSns, "Frame/Label-Player", GameManager.player.GetName());
 

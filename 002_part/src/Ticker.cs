@@ -80,7 +80,7 @@ public class Ticker : MonoBehaviour
         {
             // A successful response replaces the whole list rather than merging with it.
             infos.Clear();
-            Action<IEnumerable<string>> par = delegate(IEnumerable<string> cols)
+            Action<IEnumerable<string>> addRow = delegate(IEnumerable<string> cols)
             {
                 // Each row needs at least three columns: start date, expiry date, text;
                 // a row with fewer columns or an unparsable date is skipped.
@@ -90,7 +90,7 @@ public class Ticker : MonoBehaviour
                 string text = arr[2];
                 infos.Add(new TickerInfo(start, expire, text));
             };
-            GameManager.InitFromText(res.DataAsText, par);
+            GameManager.InitFromText(res.DataAsText, addRow);
             CleanUpServerInfoList();
 
             serverAccessInterval = DEFAULT_INTERVAL;

@@ -844,7 +844,7 @@ public class Tutorial : MonoBehaviour {
 	/// completion callback, so no taps reach either scene in between. The seen flag is written only
 	/// when the player leaves through Exit, so a tutorial left some other way shows again later.
 	/// </summary>
-	static IEnumerator DoStartTutorial(TutorialType type, string prefKey, bool bNewtorkSync = false)
+	static IEnumerator DoStartTutorial(TutorialType type, string prefKey, bool bNetworkSync = false)
 	{
 		InputCanceler.SetActive(true);
 		InputCanceler.isLock = true;
@@ -860,6 +860,6 @@ public class Tutorial : MonoBehaviour {
 			InputCanceler.isLock = false;
 			InputCanceler.SetActive(false);
 		};
-		SceneManager.Transit("VGoToTutorial", bNewtorkSync, null, null, nextFunc);
+		SceneManager.Transit("VGoToTutorial", bNetworkSync, null, null, nextFunc);
 	}
 }

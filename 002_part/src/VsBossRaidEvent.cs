@@ -342,8 +342,8 @@ public class VsBossRaidEvent : MonoBehaviour
 
 		// Labels listed in labelDic are dimmed by scaling the prefab's original colours, which
 		// keeps each label's own tint and gradient. Other widgets are simply set to white or gray.
-		var UiWidget = goPanel.GetComponentsInChildren<UIWidget>();
-		foreach (var item in UiWidget) {
+		var widgets = goPanel.GetComponentsInChildren<UIWidget>();
+		foreach (var item in widgets) {
 			var label = labelDic.ContainsKey(item.name) ? labelDic[item.name] : null;
 			if (label != null) {
 				var itemLabel = item.GetComponent<UILabel>();

@@ -143,8 +143,8 @@ public class VsFriendSelectList : MonoBehaviour
     private void SetFriendHeader(int count)
     {
         var max = FriendManager.GetMax();
-        var asking = string.Format("{0} / {1}", count, max);
-        MenuHeader.SetHeaderSubText(asking);
+        var countText = string.Format("{0} / {1}", count, max);
+        MenuHeader.SetHeaderSubText(countText);
     }
     private void OnFinishedLoadList()
     {
