@@ -889,12 +889,12 @@ public class NetworkManager : MonoBehaviour {
 
 	//
 
-	static IEnumerator TimeOut<TProto, TResponse>(TProto obj, bool bCancelable, Action<TResponse> success = null, bool bIcon = true, Action onFinish = null)
+	static IEnumerator TimeOut<TProto, TResponse>(TProto protocol, bool bCancelable, Action<TResponse> success = null, bool bIcon = true, Action onFinish = null)
 		where TProto : Protocol
 		where TResponse : ResponseBase, new() {
 
 		isTransitting = false;
-		Transaction transaction = obj.GetTransaction();
+		Transaction transaction = protocol.GetTransaction();
 		if (transaction == null || (transaction.www == null && transaction.HttpRequest == null)) yield break;
 
 		do
@@ -992,18 +992,18 @@ public class NetworkManager : MonoBehaviour {
 		ResetError();
 	}
 
-	static Transaction Post(string api, Protocol obj, int delaySec = -1) {
+	static Transaction Post(string api, Protocol protocol, int delaySec = -1) {
 		lastAPI = api;
-		obj.delay = delaySec == -1 ? delayTime * 1000 : delaySec * 1000;
-		Transaction transaction = new Transaction(api, obj);
+		protocol.delay = delaySec == -1 ? delayTime * 1000 : delaySec * 1000;
+		Transaction transaction = new Transaction(api, protocol);
 		transaction.StartHttp();
 		return transaction;
 	}
 
-	static Transaction PostByWWW(string api, Protocol obj, int delaySec = -1) {
+	static Transaction PostByWWW(string api, Protocol protocol, int delaySec = -1) {
 		lastAPI = api;
-		obj.delay = delaySec == -1 ? delayTime * 1000 : delaySec * 1000;
-		Transaction transaction = new Transaction(api, obj);
+		protocol.delay = delaySec == -1 ? delayTime * 1000 : delaySec * 1000;
+		Transaction transaction = new Transaction(api, protocol);
 		StartWWW(ref transaction);
 		return transaction;
 	}
@@ -1043,12 +1043,12 @@ public class NetworkManager : MonoBehaviour {
 		private string uri;
 		private readonly string api;
 
-		public Transaction(string api, Protocol obj) {
+		public Transaction(string api, Protocol protocol) {
 			this.method = "post";
 			this.api = api;
 
 			GenerateUuid();
-			json = ToJson(obj);
+			json = ToJson(protocol);
 		}
 
 		public string GetUri() {
@@ -2635,8 +2635,8 @@ public class NetworkManager : MonoBehaviour {
 		enemy.SetKnownFWords(info.fWords.ToList());
 
 		if (info.weakBooks != null) {
-			foreach (var tmp in info.weakBooks) {
-				enemy.AddWeakWords(EquipmentManager.GetWordBook(tmp[0]), tmp.Skip(1).ToArray());
+			foreach (var weakBook in info.weakBooks) {
+				enemy.AddWeakWords(EquipmentManager.GetWordBook(weakBook[0]), weakBook.Skip(1).ToArray());
 			}
 		}
 		if (info.weakWords != null) {
