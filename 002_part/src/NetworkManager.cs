@@ -2857,24 +2857,24 @@ public class NetworkManager : MonoBehaviour {
 					null, new [] { response.result.msg }, false);
 				hasErrorOccurred = true;
 				return true;
-			case 10006:
+			case ERROR_SERVER_BUSY:
 				hasErrorOccurred = true;
 				return false;
-			case 10008:
+			case ERROR_DB_BUSY:
 				hasErrorOccurred = true;
 				transaction.GenerateUuid ();
 				return false;
-			case 10007:
+			case ERROR_REVIEW_VER:
 				// レビュー用ドメインに切り替えて再送信
 				URI = response.result.msg + "/{0}?uuid={1}";
 				transaction.GenerateUuid ();
 				transaction.StartHttp();
 				return true;
-			case 11001:
+			case ERROR_NEW_ASSET:
 				MessageDialog.Open("dlgNewAssetbundle", BootUtil.AppExit, null, null, false);
 				hasErrorOccurred = true;
 				return true;
-			case 11002:
+			case ERROR_NEW_DIC:
 				MessageDialog.Open("dlgNewWordData", BootUtil.AppExit, null, null, false);
 				hasErrorOccurred = true;
 				return true;
