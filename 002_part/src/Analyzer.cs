@@ -90,7 +90,7 @@ public class Analyzer
     {
         string label = "CallEnemy";
         // ダイヤの場合
-        if (itemId == 20002)
+        if (itemId == Const.ItemId.STONE)
         {
             TrackUseGem(DiaType.Other, label, amount);
         }

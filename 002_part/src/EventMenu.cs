@@ -443,7 +443,7 @@ public class EventMenu : MonoBehaviour
 
     void UpdateRecoverItemButton()
     {
-        goRecoverFullButton.SetLabel("Count",GameManager.player.GetItemCount(20003).ToString());
+        goRecoverFullButton.SetLabel("Count",GameManager.player.GetItemCount(Const.ItemId.AP_RECOVER).ToString());
         goRecoverHalfButton.SetLabel("Count",GameManager.player.GetItemCount(20004).ToString());
     }
     

@@ -425,7 +425,7 @@ public class MissionMenu : MonoBehaviour
     {
         // 20003 is the full-recovery item and 20004 is the half-recovery item, matching the
         // buttons the counts are shown on.
-        goRecoverFullButton.SetLabel("Count", GameManager.player.GetItemCount(20003).ToString());
+        goRecoverFullButton.SetLabel("Count", GameManager.player.GetItemCount(Const.ItemId.AP_RECOVER).ToString());
         goRecoverHalfButton.SetLabel("Count", GameManager.player.GetItemCount(20004).ToString());
     }
 

@@ -127,11 +127,11 @@ public class Player : Human
 	{
 		// Gems and coins come from status, not the items table, so AddItem and UseItem do not
 		// change them.
-		if(id == 20002)
+		if(id == Const.ItemId.STONE)
 		{
 			return (int)status.gems;
 		}
-		else if(id == 20001)
+		else if(id == Const.ItemId.COIN)
 		{
 			return (int)status.coins;
 		}

@@ -734,9 +734,9 @@ public class _DebugSettings : MonoBehaviour
     public static System.Collections.Generic.Dictionary<int, int> GetRandomItems(int num = 2)
     {
         Dictionary<int, int> item_dic = new Dictionary<int, int>();
-        item_dic.Add(20001, 1000);
-        item_dic.Add(20002, 10);
-        item_dic.Add(20003, 5);
+        item_dic.Add(Const.ItemId.COIN, 1000);
+        item_dic.Add(Const.ItemId.STONE, 10);
+        item_dic.Add(Const.ItemId.AP_RECOVER, 5);
         return item_dic;
     }
 
