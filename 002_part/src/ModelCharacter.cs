@@ -31,7 +31,7 @@ public class ModelCharacter : ModelBase
 		"wrist_R",	// Dictionary
 	};
 
-    ModelAccessory[] attachAcceList = new ModelAccessory[2]{// AttachPos.Countと同じ
+    ModelAccessory[] attachAcceList = new ModelAccessory[(int)AttachPos.Count]{// AttachPos.Countと同じ
         null,
         null,
     };
