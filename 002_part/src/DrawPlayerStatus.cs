@@ -152,7 +152,7 @@ public class DrawPlayerStatus : MonoBehaviour {
 		EncryptedInt coin = GameManager.player.status.coins;
 		// The empty-text check forces the first draw even when the cached value already matches.
 		if (string.IsNullOrEmpty(coins.text) || lastCoins != (int)coin) {
-			coins.text = string.Format("{0:#,0}", int.Parse(coin.ToString()));
+			coins.text = string.Format("{0:#,0}", (int)coin);
 			lastCoins = (int)coin;
 		}
 	}
@@ -160,7 +160,7 @@ public class DrawPlayerStatus : MonoBehaviour {
 	static void UpdateGems() {
 		EncryptedInt gem = GameManager.player.status.gems;
 		if (string.IsNullOrEmpty(gems.text) || lastGem != (int)gem) {
-			gems.text = string.Format("{0:#,0}", int.Parse(gem.ToString()));
+			gems.text = string.Format("{0:#,0}", (int)gem);
 			lastGem = (int)gem;
 		}
 	}
@@ -168,7 +168,7 @@ public class DrawPlayerStatus : MonoBehaviour {
 	static void UpdateRecyclePoints() {
 		int point = GameManager.playerVs.RecyclePoint;
 		if (string.IsNullOrEmpty(recyclePoints.text) || lastRecyclePoints != point) {
-			recyclePoints.text = string.Format("{0:#,0}", int.Parse(point.ToString()));
+			recyclePoints.text = string.Format("{0:#,0}", point);
 			lastRecyclePoints = point;
 		}
 	}

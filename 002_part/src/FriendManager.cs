@@ -134,11 +134,11 @@ public class FriendManager : MonoBehaviour
 						"自分のフレンド枠が一杯のため、\nこれ以上申請できません。\nフレンド枠を拡張しますか？",
 						"はい",
 						"いいえ",
-						(Action)(() => {
+						() => {
 							UseGemProcessUtil.FriendSlotExpand(() => {
 								onSuccessSlotExpand();
 							});
-						}),
+						},
 						onCancelSlotExpand);
 			} else {
 				// フレンドが満杯の場合は申請できないと伝える

@@ -219,9 +219,9 @@ public class ItemIconVsButton : MonoBehaviour
 
     public void Setup()
     {
-        buttonCollider = gameObject.AddComponent<BoxCollider>() as BoxCollider;
-        uiButton = gameObject.AddComponent<UIButton>() as UIButton;
-        dragScrollView = gameObject.AddComponent<UIDragScrollView>() as UIDragScrollView;
+        buttonCollider = gameObject.AddComponent<BoxCollider>();
+        uiButton = gameObject.AddComponent<UIButton>();
+        dragScrollView = gameObject.AddComponent<UIDragScrollView>();
         buttonCollider.center = new Vector3(0f, -6f, 0f);
         buttonCollider.size = new Vector3(140f, 150f, 1f);
     }

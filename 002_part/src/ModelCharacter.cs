@@ -202,12 +202,12 @@ public class ModelCharacter : ModelBase
         Vector2 xVec;
         // The texture is a 4x4 atlas: id 5 gives offset (0.25, 0.75), which is column 1 and row 1
         // counted from the top.
-        xVec.x = (float)(xid % 4) * 0.25f;
-        xVec.y = 1f - (float)(xid / 4) * 0.25f;
+        xVec.x = (xid % 4) * 0.25f;
+        xVec.y = 1f - (xid / 4) * 0.25f;
 
         Vector2 yVec;
-        yVec.x = (float)(yid % 4) * 0.25f;
-        yVec.y = 1f - (float)(yid / 4) * 0.25f;
+        yVec.x = (yid % 4) * 0.25f;
+        yVec.y = 1f - (yid / 4) * 0.25f;
 
         this.goFaceX.renderer.material.mainTextureOffset = xVec;
         this.goFaceY.renderer.material.mainTextureOffset = yVec;

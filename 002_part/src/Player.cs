@@ -129,11 +129,11 @@ public class Player : Human
 		// change them.
 		if(id == Const.ItemId.STONE)
 		{
-			return (int)status.gems;
+			return status.gems;
 		}
 		else if(id == Const.ItemId.COIN)
 		{
-			return (int)status.coins;
+			return status.coins;
 		}
 		else
 		{

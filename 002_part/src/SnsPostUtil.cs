@@ -262,7 +262,7 @@ public class SnsPostUtil : MonoBehaviour
 					0, 0 );
 				image.Apply();
 
-                snsFrame.SetTexture((Texture2D)null);
+                snsFrame.SetTexture(null);
                 ResourceManager.UnloadResource(roTexFrame);
 				roTexFrame = null;
 

@@ -633,7 +633,7 @@ public class VsBossRaidEvent : MonoBehaviour
 		MenuHeader.ShowPlayerStatus();
 		MenuHeader.ShowHeader(true, true);
 		MenuHeader.SetHeader("017_MenuLabel_KOstamp", string.Empty, true);
-		MenuHeader.SetBackButtonDelegate(new System.Action(BackButtonClick));
+		MenuHeader.SetBackButtonDelegate(BackButtonClick);
 	}
 
 	#region 共通処理
