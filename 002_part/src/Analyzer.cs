@@ -13,8 +13,7 @@ public class Analyzer
     {
         // The enum member's name is the category string, so renaming a member changes what is
         // reported.
-        string cateStr = category.ToString();
-        TrackEvent(cateStr, label);
+        TrackEvent(category.ToString(), label);
     }
 
     /// <summary>
@@ -22,8 +21,7 @@ public class Analyzer
     /// </summary>
     public static void TrackSpend(Category category, string label, int amount)
     {
-        string cateStr = category.ToString();
-        TrackSpend(cateStr, label, amount);
+        TrackSpend(category.ToString(), label, amount);
     }
 
     /// <summary>
@@ -152,8 +150,7 @@ public class Analyzer
     static string GetDiaCategory(DiaType diaType)
     {
         // For example, DiaType.Slot gives "Dia_Slot".
-        string strCategory = string.Format("{0}_{1}", Category.Dia.ToString(), diaType.ToString());
-        return strCategory;
+        return string.Format("{0}_{1}", Category.Dia.ToString(), diaType.ToString());
     }
 
     /// <summary>

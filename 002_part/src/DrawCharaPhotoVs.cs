@@ -41,11 +41,10 @@ public class DrawCharaPhotoVs : MonoBehaviour
 			baseSizeCamera = cam;
 			baseOrthographicSize = cam.orthographicSize;
 		}
-		float orthographicSizeTmp = baseOrthographicSize;
 		// Scales the shared photo camera by the active root height against 960 (320 × 3); at a
 		// height of 960 the size is unchanged, at 480 it doubles.
 		float sizeRate = 320f * 3f / height;
-		cam.orthographicSize = orthographicSizeTmp * sizeRate;
+		cam.orthographicSize = baseOrthographicSize * sizeRate;
 	}
 
 	static void SetCameraActive(bool set)
@@ -90,10 +89,8 @@ public class DrawCharaPhotoVs : MonoBehaviour
 			
 			// Releases any previous render texture before requesting a new one.
 			ResetPhotoRender(go);
-			var playerVs = info.playerVs;
-			var paramSetCache = info.bSetCache;
-			VsRenderManager.RequestRender(go, renderTextureHeight, DrawUtil.photoCamera, false, playerVs, null, false,
-				ModelManager.GetTmpPlayer(info.playerVs.avatar.Sex), "avatarForFriendList", paramSetCache, VsRenderManager.cacheFriendsDic, null, 
+			VsRenderManager.RequestRender(go, renderTextureHeight, DrawUtil.photoCamera, false, info.playerVs, null, false,
+				ModelManager.GetTmpPlayer(info.playerVs.avatar.Sex), "avatarForFriendList", info.bSetCache, VsRenderManager.cacheFriendsDic, null, 
 				callbackRequestRender, info.renderRequestMode);
 		}
 

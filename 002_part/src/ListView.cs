@@ -280,8 +280,7 @@ public abstract class ListView<TItem> where TItem : ListViewItemBase
         }
         else
         {
-            var np = listItems;
-            DrawUtil.UpdateListItemsVisibility(scrollView, GetCurrentCount(), itemHeight, itemOffset, 1136f, np);
+            DrawUtil.UpdateListItemsVisibility(scrollView, GetCurrentCount(), itemHeight, itemOffset, 1136f, listItems);
         }
     }
 }

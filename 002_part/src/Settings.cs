@@ -58,8 +58,7 @@ public class Settings : MonoBehaviour
 
     public void ButtonClick()
     {
-        var obj = UIButton.current.gameObject;
-        var settingsName = obj.name;
+        var settingsName = UIButton.current.gameObject.name;
 
         switch (settingsName)
         {

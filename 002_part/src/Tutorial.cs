@@ -573,8 +573,7 @@ public class Tutorial : MonoBehaviour {
 			if (currentSelectFrame != null) {
 				TweenColor.Begin (currentSelectFrame, 0.2f, Color.clear).style = UITweener.Style.Once;
 
-				TweenAlpha taa = TweenAlpha.Begin(currentSelectFrameMask, 0f, 0f);
-				taa.style = UITweener.Style.Once;
+				TweenAlpha.Begin(currentSelectFrameMask, 0f, 0f).style = UITweener.Style.Once;
 			}
 
 			currentSelectFrame = GameObject.Find("SelectFrame/" + tutorialMessages[state].selectFrame);
@@ -588,8 +587,7 @@ public class Tutorial : MonoBehaviour {
 			currentSelectFrame.GetComponent<UISprite>().color = Color.white;
 			TweenColor.Begin(currentSelectFrame, 0.8f, new Color(0.5f, 0.5f, 0.5f)).style = UITweener.Style.PingPong;
 
-			TweenAlpha tas = TweenAlpha.Begin(currentSelectFrameMask, 0f, 0.6f);
-			tas.style = UITweener.Style.Once;
+			TweenAlpha.Begin(currentSelectFrameMask, 0f, 0.6f).style = UITweener.Style.Once;
 		}
 
 		// "del" removes the highlight and sets no new one. currentSelectFrame keeps its reference,
@@ -598,8 +596,7 @@ public class Tutorial : MonoBehaviour {
 			if (currentSelectFrame != null) {
 				TweenColor.Begin(currentSelectFrame, 0.2f, Color.clear).style = UITweener.Style.Once;
 
-				TweenAlpha taa = TweenAlpha.Begin(currentSelectFrameMask, 0f, 0f);
-				taa.style = UITweener.Style.Once;
+				TweenAlpha.Begin(currentSelectFrameMask, 0f, 0f).style = UITweener.Style.Once;
 			}
 		}
 
