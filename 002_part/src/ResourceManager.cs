@@ -227,10 +227,10 @@ public class ResourceManager {
 	}
 
 	private static bool CheckFileListTimeOver(int days = 100) {
-		string prefKey = GameManager.PrefsGetString(RESOURCE_PPKEY_DOWNLOAD_DATE, string.Empty);
+		string savedDate = GameManager.PrefsGetString(RESOURCE_PPKEY_DOWNLOAD_DATE, string.Empty);
 		DateTime lastDownload;
 
-		if (DateTime.TryParseExact(prefKey, RESOURCE_DATETIME_FORMAT, null, DateTimeStyles.None, out lastDownload)) {
+		if (DateTime.TryParseExact(savedDate, RESOURCE_DATETIME_FORMAT, null, DateTimeStyles.None, out lastDownload)) {
 			return DateTime.Now.Subtract(lastDownload).TotalDays > days;
 		} else {
 			// A missing or unreadable date counts as expired, which forces a new download.
@@ -441,8 +441,7 @@ public class ResourceManager {
 			UIAtlas atlas1 = ab.Load("IconAll2a", typeof(UIAtlas)) as UIAtlas;
 			UIAtlas atlas2 = ab.Load("IconAll2b", typeof(UIAtlas)) as UIAtlas;
 			if (atlas1 != null || atlas2 != null) {
-				UIAtlas atlas0 = atlas1;
-				DrawItemIconVs.UpdateIconAtlas(null, atlas0, atlas2);
+				DrawItemIconVs.UpdateIconAtlas(null, atlas1, atlas2);
 			}
 		};
 		yield return LoadResourceAsync("IconAll2", null, null, fn);
@@ -472,9 +471,9 @@ public class ResourceManager {
 		if (values.Length > 0) {
 			if (removeExtension) {
 				string value = values[values.Length - 1];
-				int ch = value.LastIndexOf('.');
+				int dotIndex = value.LastIndexOf('.');
 				// With no '.', LastIndexOf returns -1 and Remove throws.
-				ret = value.Remove(ch, value.Length - ch);
+				ret = value.Remove(dotIndex, value.Length - dotIndex);
 			} else {
 				ret = values[values.Length - 1];
 			}
@@ -502,8 +501,8 @@ public class ResourceManager {
 		string ret = string.Empty;
 		try {
 			using (var stream = File.Open(filePath, FileMode.Open)) {
-				var bw = new BinaryReader(stream, Encoding.UTF8);
-				ret = bw.ReadString();
+				var reader = new BinaryReader(stream, Encoding.UTF8);
+				ret = reader.ReadString();
 				if (decode) {
 					ret = Codec.Decode(ret);
 				}
