@@ -23,8 +23,8 @@ public class DuelUtil
 	}
 
 	/// <summary>
-	/// Matches the literal 30 used in CheckStatus and Sync, which compare raw GameManager.GetTicks
-	/// differences against it.
+	/// Disconnect and sync limit, compared against GameManager.GetTicks differences (whole seconds)
+	/// in CheckStatus and Sync.
 	/// </summary>
 	private const int timeOutSeconds = 30;
 
@@ -208,10 +208,10 @@ public class DuelUtil
 	/// </summary>
 	public static int GetStartWaitTime()
 	{
-		int leadTimeValue = GameManager.playerVs.GetLeadTimeValue();
-		int leadTimeValue2 = GameManager.enemyVs.GetLeadTimeValue();
-		int num = leadTimeValue - leadTimeValue2;
-		return UnityEngine.Mathf.Max(0, -num);
+		int playerLeadTime = GameManager.playerVs.GetLeadTimeValue();
+		int enemyLeadTime = GameManager.enemyVs.GetLeadTimeValue();
+		int leadTimeDiff = playerLeadTime - enemyLeadTime;
+		return UnityEngine.Mathf.Max(0, -leadTimeDiff);
 	}
 
 	/// <summary>
@@ -220,13 +220,13 @@ public class DuelUtil
 	/// </summary>
 	public static int GetEndWaitTime()
 	{
-		int leadTimeValue = GameManager.playerVs.GetLeadTimeValue();
-		int leadTimeValue2 = GameManager.enemyVs.GetLeadTimeValue();
-		int num = leadTimeValue - leadTimeValue2;
-		int extendedTime = GameManager.playerVs.GetExtendedTime();
-		int extendedTime2 = GameManager.enemyVs.GetExtendedTime();
-		int num2 = extendedTime - extendedTime2;
-		return UnityEngine.Mathf.Max(0, num + -num2);
+		int playerLeadTime = GameManager.playerVs.GetLeadTimeValue();
+		int enemyLeadTime = GameManager.enemyVs.GetLeadTimeValue();
+		int leadTimeDiff = playerLeadTime - enemyLeadTime;
+		int playerExtendedTime = GameManager.playerVs.GetExtendedTime();
+		int enemyExtendedTime = GameManager.enemyVs.GetExtendedTime();
+		int extendedTimeDiff = playerExtendedTime - enemyExtendedTime;
+		return UnityEngine.Mathf.Max(0, leadTimeDiff + -extendedTimeDiff);
 	}
 
 	/// <summary>
@@ -260,7 +260,7 @@ public class DuelUtil
 		{
 			status.disconnectStartTime = GameManager.GetTicks();
 		}
-		else if (GameManager.GetTicks() - status.disconnectStartTime > 30)
+		else if (GameManager.GetTicks() - status.disconnectStartTime > timeOutSeconds)
 		{
 			status.timeout = true;
 		}
@@ -326,7 +326,7 @@ public class DuelUtil
 		}
 		while (IsEnemy)
 		{
-			if (GameManager.GetTicks() - startTime > 30)
+			if (GameManager.GetTicks() - startTime > timeOutSeconds)
 			{
 				timeout = true;
 				break;
@@ -644,10 +644,10 @@ public class DuelUtil
 	/// </summary>
 	public static void CheckEnemyAttack()
 	{
-		PlayerVs playerVs = GameManager.enemyVs;
-		System.Collections.Generic.List<WordInfo> wordInfos = playerVs.GetWordInfos();
+		PlayerVs enemyVs = GameManager.enemyVs;
+		System.Collections.Generic.List<WordInfo> wordInfos = enemyVs.GetWordInfos();
 		// The cast to int covers about 24 days of milliseconds before it overflows.
-		int num = (int)(GameManager.stopwatch.Elapsed.Ticks / 10000);
+		int elapsedMs = (int)(GameManager.stopwatch.Elapsed.Ticks / 10000);
 		int count = wordInfos.Count;
 		if (enemyAttackIndex >= count)
 		{
@@ -656,10 +656,9 @@ public class DuelUtil
 		for (int i = enemyAttackIndex; i < count; i++)
 		{
 			WordInfo wordInfo = wordInfos[i];
-			if (wordInfo.time <= num)
+			if (wordInfo.time <= elapsedMs)
 			{
-				string yomi = wordInfo.yomi;
-				ChatFukidashi.Show(ChatFukidashi.ChatType.duel, yomi, playerVs);
+				ChatFukidashi.Show(ChatFukidashi.ChatType.duel, wordInfo.yomi, enemyVs);
 				enemyAttackIndex = i + 1;
 			}
 		}
