@@ -63,7 +63,7 @@ public class BattleResult : MonoBehaviour
             foreach (var kvp in items)
             {
                 // アイテムの中にボタンが入ってきたら、実体との差分として０ボタン処理を入れる
-                if (kvp.Key == 20001)
+                if (kvp.Key == Const.ItemId.COIN)
                 {
                     prizeButtons += kvp.Value;
                 }
@@ -78,7 +78,7 @@ public class BattleResult : MonoBehaviour
         public void RemoveButtonsFromRewardItems()
         {
             // 実体と差分するので、アイテムリストから０ボタンのものは消しておく
-            items.Remove(20001);
+            items.Remove(Const.ItemId.COIN);
         }
 
         public void SavePrevStatusForResult()
@@ -277,7 +277,7 @@ public class BattleResult : MonoBehaviour
                 // versus対戦勝利で獲得された石数を計算する（寿命回復ならば0になる）
                 int winGotGems = (int)(GameManager.player.status.gems - result.prevGems);
                 // プレゼントに石入れる
-                result.items.Add(20002, winGotGems); 
+                result.items.Add(Const.ItemId.STONE, winGotGems); 
             }
 
             // A reward whose description mentions the inbox tells the top menu to refresh its
@@ -460,7 +460,7 @@ public class BattleResult : MonoBehaviour
 
         foreach (KeyValuePair<int, int> reward in result.items)
         {
-            if (reward.Key != 20001)
+            if (reward.Key != Const.ItemId.COIN)
             {
                 vsResultPanel.FindChild("Item" + count).SetActive(true);
                 DrawUtil.UpdateIcon(vsResultPanel.FindChild("Item" + count), 
@@ -1221,11 +1221,11 @@ public class BattleResult : MonoBehaviour
     /// </summary>
     IEnumerator ShowFriendDialogForInvitation()
     {
-        var playerVs = GameManager.playerVs.Companion;
-        FriendDialog.Open(FriendDialog.Mode.Invitation, playerVs,
+        var companion = GameManager.playerVs.Companion;
+        FriendDialog.Open(FriendDialog.Mode.Invitation, companion,
             left: () =>
             {
-                FriendManager.AskCompanion(playerVs, GoToNextState, GoToNextState, () => { StartCoroutine("ShowFriendDialogForInvitation"); }, GoToNextState);
+                FriendManager.AskCompanion(companion, GoToNextState, GoToNextState, () => { StartCoroutine("ShowFriendDialogForInvitation"); }, GoToNextState);
             },
             right: GoToNextState);
         yield return null;
@@ -1481,7 +1481,7 @@ public class BattleResult : MonoBehaviour
     public void SetDebugReward()
     {
         result.winLoseStatus = debugRankUp ? (int)VersusManager.BattleResultStatus.WinA : (int)VersusManager.BattleResultStatus.Lose;
-        result.upDownStatus = (VersusManager.UpDownStatus)(debugRankUp ? (int)VersusManager.UpDownStatus.up : (int)VersusManager.UpDownStatus.down);
+        result.upDownStatus = debugRankUp ? VersusManager.UpDownStatus.up : VersusManager.UpDownStatus.down;
         result.newGrade = VersusManager.GetGrade(5, 5);
         debugRankUp = !debugRankUp;
 
