@@ -169,8 +169,7 @@ public abstract class Human  {
 			// The copy's maximum HP is set to the source's current HP, not its maximum. The HP
 			// floor, strength floor and both ratios are not copied and go back to their defaults.
 			// The arrays are shared with the source, not duplicated.
-			Status status = new Status(id, name, yomi, nickname, hitPoint, strength, defense, battleScenarios, wordGps, ratioN, coins, gems, exp, itemGp, filename, copies, lots, charas);
-			return status;
+			return new Status(id, name, yomi, nickname, hitPoint, strength, defense, battleScenarios, wordGps, ratioN, coins, gems, exp, itemGp, filename, copies, lots, charas);
 		}
 
 		/// <summary>
@@ -311,7 +310,7 @@ public abstract class Human  {
 					// Keeps skinned meshes updating even when their bounds are off screen.
 					skinned.updateWhenOffscreen = true;
 					skinned.receiveShadows = false;
-					// チケット#0003571 キャラのシェーダが間違っています 本番のキャラにシャドウ描画が組み込まれています
+					// キャラのシェーダが間違っています 本番のキャラにシャドウ描画が組み込まれています
 					skinned.castShadows = false;
 				}
 			}
@@ -444,23 +443,23 @@ public abstract class Human  {
 	/// 上がるレベルまで
 	/// </summary>
 	public int GetExpToNextLevel() {
-		int zone = GetLevel();
-		// Uses levelTable[zone] as the next level's row, which relies on row index equaling level
+		int level = GetLevel();
+		// Uses levelTable[level] as the next level's row, which relies on row index equaling level
 		// minus one.
-		return (zone == GetMaxLevel()) ? 0 : levelTable[zone].exp - status.exp;
+		return (level == GetMaxLevel()) ? 0 : levelTable[level].exp - status.exp;
 	}
 
 	/// <summary>
 	/// ゴールまで
 	/// </summary>
 	public float GetExpPercentageToNextLevel() {
-		int zone = GetLevel();
-		if(zone == GetMaxLevel())
+		int level = GetLevel();
+		if(level == GetMaxLevel())
 			return 1;
-		int bottom = levelTable[zone - 1].exp;
+		int bottom = levelTable[level - 1].exp;
 		// Progress within the current level. With bottom 100 and next 250, an exp of 175 gives
 		// 0.5.
-		return ((float)(status.exp - bottom)) / (float)(levelTable[zone].exp - bottom);
+		return ((float)(status.exp - bottom)) / (float)(levelTable[level].exp - bottom);
 	}
 
 	public virtual void ResetBattle() {
@@ -531,13 +530,13 @@ public abstract class Human  {
 	/// 総合攻撃力
 	/// </summary>
 	public virtual float GetTotalStrengthRatio() {
-		return (float)status.strengthRatio;
+		return status.strengthRatio;
 	}
 	/// <summary>
 	/// 総合防御力
 	/// </summary>
 	public virtual float GetTotalDefenseRatio() {
-		return (float)status.defenseRatio;
+		return status.defenseRatio;
 	}
 
 	/// <summary>
@@ -555,7 +554,7 @@ public abstract class Human  {
 	/// アイテムの効果(乗数)などを掛ける
 	/// </remarks>
 	public virtual int GetStrength() {
-		return (int)status.strength;
+		return status.strength;
 	}
 
 	/// <summary>
@@ -565,7 +564,7 @@ public abstract class Human  {
 	/// GetStrengthと異なり、称号以外の効果を乗じない値を返す
 	/// </remarks>
 	public virtual int GetStrengthForScore() {
-		return (int)status.strength;
+		return status.strength;
 	}
 
 	/// <summary>
@@ -580,7 +579,7 @@ public abstract class Human  {
 		int MoveDem = Mathf.FloorToInt(score.baseScore * (1.0f + GetTotalStrengthRatio())) + score.chainScore;
 		int HPDem = Mathf.FloorToInt(MoveDem * (1.0f - defender.GetTotalDefenseRatio()));
 		// Damage never goes below 0.
-		return Mathf.Max(HPDem - (int)defender.status.defense, 0);
+		return Mathf.Max(HPDem - defender.status.defense, 0);
 	}
 
 	/// <summary>
