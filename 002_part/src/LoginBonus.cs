@@ -19,8 +19,8 @@ public class LoginBonus : MonoBehaviour
 	private GameObject goCard;
 	private GameObject goChara;
 	private GameObject goFukidashi;
-	private UILabel goPlayerName;
-	private UILabel goDate;
+	private UILabel labelPlayerName;
+	private UILabel labelDate;
 	private GameObject goTodayEffect;
 	private GameObject goStamp;
 	private GameObject[] goDays = new GameObject[7];
@@ -136,8 +136,8 @@ public class LoginBonus : MonoBehaviour
 		Texture2D texChara = (roTexChara != null) ? roTexChara.obj as Texture2D : null;
 
 		goCard.transform.localScale = Vector3.one;
-		goPlayerName.text = GameManager.player.GetName();
-		goDate.text = bonus.description;
+		labelPlayerName.text = GameManager.player.GetName();
+		labelDate.text = bonus.description;
 
 		// Expects at least seven rewards; fewer would make the indexer throw.
 		for (int i = 0; i < 7; ++i)
@@ -293,8 +293,8 @@ public class LoginBonus : MonoBehaviour
 		goPanel.GetComponent<UITexture>("Card").UnloadCoveredTexture();
 		goPanel.GetComponent<UITexture>("Fukidashi").UnloadCoveredTexture();
 
-		goPlayerName = goCard.transform.Find("PlayerName").GetComponent<UILabel>();
-		goDate = goCard.transform.Find("Date").GetComponent<UILabel>();
+		labelPlayerName = goCard.transform.Find("PlayerName").GetComponent<UILabel>();
+		labelDate = goCard.transform.Find("Date").GetComponent<UILabel>();
 
 		for (int i = 0; i < 7; ++i)
 		{
