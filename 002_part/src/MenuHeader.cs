@@ -241,7 +241,7 @@ public class MenuHeader : MonoBehaviour
     /// <summary>
     /// ヘッダー切り替え
     /// </summary>
-    IEnumerator HeaderChange(string _tName, string _iName, bool _dispBackButton)
+    IEnumerator HeaderChange(string textSpriteName, string imageSpriteName, bool _dispBackButton)
     {
         isAnimating = true;
 
@@ -279,8 +279,8 @@ public class MenuHeader : MonoBehaviour
             headerTitleLabel.alpha = 1;
             // Clearing the names blanks the title sprite, and fades the image out when it
             // currently has a sprite.
-            _iName = null;
-            _tName = null;
+            imageSpriteName = null;
+            textSpriteName = null;
         }
         else
         {
@@ -313,7 +313,7 @@ public class MenuHeader : MonoBehaviour
         TweenAlpha.Begin(headerTitleObj, duration, 0f);
         // The image slides and fades only when its sprite really changes; the same image stays
         // still.
-        if (headerImage.spriteName != _iName)
+        if (headerImage.spriteName != imageSpriteName)
         {
             // ヘッダーアイメージ移動アニメーション
             var tpImage = TweenPosition.Begin(
@@ -346,7 +346,7 @@ public class MenuHeader : MonoBehaviour
         TweenAlpha.Begin(headerTitleObj, 0.2f, 1f);
         // Compared before the sprite is assigned below, so it gives the same result as the check
         // on the way out.
-        if (headerImage.spriteName != _iName)
+        if (headerImage.spriteName != imageSpriteName)
         {
             var tpImageBack = TweenPosition.Begin(
                     headerImageGo, 0.2f, imageBasePos);
@@ -356,10 +356,10 @@ public class MenuHeader : MonoBehaviour
         }
 
         // 画像、テキストの差し替え
-        headerTitleSprite.spriteName = _tName;
-        if (headerImage.spriteName != _iName)
+        headerTitleSprite.spriteName = textSpriteName;
+        if (headerImage.spriteName != imageSpriteName)
         {
-            headerImage.spriteName = _iName;
+            headerImage.spriteName = imageSpriteName;
         }
         if (_labelHeaderText != null)
         {
