@@ -435,7 +435,7 @@ public class ItemInfoDialogVs : MonoBehaviour {
 		if( showRarityPanel && !updateFromItemstrengthen ) {
 			// Flags the rarity banner pieces in Grade, Rarity and RarityCenter order; an unknown
 			// rarity leaves all of them hidden.
-			bool[] nsrou = new bool[7];
+			bool[] showRarityParts = new bool[7];
 			int rare;
 		
 			rare = equip.GetRarity( );
@@ -443,41 +443,41 @@ public class ItemInfoDialogVs : MonoBehaviour {
 			switch( rare ) {
 				case 1:
 					//N
-					nsrou[5] = true;
+					showRarityParts[5] = true;
 				break;
 			
 				case 2:
 					//HN
-					nsrou[0] = true;
-					nsrou[3] = true;
+					showRarityParts[0] = true;
+					showRarityParts[3] = true;
 				break;
 			
 				case 3:
 					//R
-					nsrou[6] = true;
+					showRarityParts[6] = true;
 				break;
 			
 				case 4:
 					//SR
-					nsrou[1] = true;
-					nsrou[4] = true;
+					showRarityParts[1] = true;
+					showRarityParts[4] = true;
 				break;
 			
 				case 5:
 					//UR
-					nsrou[2] = true;
-					nsrou[4] = true;
+					showRarityParts[2] = true;
+					showRarityParts[4] = true;
 				break;
 			}
 		
 			goRarityPanel.SetActive( true );
-			goRarityPanel.FindChild( "Root/Grade/High" ).SetActive( nsrou[0] );
-			goRarityPanel.FindChild( "Root/Grade/Super" ).SetActive( nsrou[1] );
-			goRarityPanel.FindChild( "Root/Grade/Ultimate" ).SetActive( nsrou[2] );
-			goRarityPanel.FindChild( "Root/Rarity/Normal" ).SetActive( nsrou[3] );
-			goRarityPanel.FindChild( "Root/Rarity/Rare" ).SetActive( nsrou[4] );
-			goRarityPanel.FindChild( "Root/RarityCenter/Normal" ).SetActive( nsrou[5] );
-			goRarityPanel.FindChild( "Root/RarityCenter/Rare" ).SetActive( nsrou[6] );
+			goRarityPanel.FindChild( "Root/Grade/High" ).SetActive( showRarityParts[0] );
+			goRarityPanel.FindChild( "Root/Grade/Super" ).SetActive( showRarityParts[1] );
+			goRarityPanel.FindChild( "Root/Grade/Ultimate" ).SetActive( showRarityParts[2] );
+			goRarityPanel.FindChild( "Root/Rarity/Normal" ).SetActive( showRarityParts[3] );
+			goRarityPanel.FindChild( "Root/Rarity/Rare" ).SetActive( showRarityParts[4] );
+			goRarityPanel.FindChild( "Root/RarityCenter/Normal" ).SetActive( showRarityParts[5] );
+			goRarityPanel.FindChild( "Root/RarityCenter/Rare" ).SetActive( showRarityParts[6] );
 		
 			string sfxName = string.Empty;
 			switch( rare ) {
@@ -525,9 +525,9 @@ public class ItemInfoDialogVs : MonoBehaviour {
 			
 
 			ModelManager.PlayerModel.Param param = ModelManager.PlayerModel.Param.DefaultParam( sex, false );
-			model.SetupAsDummyModel( param, equip, (System.Action) ( ( ) => {
+			model.SetupAsDummyModel( param, equip, ( ) => {
 				model.ShowAndDefaultPose( DrawUtil.photoCamera.gameObject, "avatarForItemDialog" );
-			})  );
+			} );
 			
 			// The previous render texture is destroyed before a new render is requested, so
 			// repeated previews do not leak GPU memory.
