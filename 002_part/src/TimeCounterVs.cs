@@ -13,7 +13,7 @@ public class TimeCounterVs : MonoBehaviour {
     private static UILabel labelBlue;
     private static UILabel labelRed;
     private static GameObject fire;
-    private static GameObject fire2;
+    private static GameObject fireFront;
     private static bool bShow;
     private static bool bTimeUp;
     private static int oldCnt;
@@ -63,7 +63,7 @@ public class TimeCounterVs : MonoBehaviour {
         labelBlue = transform.Find("Label").GetComponent<UILabel>();
         labelRed = transform.Find("LabelRed").GetComponent<UILabel>();
         fire = transform.Find("Fire").gameObject;
-        fire2 = transform.Find("FireFront").gameObject;
+        fireFront = transform.Find("FireFront").gameObject;
     }
 
     void OnEnable()
@@ -128,23 +128,23 @@ public class TimeCounterVs : MonoBehaviour {
             labelRed.gameObject.transform.localScale = Vector3.one;
             labelRed.text = string.Empty;
         }
-        // Both flame objects show at 3 or less; fire2 tweens in once on activation and is reset to
+        // Both flame objects show at 3 or less; fireFront tweens in once on activation and is reset to
         // zero scale when hidden.
         fire.SetActive(cnt <= 3);   // 残り3以下
         if (cnt <= 3)
         {
-            if (!fire2.activeSelf)
+            if (!fireFront.activeSelf)
             {
-                fire2.SetActive(true);
-                TweenColor.Begin(fire2, 0.3f, new Color(0.3f, 0.3f, 0.3f));
-                TweenScale.Begin(fire2, 0.3f, Vector3.one).method = UITweener.Method.EaseOutBack;
+                fireFront.SetActive(true);
+                TweenColor.Begin(fireFront, 0.3f, new Color(0.3f, 0.3f, 0.3f));
+                TweenScale.Begin(fireFront, 0.3f, Vector3.one).method = UITweener.Method.EaseOutBack;
             }
         }
         else
         {
-            TweenColor.Begin(fire2, 0f, Color.white);
-            TweenScale.Begin(fire2, 0f, Vector3.zero);
-            fire2.SetActive(false);
+            TweenColor.Begin(fireFront, 0f, Color.white);
+            TweenScale.Begin(fireFront, 0f, Vector3.zero);
+            fireFront.SetActive(false);
         }
     }
 
@@ -235,7 +235,7 @@ public class TimeCounterVs : MonoBehaviour {
             {
                 string name = "005_TimeCounter_Flame_" + id.ToString("0000");
                 fire.SetSprite(name);
-                fire2.SetSprite(name);
+                fireFront.SetSprite(name);
                 if (id == 11) id = 0;
                 else id++;
             }
