@@ -272,8 +272,7 @@ public class ModelManager {
             private string SelectTexName(string basePath, string prefix, string[] nameList, string defaultName = "") {
                 for (int i = 0; i < nameList.Length; i++) {
                     if (!string.IsNullOrEmpty(nameList[i])) {
-                        string n = prefix + nameList[i];
-                        string path = basePath + n;
+                        string path = basePath + prefix + nameList[i];
                         if (ResourceManager.Exists(path)) {
                             return path;
                         }
@@ -542,8 +541,7 @@ public class ModelManager {
                 param.dictionary = item.eid;
                 break;
             }
-            Action action = onFinish;
-            Setup(param, false, action);
+            Setup(param, false, onFinish);
         }
         private IEnumerator PreloadPartsModel(string path, Action<ReffedObject> onFinish) {
             if (!string.IsNullOrEmpty(path)) {
@@ -929,24 +927,24 @@ public class ModelManager {
     }
 
     // 各種演出や一斉輸送に使うコーナー
-    private static PlayerModel _tmp_player1 = models[6];
-    private static PlayerModel _tmp_player2 = models[7];
+    private static PlayerModel tmpPlayerMain = models[6];
+    private static PlayerModel tmpPlayerSub = models[7];
     // 個人アイテム装備ウインドウ用
-    private static PlayerModel _tmp_player3 = models[8];
+    private static PlayerModel tmpPlayerForItemDialog = models[8];
     // 他人のステータス表示用
-    private static PlayerModel _tmp_player4 = models[9];
-    private static PlayerModel[] _tmp_players = new[] { _tmp_player1, _tmp_player2, _tmp_player3, _tmp_player4 };
+    private static PlayerModel tmpPlayerForPlayerDialog = models[9];
+    private static PlayerModel[] _tmp_players = new[] { tmpPlayerMain, tmpPlayerSub, tmpPlayerForItemDialog, tmpPlayerForPlayerDialog };
 
     private static string[] staticResourceFileList = new string[0];
 
     public static PlayerModel GetTmpPlayer() {
-        return _tmp_player1;
+        return tmpPlayerMain;
     }
     public static PlayerModel GetTmpPlayerMain() {
-        return _tmp_player1;
+        return tmpPlayerMain;
     }
     public static PlayerModel GetTmpPlayerSub() {
-        return _tmp_player2;
+        return tmpPlayerSub;
     }
     public static PlayerModel GetTmpPlayerM() {
         return GetTmpPlayerMain();
@@ -959,10 +957,10 @@ public class ModelManager {
         return (sex == 0) ? GetTmpPlayerMain() : GetTmpPlayerSub();
     }
     public static PlayerModel GetTmpPlayerForItemDialog(int sex) {
-        return _tmp_player3;
+        return tmpPlayerForItemDialog;
     }
     public static PlayerModel GetTmpPlayerForPlayerDialog(int sex) {
-        return _tmp_player4;
+        return tmpPlayerForPlayerDialog;
     }
 
     public static void Init(bool load = false) {
