@@ -631,21 +631,21 @@ public class VsCharacterEdit : MonoBehaviour
         }
     }
 
-    private void SetAvatar(Category selectType, int bid)
+    private void SetAvatar(Category selectType, int partsId)
     {
         switch (selectType)
         {
             case Category.Face:
-                curParam.face = bid;
+                curParam.face = partsId;
                 break;
             case Category.Hair:
-                curParam.hair = bid;
+                curParam.hair = partsId;
                 break;
             case Category.HairColor:
-                curParam.hairColor = bid;
+                curParam.hairColor = partsId;
                 break;
             case Category.EyeColor:
-                curParam.eyeColor = bid;
+                curParam.eyeColor = partsId;
                 break;
         }
     }
