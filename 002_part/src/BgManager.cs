@@ -368,7 +368,7 @@ public class BgManager : MonoBehaviour
 
     public static void BeginTweenPos()
     {
-        var tween = (TweenPosition)TweenPosition.Begin(goBgRoot, 2f, BasePos);
+        var tween = TweenPosition.Begin(goBgRoot, 2f, BasePos);
         tween.method = UITweener.Method.Linear;
     }
 
@@ -391,7 +391,7 @@ public class BgManager : MonoBehaviour
         // The position is clamped to ±288. That equals (1280-640)/2 minus 32, the overhang of a
         // VersusBg.
         pos.x = Mathf.Clamp(posx, -maxScrollRange, maxScrollRange);
-        ((TweenPosition)TweenPosition.Begin(goBgRoot, duration, pos)).method = UITweener.Method.EaseOut;
+        TweenPosition.Begin(goBgRoot, duration, pos).method = UITweener.Method.EaseOut;
     }
 
     public static void BeginShake(float power = 0.02f, float duration = 0.3f)
