@@ -51,7 +51,7 @@ public class StaminaRecoverDialog : MonoBehaviour
 		else {
 			listPanel.SetLabel("Root/UseDia/ItemName", string.Format("ダイヤ[dd4827]{0}個[-]で回復する", price));
 		}
-		listPanel.SetLabel("Root/UseFull/Num", "残り " + GameManager.player.GetItemCount(20003).ToString() + "個");
+		listPanel.SetLabel("Root/UseFull/Num", "残り " + GameManager.player.GetItemCount(Const.ItemId.AP_RECOVER).ToString() + "個");
 		listPanel.SetLabel("Root/UseHalf/Num", "残り " + GameManager.player.GetItemCount(20004).ToString() + "個");
 	}
 
@@ -78,7 +78,7 @@ public class StaminaRecoverDialog : MonoBehaviour
               
 				break;
 			case "UseFull":
-				if ( GameManager.player.GetItemCount(20003) > 0)
+				if ( GameManager.player.GetItemCount(Const.ItemId.AP_RECOVER) > 0)
 				{   
 					MessageDialog.Open("dlgFullBottleUseBattleCoin", () => {
 						NetworkManager.RecoverVs(1, NetworkManager.OnSuccess(() => 

@@ -11,7 +11,7 @@ public class VsItemListItemInfo
 		this.index = index;
 		this.delay = delay;
         // Always five slots, regardless of count; unused slots stay null and are skipped.
-        this.buttons = new ItemIconVsButton[5];
+        this.buttons = new ItemIconVsButton[VsItemSelectList.itemCountInLine];
 	}
 	
 	public void OnButtonFinished()
@@ -20,7 +20,7 @@ public class VsItemListItemInfo
 	}
 	private void SetButtonEnable(bool enable)
 	{
-		for (int i = 0; i < 5; ++i)
+		for (int i = 0; i < VsItemSelectList.itemCountInLine; ++i)
 		{
 			if (buttons[i] == null) { continue; }
 
@@ -39,7 +39,7 @@ public class VsItemListItemInfo
 
 		SetButtonEnable(true);
 		
-		for (int i = 0; i < 5; ++i)
+		for (int i = 0; i < VsItemSelectList.itemCountInLine; ++i)
 		{
 			var button = buttons[i];
 			if (button == null) { continue; }
