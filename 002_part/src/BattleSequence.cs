@@ -23,10 +23,6 @@ public class BattleSequence
     // キャラクターの敵味方陣営
     public enum Actor
     {
-        /// <summary>
-        /// The numeric order 0 to 3 is relied on by the switch statements in GetActorPlayer and
-        /// GetDefender.
-        /// </summary>
         Player,
         PlayerCompanion,
         Enemy,
