@@ -53,8 +53,8 @@ public static class GameRun
 	{
 		string shipped = Environment.GetEnvironmentVariable("GAME_RESOURCES");
 		var from = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-		while (shipped == null && !Directory.Exists(Path.Combine(from.FullName, "002_part/Resources"))) from = from.Parent;
-		string resources = shipped ?? Path.Combine(from.FullName, "002_part/Resources");
+		while (shipped == null && !Directory.Exists(Path.Combine(from.FullName, "Resources"))) from = from.Parent;
+		string resources = shipped ?? Path.Combine(from.FullName, "Resources");
 		string copy = Path.Combine(Path.GetTempPath(), "wordbattle-tests", Guid.NewGuid().ToString("N"));
 		foreach (string f in Directory.GetFiles(resources, "*", SearchOption.AllDirectories)) {
 			string to = Path.Combine(copy, f.Substring(resources.Length + 1));

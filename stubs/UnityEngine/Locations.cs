@@ -8,11 +8,11 @@ internal static class Locations
 {
 	static string found;
 
-	// GAME_RESOURCES, else the first 002_part/Resources above the current or the program's directory.
+	// GAME_RESOURCES, else the first Resources folder above the current or the program's directory.
 	public static string Resources {
 		get {
 			string env = Environment.GetEnvironmentVariable("GAME_RESOURCES");
-			return !string.IsNullOrEmpty(env) ? env : found ?? (found = Find("002_part/Resources"));
+			return !string.IsNullOrEmpty(env) ? env : found ?? (found = Find("Resources"));
 		}
 	}
 

@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine: Resources (text assets and placeholder prefabs from 002_part/Resources) and TextAsset.
+// Part of the stand-in for the Unity engine: Resources (text assets and placeholder prefabs from the Resources folder) and TextAsset.
 using System;
 using System.IO;
 using System.Linq;
