@@ -2674,22 +2674,22 @@ public class BattleVs : MonoBehaviour
 				// 同期できたか一人だけなら続ける
 				if (DuelUtil.SyncFinishBattle || DuelUtil.IsAlone)
 				{
-					this.FinishTextInput();
+					this.ExitTextInput2();
 				}
 				else
 				{
 					// 同期失敗はダイアログを出してから続ける
-					MessageDialog.Open("dlgDuelFailedSync", this.FinishTextInput);
+					MessageDialog.Open("dlgDuelFailedSync", this.ExitTextInput2);
 				}
 			});
 		}
 		else
 		{
-			FinishTextInput();
+			ExitTextInput2();
 		}
 	}
 
-	private void FinishTextInput()
+	private void ExitTextInput2()
 	{
 		DrawUtil.FadeOut(panels[(int)Panel.timeUpPanel], 0.0f);
 
