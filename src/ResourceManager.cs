@@ -362,8 +362,7 @@ public class ResourceManager {
 		Action<string, List<NetworkManager.AssetBundleInfo>> onFinishDownload = (strFileList, assetList) => {
 			assetBundleInfoList = assetList;
 
-			// An empty or failed download never calls onFinishedInit, so onFinish is not reached
-			// in that case.
+			// A failed download goes on with the list cached on the device, which is not saved again.
 			if (!string.IsNullOrEmpty(strFileList) && (assetList.Count > 0)) {
 				Action onFinishDownloadAsset = () => {
 					//ダウンロード完了
@@ -378,6 +377,8 @@ public class ResourceManager {
 				};
 
 				NetworkManager.PreLoadAssetResource(assetList.AsEnumerable(), onFinishDownloadAsset);
+			} else if (assetList.Count > 0) {
+				onFinishedInit();
 			}
 		};
 
@@ -472,8 +473,7 @@ public class ResourceManager {
 			if (removeExtension) {
 				string value = values[values.Length - 1];
 				int dotIndex = value.LastIndexOf('.');
-				// With no '.', LastIndexOf returns -1 and Remove throws.
-				ret = value.Remove(dotIndex, value.Length - dotIndex);
+				ret = dotIndex < 0 ? value : value.Remove(dotIndex, value.Length - dotIndex);
 			} else {
 				ret = values[values.Length - 1];
 			}
@@ -564,8 +564,8 @@ public class ResourceManager {
 			if (www.error == null) {
 				_DebugConsole.Log("www.text " + www.text);
 				strFileList = string.Copy(www.text);
-				// strFileList stays empty when the download fails, so the caller does not save or
-				// continue even when the cached list parsed.
+				// strFileList stays empty when the download fails: the caller does not save the
+				// cached list as the new one.
 				ret = GetFileListFromLines(strFileList);
 			} else {
 				Debug.LogError("www.error " + www.error);

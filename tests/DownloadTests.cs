@@ -27,11 +27,16 @@ public class DownloadTests
 		GameObject.Find("common").AddComponent<DownLoader>().Download("League", (IEnumerable<string> cols) => leagues.Add(cols.ToArray()));
 		Assert.True(EngineLoop.RunUntil(() => EngineLoop.Logs.Contains("League finished."), 20));
 		Assert.Equal(new[] { "1", "見習い" }, leagues[0].Take(2));
+		Assert.Equal("IconAll2", ResourceManager.GetFileName("Asset/IconAll2", true));
 
 		string server = Environment.GetEnvironmentVariable("GAME_SERVER");
 		Environment.SetEnvironmentVariable("GAME_SERVER", null);
 		try {
 			GameRun.LoadTables();
+			// a newer list announced but out of reach: the cached list serves, the version stays
+			typeof(NetworkManager).GetProperty("NewAssetBundleVersion").SetValue(null, 2);
+			GameRun.LoadTables();
+			Assert.Equal(1, GameManager.PrefsGetInt("assetBundleVersion"));
 		} finally {
 			Environment.SetEnvironmentVariable("GAME_SERVER", server);
 		}
