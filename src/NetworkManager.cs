@@ -2724,24 +2724,24 @@ public class NetworkManager : MonoBehaviour {
 			receivedBytes = transaction.HttpResponse.Data;
 		}
 
-		if (RawTextApIs.Any(api => transaction.GetUri().Contains(api))) {
-			receivedText = "{\"text\":\"" + WWW.EscapeURL(receivedText) + "\",\"result\":{\"code\":0,\"msg\":\"\"}}";
-		} else {
-			receivedText = Codec.Decode(Encoding.BigEndianUnicode.GetString(receivedBytes));
-		}
-
-		if (HOST.StartsWith("sample-dev")) { print(receivedText); }
-		if (HOST.StartsWith("vs-sample-dev")) { print(receivedText); }
-		lastReceived = receivedText;
-		
 		// 結果処理
 		try {
+			if (RawTextApIs.Any(api => transaction.GetUri().Contains(api))) {
+				receivedText = "{\"text\":\"" + WWW.EscapeURL(receivedText) + "\",\"result\":{\"code\":0,\"msg\":\"\"}}";
+			} else {
+				receivedText = Codec.Decode(Encoding.BigEndianUnicode.GetString(receivedBytes));
+			}
+
+			if (HOST.StartsWith("sample-dev")) { print(receivedText); }
+			if (HOST.StartsWith("vs-sample-dev")) { print(receivedText); }
+			lastReceived = receivedText;
+
 			TResponse response = FromJson<TResponse>(receivedText);
 			transaction.response = response;
 			return response;
 		} catch (Exception e) {
 			print ("JSON decode err:" + e.Message);
-			return new TResponse();
+			return null;
 		}
 	}
 
@@ -3062,9 +3062,10 @@ public class NetworkManager : MonoBehaviour {
 		}
 
 		public IEnumerator Confirm() {
-			Transaction transaction = Post("login", this);
+			Transaction transaction;
 			do {
-				yield return transaction.www;
+				transaction = Post("login", this);
+				yield return GameManager.StartCoroutine(transaction.GetEnumerator());
 			} while (!PostProcess(transaction, GetSuccess()));
 		}
 

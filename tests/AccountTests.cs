@@ -175,6 +175,29 @@ public class AccountTests
 		Assert.True(EngineLoop.RunUntil(() => Text("InfoText/Label") != string.Empty, 20f));
 	}
 
+	// Job 5 rule: a login that Confirm sends while the server is out of reach is sent again and
+	// lands once it is back; an answer that cannot be read fails with the retry dialog.
+	[Fact]
+	public void ConfirmSendsAgainAndUnreadableAnswerAsksToRetry()
+	{
+		NewAccount("かめ");
+		string server = Environment.GetEnvironmentVariable("GAME_SERVER");
+		try {
+			GameManager.player.name = string.Empty;
+			Environment.SetEnvironmentVariable("GAME_SERVER", null);
+			NetworkManager.Confirm();
+			EngineLoop.RunFrames(5);
+			Environment.SetEnvironmentVariable("GAME_SERVER", server);
+			Assert.True(EngineLoop.RunUntil(() => GameManager.player.name == "かめ", 10f));
+
+			Environment.SetEnvironmentVariable("GAME_SERVER", server + "/img");   // a picture for every request
+			NetworkManager.Login(null, false);
+			Assert.True(EngineLoop.RunUntil(() => DialogText(1) == "サーバーが混み合っています。再試行します。", 10f));
+		} finally {
+			Environment.SetEnvironmentVariable("GAME_SERVER", server);
+		}
+	}
+
 	// Job 5 rule: the day turns at 04:00: a bonus stamped just before the last 04:00 is due again,
 	// one stamped just after it is not, and a full day later it always is.
 	[Fact]
